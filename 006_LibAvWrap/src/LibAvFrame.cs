@@ -1,0 +1,389 @@
+/*
+ * Wraps a native AVFrame from avcodec_alloc_frame. Callers can attach a buffer of their own as its
+ * pixel planes, read each plane's data pointer and line size, and convert or resize pictures
+ * between pixel formats with libswscale. The constructor makes this object own the frame struct,
+ * FillPicStruct points the planes at an outside buffer and gives up that ownership, and both
+ * dispose paths free only what the object still owns. Each Scale overload builds a one-time
+ * SwsContext from the sizes and formats, runs sws_scale from the source frame's planes into the
+ * destination's, and then frees the context. ConvertTo and Convert are same-size calls into Scale
+ * that use point sampling.
+ */
+namespace LibAvWrap
+{
+    using System;
+
+    public class LibAvFrame : LibAvFrameBase, IDisposable
+    {
+        /// <summary>
+        /// Size and format are kept on the managed side. Width, Height, PixelFormat, ConvertTo, the
+        /// frame-only Scale overload and the Scale error message all read these fields, not the
+        /// native struct.
+        /// </summary>
+        int width;
+        int height;
+        PixelFormat pixelFormat;
+
+        /// <summary>
+        /// True while this object owns the AVFrame struct. The constructor sets it and
+        /// FillPicStruct clears it, and disposal checks it to decide whether to av_free the struct.
+        /// </summary>
+        bool needToFree;
+
+        /// <summary>
+        /// Allocates the native frame, takes ownership of it, and reports the new frame through
+        /// GlobalVariables.Implementation.IncreaseLibAvFrame.
+        /// </summary>
+        public unsafe LibAvFrame()
+        {
+            pointer = Module1.avcodec_alloc_frame();
+            needToFree = true;
+            GlobalVariables.Implementation.IncreaseLibAvFrame();
+        }
+
+        /// <summary>
+        /// When true, disposal also frees the first plane buffer, data0, before it frees the frame
+        /// struct. It starts false.
+        /// </summary>
+        bool needToFreeData = false;
+
+        /// <summary>
+        /// Frees the plane buffer first and the struct second, because data0 is read through the
+        /// struct. Setting pointer to null makes a second call skip the struct free.
+        /// </summary>
+        unsafe void DisposeManaged()
+        {
+            if (needToFreeData)
+            {
+                if (pointer->data0 != null)
+                {
+                    Module1.av_free(pointer->data0);
+                }
+            }
+            if (needToFree)
+            {
+                AVFrame* ptr = pointer;
+                if (ptr != null)
+                {
+                    Module1.av_free(pointer);
+                    pointer = null;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The finalizer path. It frees the same memory in the same order as DisposeManaged.
+        /// </summary>
+        unsafe void DisposeUnmanaged()
+        {
+            if (needToFreeData)
+            {
+                if (pointer->data0 != null)
+                {
+                    Module1.av_free(pointer->data0);
+                }
+            }
+            if (needToFree)
+            {
+                // The object pointer
+                AVFrame* ptr = pointer;
+                if (ptr != null)
+                {
+                    Module1.av_free(pointer);
+                    pointer = null;
+                }
+            }
+        }
+
+        #region Dispose
+
+        // Protected implementation of Dispose pattern.
+        protected virtual void Dispose(bool disposing)
+        {
+            // Explicit disposal and finalization go to separate release methods, but both release
+            // the same native memory.
+            if (disposing)
+            {
+                this.DisposeManaged();
+            }
+            else
+            {
+                this.DisposeUnmanaged();
+            }
+        }
+
+
+        public void Dispose()
+        {
+            this.Dispose(true);
+            // Explicit disposal has already released the memory, so the finalizer must not run and
+            // release it again.
+            GC.SuppressFinalize(this);
+        }
+
+        ~LibAvFrame()
+        {
+            this.Dispose(false);
+        }
+
+        #endregion
+
+        /// <summary>
+        /// Row strides in bytes for planes 0 to 3, read straight from the native frame.
+        /// </summary>
+        public unsafe int GetLinesize0()
+        {
+            return pointer->linesize0;
+        }
+
+        public unsafe int GetLinesize1()
+        {
+            return pointer->linesize1;
+        }
+
+        public unsafe int GetLinesize2()
+        {
+            return pointer->linesize2;
+        }
+
+        public unsafe int GetLinesize3()
+        {
+            return pointer->linesize3;
+        }
+
+        /// <summary>
+        /// Start pointers of each plane, inside the buffer that FillPicStruct attached or that the
+        /// native side filled.
+        /// </summary>
+        public unsafe void* GetData0()
+        {
+            return pointer->data0;
+        }
+
+        public unsafe void* GetData1()
+        {
+            return pointer->data1;
+        }
+
+        public unsafe void* GetData2()
+        {
+            return pointer->data2;
+        }
+
+        public unsafe void* GetData3()
+        {
+            return pointer->data3;
+        }
+
+
+        /// <summary>
+        /// Uses avpicture_fill to set the frame's data and linesize fields for a w by h picture in
+        /// fmt inside bufPtr, treating the frame as an AVPicture. The caller still owns the buffer
+        /// and must keep it alive while the frame is in use. The cached width, height and
+        /// pixelFormat are not changed here. needToFree is cleared, so Dispose will no longer free
+        /// the frame struct.
+        /// </summary>
+        public unsafe void FillPicStruct(IntPtr bufPtr, PixelFormat fmt, int w, int h)
+        {
+            // ptr: &struct_AVFrame
+            byte* buf = (byte*)bufPtr;
+            Module1.avpicture_fill((AVPicture*)pointer, buf, (global::PixelFormat)fmt, w, h);
+            needToFree = false;
+        }
+
+        /// <summary>
+        /// Converts this frame's cached format into dst's cached format with point sampling. This
+        /// frame's width and height are used for both sides.
+        /// </summary>
+        public void ConvertTo(LibAvFrame dst)
+        {
+            int h = this.height;
+            int w = (this. width);
+            LibAvFrame.Scale(this, this.pixelFormat, w, h, dst, dst.pixelFormat, w, h, SwsFlags.Point);
+        }
+
+        /// <summary>
+        /// Same-size conversion with explicit formats: a 640x480 source fills a 640x480
+        /// destination. PrintInfo asks libswscale to log its setup.
+        /// </summary>
+        public static void Convert(LibAvFrame src, PixelFormat srcFormat,
+                                   LibAvFrame dst, PixelFormat dstFormat,
+                                   int width, int height)
+        {
+            LibAvFrame.Scale(src, srcFormat, width, height,
+                             dst, dstFormat, width, height,
+                             SwsFlags.PrintInfo | SwsFlags.Point);
+        }
+
+        /// <summary>
+        /// Uses each frame's cached size and format, so both frames must have them set. The three
+        /// trailing zeros mean no source filter, no destination filter and no extra parameters. If
+        /// the conversion throws, the error is rethrown with both images' sizes, formats,
+        /// first-plane strides and the flags.
+        /// </summary>
+        public static unsafe void Scale(LibAvFrame src, LibAvFrame dst, SwsFlags flags)
+        {
+            PixelFormat src_fmt = (src.pixelFormat);
+            PixelFormat dst_fmt = (dst.pixelFormat);
+
+            int src_height = src.height;
+            int src_width = src.width;
+            int dst_height = dst.height;
+            int dst_width = dst.width;
+
+            SwsContext* ctx = Module1.sws_getContext(
+                src_width,
+                src_height,
+                (global::PixelFormat)src_fmt,
+                dst_width,
+                dst_height,
+                (global::PixelFormat)dst_fmt,
+                (int)flags,
+                0,
+                0,
+                0
+            );
+
+            // No context means libswscale rejected these sizes or this format pair. Nothing has
+            // been allocated yet, so throwing directly is enough.
+            if (ctx == null)
+            {
+                throw new Exception("Cannot initialize the conversion context.");
+            }
+
+            try
+            {
+                AVFrame* pFrameRGB = dst.pointer;
+                AVFrame* pFrame = src.pointer;
+
+                // Passing the addresses of data0 and linesize0 hands sws_scale the consecutive
+                // plane fields as its arrays. The slice starts at row 0 and covers the full source
+                // height, so the whole picture is converted in one call.
+                Module1.sws_scale(ctx, (&((AVFrame*)(pFrame))->data0),
+                                       (&((AVFrame*)(pFrame))->linesize0),
+                                       0,
+                                       +src_height,
+                                       (&((AVFrame*)(pFrameRGB))->data0),
+                                       (&((AVFrame*)(pFrameRGB))->linesize0));
+                Module1.sws_freeContext(ctx);
+            }
+            catch (Exception Ex)
+            {
+                // special handling for exceptions
+                throw new Exception
+                (
+                    string.Format(
+                        "Input image: {0}x{1}, {2}, pitch {3}\n"
+                        + "Output image: {4}x{5}, {6}, {7}\n"
+                        + "flags: {8}"
+                        , src.width, src.height, src.pixelFormat, src.pointer->linesize0,
+                        dst.width, dst.height, dst.pixelFormat, dst.pointer->linesize0,
+                        flags
+                    ), Ex);
+            }
+        }
+
+
+        // The scaling mode is programmable
+        public static unsafe void Scale(LibAvFrame src, PixelFormat srcFormat, int srcWidth, int srcHeight,
+                                        LibAvFrame dst, PixelFormat dstFormat, int dstWidth, int dstHeight,
+                                        SwsFlags flags)
+        {
+            // The caller gives both sizes and formats instead of the cached fields, so frames set
+            // up through FillPicStruct can be scaled. For example, 1280x720 to 640x360 halves each
+            // side, and flags picks the filter.
+            SwsContext* ctx = Module1.sws_getContext(
+                srcWidth,
+                srcHeight,
+                (global::PixelFormat)srcFormat,
+                dstWidth,
+                dstHeight,
+                (global::PixelFormat)dstFormat,
+                (int)flags,
+                0,
+                0,
+                0
+            );
+
+            if (ctx == null)
+            {
+                throw new Exception("Cannot initialize the conversion context.");
+            }
+
+            try
+            {
+                AVFrame* pFrameRGB = dst.pointer;
+                AVFrame* pFrame = src.pointer;
+
+                Module1.sws_scale(ctx, (&((AVFrame*)(pFrame))->data0),
+                                       (&((AVFrame*)(pFrame))->linesize0),
+                                       0,
+                                       srcHeight,
+                                       (&((AVFrame*)(pFrameRGB))->data0),
+                                       (&((AVFrame*)(pFrameRGB))->linesize0));
+                Module1.sws_freeContext(ctx);
+            }
+            catch (Exception Ex)
+            {
+                // special handling for exceptions
+                throw new Exception
+                (
+                    string.Format(
+                        "Input image: {0}x{1}, {2}, pitch {3}\n"
+                        + "Output image: {4}x{5}, {6}, {7}\n"
+                        + "flags: {8}"
+                        , src.width, src.height, src.pixelFormat, src.pointer->linesize0,
+                        dst.width, dst.height, dst.pixelFormat, dst.pointer->linesize0,
+                        flags
+                    ), Ex);
+            }
+        }
+
+        /// <summary>
+        /// Scan0 and Stride together let a caller walk the first plane: row y starts at Scan0 + y *
+        /// Stride.
+        /// </summary>
+        public unsafe IntPtr Scan0
+        {
+            get
+            {
+                return new IntPtr(pointer->data0);
+            }
+        }
+
+        /// <summary>
+        /// Width, Height and PixelFormat return the cached fields, not values from the native
+        /// frame.
+        /// </summary>
+        public int Width
+        {
+            get
+            {
+                return width;
+            }
+        }
+
+        public unsafe int Stride
+        {
+            get
+            {
+                return pointer->linesize0;
+            }
+        }
+
+        public int Height
+        {
+            get
+            {
+                return height;
+            }
+        }
+
+        public PixelFormat PixelFormat
+        {
+            get
+            {
+                return pixelFormat;
+            }
+        }
+    }
+}

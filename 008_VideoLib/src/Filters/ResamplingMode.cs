@@ -1,0 +1,9 @@
+namespace VideoLib.Filters
+{
+    public enum ResamplingMode
+    {
+        NearestNeighbour = 0,
+        Bilinear = 1,
+        Bicubic = 2,
+    }
+}

@@ -1,0 +1,9 @@
+namespace VideoLib.Frames
+{
+    public interface IRefCountedFrame
+    {
+        void RefInc();
+
+        void RefDec();
+    }
+}

@@ -1,0 +1,4 @@
+namespace VideoLib.Frames
+{
+    public delegate void NewFrameEventHandler(object sender, NewFrameEventArgs e);
+}

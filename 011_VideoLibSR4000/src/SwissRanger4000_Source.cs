@@ -1,0 +1,441 @@
+using System;
+using System.Reflection;
+using System.Threading;
+
+using VideoLib;
+
+namespace VideoLib.SR4000
+{
+    [DefaultMember("Item")]
+    public class SwissRanger4000Source : Node
+    {
+        #region Fields
+
+        private unsafe CMesaDevice** _srcam;
+        private int _sequenceNumber;
+        private bool _dirty;
+        private AcquireMode _acquireMode;
+        private float _integrationTime;
+        private int _timeout;
+        private bool _autoExposure;
+
+        #endregion Fields
+
+        #region Constructors
+
+        public SwissRanger4000Source()
+        {
+            unsafe
+            {
+                _srcam = null;
+            }
+            bool createSuccessful = false;
+            try
+            {
+                SequenceNumber = 0;
+                AcquireMode = AcquireMode.DenoiseAnf |
+                              AcquireMode.ConvGray |
+                              AcquireMode.CorFixPtrn;
+                AutoExposure = true;
+                IntegrationTime = 3.0f;
+                Coordinates = false;
+                Timeout = 1000; //ms
+                AEMinIntegrationTime = TimeToMs(1);
+                AEMaxIntegrationTime = TimeToMs(150);
+                AEPercentOverPos = 5;
+                AEDesiredPos = 70;
+
+                AddOutputPins(new[] { "depth", "amplitude", "confidence", "coords" });
+
+                createSuccessful = true;
+            }
+            finally
+            {
+                if (!createSuccessful)
+                    base.Dispose(true);
+            }
+        }
+
+
+        #endregion Constructors
+
+        #region Private Methods
+
+        private void OnDispose()
+        {
+            FinalDispose();
+        }
+
+        private void FinalDispose()
+        {
+            Close();
+        }
+
+        #endregion Private Methods
+
+        #region Protected Methods
+
+        public override void Init()
+        {
+            OpenUSB();
+            ApplySettings(force: true);
+        }
+
+        public override void UpdateStatusImpl()
+        {
+            if (Status == NodeStatus.Initialising) return;
+            if (Status == NodeStatus.Ok)
+                return;
+            if (Status == NodeStatus.Initialised)
+                return;
+            if (Status == NodeStatus.Stopped)
+                return;
+            Status = NodeStatus.Stopped;
+        }
+
+        protected unsafe void Acquire()
+        {
+            if (_srcam == null)
+                throw new Exception("Cannot acquire images without an open camera.");
+
+            Module1.SR_Acquire(*_srcam);
+        }
+
+        protected unsafe void Close()
+        {
+            if (_srcam != null)
+            {
+                var result = Module1.SR_Close(*_srcam);
+                switch (result)
+                {
+                    case 0:
+                        break;
+                    case 1:
+                        throw new Exception("Tried to close wrong device.");
+                    case 2:
+                        throw new Exception("Cannot release interface.");
+                    case 3:
+                        throw new Exception("Cannot close device.");
+                    default:
+                        throw new Exception("Unknown error when closing device.");
+                }
+                Module1.delete((void*)_srcam);
+                _srcam = null;
+            }
+        }
+
+        protected unsafe void OpenDialog(int mode, HWND__* parent)
+        {
+            Close();
+            _srcam = (CMesaDevice**)Module1.@new(4u);
+
+            if (0 == Module1.SR_OpenDlg(_srcam, mode, parent))
+                throw new Exception(
+                    "Could not connect to any SwissRanger SR4000 camera using the dialog.");
+        }
+
+        protected void OpenUSB()
+        {
+            OpenUSB(0);
+        }
+
+        protected unsafe void OpenUSB(uint serialNumber)
+        {
+            Close();
+            _srcam = (CMesaDevice**)Module1.@new(4u);
+
+            if (0 == Module1.SR_OpenUSB(_srcam, serialNumber))
+                throw new Exception(
+                    "Could not connect to any SwissRanger SR4000 camera via USB.");
+        }
+
+        protected void ApplySettings()
+        {
+            ApplySettings(force: false);
+        }
+
+        protected unsafe void ApplySettings(bool force)
+        {
+            if (_dirty || force)
+            {
+                if (_srcam == null)
+                    throw new Exception("Camera not initialised.");
+
+                Module1.SR_SetMode(*_srcam, unchecked((int)_acquireMode));
+
+                if (AutoExposure)
+                {
+                    Module1.SR_SetAutoExposure(*_srcam,
+                                       TimeFromMs(AEMinIntegrationTime),
+                                       TimeFromMs(AEMaxIntegrationTime),
+                                       AEPercentOverPos,
+                                       AEDesiredPos);
+                }
+                else
+                {
+                    Module1.SR_SetAutoExposure(*_srcam,
+                                       0xFF, 0, 0, 0);
+                    Module1.SR_SetIntegrationTime(*_srcam,
+                                          TimeFromMs(_integrationTime));
+                }
+
+                Module1.SR_SetTimeout(*_srcam, _timeout);
+
+                _dirty = false;
+            }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                try
+                {
+                    OnDispose();
+                }
+                finally
+                {
+                    base.Dispose(true);
+                }
+            }
+            else
+            {
+                try
+                {
+                    FinalDispose();
+                }
+                finally
+                {
+                    base.Dispose(false);
+                }
+            }
+        }
+
+        #endregion Protected Methods
+
+        #region Public Methods
+
+        public void EnableMode(AcquireMode acquireMode)
+        {
+            AcquireMode |= acquireMode;
+        }
+
+        public void DisableMode(AcquireMode acquireMode)
+        {
+            AcquireMode &= (~acquireMode);
+        }
+
+        /// <summary>
+        /// Converts milliseconds to a camera integration time setting.
+        /// </summary>
+        /// <param name="milliseconds"></param>
+        /// <returns></returns>
+        public byte TimeFromMs(float milliseconds)
+        {
+            var rawFit = (float)(10.0 * ((double)milliseconds - (double)0.3f));
+            var clamped = Math.Max(0.0f, Math.Min(255.0f, rawFit));
+            return (byte)clamped;
+        }
+
+        /// <summary>
+        /// Converts a camera integration time setting to milliseconds.
+        /// </summary>
+        /// <param name="time"></param>
+        /// <returns></returns>
+        public float TimeToMs(byte time)
+        {
+            var result = (float)((double)0.3f + ((double)0.1f * (float)time));
+
+            return result;
+        }
+
+        #endregion Public Methods
+
+        #region Properties
+
+        public unsafe int Width
+        {
+            get
+            {
+                int result;
+                if (_srcam != null)
+                    result = (int)Module1.SR_GetCols(*_srcam);
+                else
+                    result = -1;
+                return result;
+            }
+        }
+
+        public unsafe int Height
+        {
+            get
+            {
+                int result;
+                if (_srcam != null)
+                    result = (int)Module1.SR_GetRows(*_srcam);
+                else
+                    result = -1;
+                return result;
+            }
+        }
+
+        public int SequenceNumber
+        {
+            get
+            {
+                int result = _sequenceNumber;
+                return result;
+            }
+            protected set { _sequenceNumber = value; }
+        }
+
+        public AcquireMode AcquireMode
+        {
+            get
+            {
+                AcquireMode result = _acquireMode;
+                return result;
+            }
+            set
+            {
+                _acquireMode = value;
+                _dirty = true;
+            }
+        }
+
+        public float IntegrationTime
+        {
+            get
+            {
+                float result = _integrationTime;
+                return result;
+            }
+            set
+            {
+                _integrationTime = value;
+                _dirty = true;
+            }
+        }
+
+        public int Timeout
+        {
+            get
+            {
+                int result = _timeout;
+                return result;
+            }
+            set
+            {
+                _timeout = value;
+                _dirty = true;
+            }
+        }
+
+        public bool AutoExposure
+        {
+            get
+            {
+                bool result = _autoExposure;
+                return result;
+            }
+            set
+            {
+                _autoExposure = value;
+                _dirty = true;
+            }
+        }
+
+        public float AEMinIntegrationTime { get; set; }
+
+        public float AEMaxIntegrationTime { get; set; }
+
+        public byte AEPercentOverPos { get; set; }
+
+        public byte AEDesiredPos { get; set; }
+
+        public bool ConfidenceMap
+        {
+            get
+            {
+                bool result =
+                    0 < (int)(AcquireMode & AcquireMode.ConfMap);
+                return result;
+            }
+            set
+            {
+                if (value)
+                    EnableMode(AcquireMode.ConfMap);
+                else
+                    DisableMode(AcquireMode.ConfMap);
+            }
+        }
+
+        public bool Coordinates { get; set; }
+
+        public bool Triggered
+        {
+            get
+            {
+                bool result =
+                    0 < (int)(AcquireMode & AcquireMode.Triggered);
+                return result;
+            }
+            set
+            {
+                if (value)
+                    EnableMode(AcquireMode.Triggered);
+                else
+                    DisableMode(AcquireMode.Triggered);
+            }
+        }
+
+        #endregion Properties
+    }
+
+    [Flags]
+    public enum AcquireMode
+    {
+        Reserved0 = 1 << 6,
+        Triggered = HwTrigger | SwTrigger,
+        Undefined = 0,
+        MedianCross = 1 << 12,
+        DenoiseAnf = 1 << 11,
+        SwTrigger = 1 << 10,
+        HwTrigger = 1 << 9,
+        ConfMap = 1 << 8,
+        Reserved1 = 1 << 7,
+        SwAnf = 1 << 5,
+        ConvGray = 1 << 4,
+        ToggleFrq = 1 << 3,
+        Median = 1 << 2,
+        CorFixPtrn = 1 << 0
+    }
+
+    public enum ImageType
+    {
+        Last = 10,
+        Undefined = 9,
+        ConfMap = 8,
+        SumDiff = 7,
+        Tap3 = 6,
+        Tap2 = 5,
+        Tap1 = 4,
+        Tap0 = 3,
+        Intensity = 2,
+        Amplitude = 1,
+        Distance = 0
+    }
+
+    public enum DataType
+    {
+        Double = 8,
+        Char = 2,
+        Float = 7,
+        Int = 6,
+        UInt = 5,
+        Short = 4,
+        UShort = 3,
+        UChae = 1,
+        None = 0
+    }
+}
