@@ -121,14 +121,17 @@ namespace VideoLib{
         /// <param name="e"></param>
         public void NewFrameListener(Object sender, NewFrameEventArgs e) {
 
+            bool announce;
             lock (buffer) {
                     buffer.Enqueue(e.Frame);
+                    // Decided under the lock, so two concurrent transports can't both miss it.
+                    announce = buffer.Count <= 1;
             }
 
             UpdateStatus();
 
             // Broadcast new event if the queue is too small
-            if (buffer.Count <= 1){ // INVARIANT that buffer.Count > 0
+            if (announce){ // INVARIANT that buffer.Count > 0
                 // Only a frame that lands in an empty buffer is announced. For example, F1
                 // arriving in an empty buffer is announced, and F2 arriving behind it is not;
                 // GetFrame announces F2 later.

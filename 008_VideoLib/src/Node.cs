@@ -742,7 +742,7 @@ namespace VideoLib
 
 				// Compares only the format bits selected by this mask. Formats that differ only
 				// outside it still pass the Type check.
-				if ((frameProps & FrameProps.Type) == FrameProps.Type && ((int)frameA.Format & 0x1F) != ((int)frameB.Format & 0x1F))
+				if ((frameProps & FrameProps.Type) == FrameProps.Type && (frameA.Format & PixelFormat.TypeMask) != (frameB.Format & PixelFormat.TypeMask))
 				{
 					throw new Exception(String.Format("Frames \"{0}\" ({1}) and \"{2}\" ({3}) need to have the same data type of pixels.",
 						bitmapFrames.First(x => x.Value == frameA).Key,
@@ -753,7 +753,7 @@ namespace VideoLib
 
 				// Uses a separate mask from the Type check, so Type and Layout can be requested
 				// independently or together through FrameProps.Format.
-				if ((frameProps & FrameProps.Layout) == FrameProps.Layout && ((int)frameA.Format & 0x1FC00) != ((int)frameB.Format & 0x1FC00))
+				if ((frameProps & FrameProps.Layout) == FrameProps.Layout && (frameA.Format & PixelFormat.LayoutMask) != (frameB.Format & PixelFormat.LayoutMask))
 				{
 					throw new Exception(String.Format("Frames \"{0}\" ({1}) and \"{2}\" ({3}) need to have the same layout of colour components.",
 						bitmapFrames.First(x => x.Value == frameA).Key,

@@ -50,6 +50,7 @@ namespace VideoLib
         public void AddNode(INode node)
         {
             this.Nodes.Add(node);
+            Interlocked.Increment(ref this.runningNodes);
         }
 
         public void RemoveNode(INode node)
@@ -71,6 +72,8 @@ namespace VideoLib
             this.Nodes = new List<INode>();
             this.IncomingEdges = new Dictionary<InputPin, List<OutputPin>>();
             this.OutgoingEdges = new Dictionary<OutputPin, List<InputPin>>();
+            this.runningNodes = 0;
+            this.finished.Reset();
         }
 
         public void Connect(OutputPin outputPin, InputPin inputPin)
@@ -181,7 +184,7 @@ namespace VideoLib
 
         public void Join()
         {
-            this.runningNodes = this.Nodes.Count;
+            // The count follows AddNode and Clear, so nodes that finished before Join still count.
             this.Finished.WaitOne();
         }
 

@@ -76,11 +76,12 @@ namespace VideoLib.Filters
                     frame = ComputeAnaglyphBgr24(bitmapL, bitmapR, mix);
                     break;
                 case PixelFormat.BGR32:
+                case PixelFormat.BGRA32:
                     frame = ComputeAnaglyphBgr32(bitmapL, bitmapR, mix);
                     break;
                 default:
                     throw new NotImplementedException(
-                        String.Format("Bitmap format \"{0}\" is not supported. Try BGR24 or BGR32.", bitmapL.Format));
+                        String.Format("Bitmap format \"{0}\" is not supported. Try BGR24, BGR32 or BGRA32.", bitmapL.Format));
             }
 
             PushFrame("out", frame);
@@ -257,6 +258,7 @@ namespace VideoLib.Filters
                             mix.CoeffsR[6] * pR[rowStartR + i + 2] +
                             mix.CoeffsR[7] * pR[rowStartR + i + 1] +
                             mix.CoeffsR[8] * pR[rowStartR + i + 0]);
+                        p[rowStart + i + 3] = 255; // opaque (BGRA32)
                     }
                 }
             }

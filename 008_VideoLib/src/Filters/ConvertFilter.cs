@@ -69,6 +69,10 @@ namespace VideoLib.Filters
             if ((inputFormat & ~PixelFormat.TypeMask & ~(PixelFormat)0x100000) == (outputFormat & ~PixelFormat.TypeMask & ~(PixelFormat)0x100000))
                 return ConvertDatatype(inputFrame, outputFormat, scaleFactor, offset, clamp);
 
+            // Grey expands to colour: grey to B, G and R, alpha to full.
+            if ((inputFormat & PixelFormat.Grey) != 0 && (outputFormat & (PixelFormat.ThreeColours | PixelFormat.FourColours)) != 0)
+                return ConvertDatatype(inputFrame, outputFormat, scaleFactor, offset, clamp);
+
             throw new NotImplementedException(string.Format("Conversion from {0} to {1} not implemented (scale={2}; offset={3}).", inputFormat, outputFormat, scaleFactor, offset));
         }
 

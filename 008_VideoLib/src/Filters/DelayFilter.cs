@@ -55,6 +55,23 @@ namespace VideoLib.Filters
 		public override void Process()
 		{
 			var frame = this.GetInputFrame("in");
+
+			// At the end of the stream, the queued frames are flushed, then the end is passed on.
+			if (frame is EndOfStreamFrame)
+			{
+				while (this.queuedFrames.Count > 0)
+				{
+					var queuedFrame = this.queuedFrames.Dequeue();
+					PushFrame(queuedFrame);
+					var refCountedQueued = queuedFrame as VideoLib.Frames.IRefCountedFrame;
+					if (refCountedQueued != null)
+					{
+						refCountedQueued.RefDec();
+					}
+				}
+				this.PassOnEndOfStreamFrame(frame);
+				return;
+			}
 			
 			this.queuedFrames.Enqueue(frame);
             Frame frameOut = null;

@@ -119,8 +119,12 @@ namespace VideoLib.Frames
         /// </summary>
         public void Dispose()
         {
+            // Frees once: a second call (or the finalizer after a call) finds no data.
+            if (this.Data == null)
+                return;
             this.AllocatorUsed.FreeArray(this.Data);
             this.Data = null;
+            GC.SuppressFinalize(this);
         }
 
         /// <summary>
@@ -204,7 +208,7 @@ namespace VideoLib.Frames
             if (imgPf == System.Drawing.Imaging.PixelFormat.Undefined)
             {
                 self = VideoLib.Filters.ConvertFilter.ConvertFormat(self,
-                    self.Format & ~PixelFormat.DepthMask | PixelFormat.Byte);
+                    self.Format & ~PixelFormat.TypeMask | PixelFormat.Byte);
 
                 imgPf = Frames.PixelFormatUtils.ToImagingPixelFormat(self.Format);
             }

@@ -11,7 +11,8 @@ namespace VideoLib.Frames
         Int = 4,
         Single = 8,
         Double = 16,
-        TypeMask = Byte | Short | Int | Single | Double,
+        Half = 32,
+        TypeMask = Byte | Short | Int | Single | Double | Half,
 
         // channel layouts
         Grey = 1024,

@@ -16,6 +16,7 @@ namespace VideoLib.Frames
         {
             switch (pixelFormat)
             {
+                case System.Drawing.Imaging.PixelFormat.Format8bppIndexed: return VideoLib.Frames.PixelFormat.Grey8;
                 case System.Drawing.Imaging.PixelFormat.Format16bppGrayScale: return VideoLib.Frames.PixelFormat.Grey16;
                 case System.Drawing.Imaging.PixelFormat.Format24bppRgb: return VideoLib.Frames.PixelFormat.BGR24;
                 case System.Drawing.Imaging.PixelFormat.Format32bppRgb: return VideoLib.Frames.PixelFormat.BGR32;
@@ -52,6 +53,7 @@ namespace VideoLib.Frames
             {
                 case PixelFormat.Byte: return 1;
                 case PixelFormat.Short: return 2;
+                case PixelFormat.Half: return 2;
                 case PixelFormat.Int: return 4;
                 case PixelFormat.Single: return 4;
                 case PixelFormat.Double: return 8;
@@ -104,6 +106,7 @@ namespace VideoLib.Frames
                 case PixelFormat.Byte: return byte.MaxValue;
                 case PixelFormat.Short: return ushort.MaxValue;
                 case PixelFormat.Int: return uint.MaxValue;
+                case PixelFormat.Half: return 1.0f;
                 case PixelFormat.Single: return 1.0f;
                 case PixelFormat.Double: return 1.0;
                 default: throw new ArgumentException(string.Format("Type \"{0}\" is not supported (pixel format \"{1}\") not implemented.", type, format), "format");
@@ -125,6 +128,7 @@ namespace VideoLib.Frames
                 case PixelFormat.Byte: return byte.MinValue;
                 case PixelFormat.Short: return ushort.MinValue;
                 case PixelFormat.Int: return uint.MinValue;
+                case PixelFormat.Half: return 0.0f;
                 case PixelFormat.Single: return 0.0f;
                 case PixelFormat.Double: return 0.0;
                 default: throw new ArgumentException(string.Format("Type \"{0}\" is not supported (pixel format \"{1}\") not implemented.", type, format), "format");

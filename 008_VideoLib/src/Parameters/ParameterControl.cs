@@ -45,6 +45,9 @@ namespace VideoLib.Parameters
 			foreach (ParameterInfo paramInfo in paramInfos)
 			{
 				abstractParamControl = ParameterControlFactory.CreateParamControl(paramInfo, var);
+				// The factory makes controls for bool and int only; other types get none.
+				if (abstractParamControl == null)
+					continue;
 				ParamControls.Add(abstractParamControl);
 				// The running total is both the y position of the next control and the final
 				// height; for heights 25 and 30 they sit at y 0 and y 25, and the total is 55.

@@ -19,6 +19,10 @@ namespace VideoLib.Scheduling
 
         public static void PinCurrentThreadToCore(int coreId)
         {
+            // kernel32 exists on Windows only; elsewhere threads are left to the OS.
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+                return;
+
             IntPtr processMask = Process.GetCurrentProcess().ProcessorAffinity;
             long desiredMask = (1L << coreId);
 
@@ -39,6 +43,9 @@ namespace VideoLib.Scheduling
 
         public static void UnpinCurrentThread()
         {
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+                return;
+
             // Recover process affinity into thread:
             SetThreadAffinityMask(GetCurrentThread(), Process.GetCurrentProcess().ProcessorAffinity);
 

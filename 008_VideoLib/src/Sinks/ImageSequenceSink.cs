@@ -41,7 +41,8 @@ namespace VideoLib.Sinks {
 			// Cast to a bitmap-ish class
 			BitmapFrame bmpframe = CastFrameTo<BitmapFrame>(frame);
 			// Save the bitmap
-			bmpframe.Bitmap.Save(nextname, ImageFormat);
+			using (var bitmap = bmpframe.Bitmap)
+				bitmap.Save(nextname, ImageFormat);
 		}
 		private ImageFormat GuessFormat() {
 			string dummyname = string.Format(Filenames, 0);

@@ -52,7 +52,7 @@ namespace VideoLib.Sinks
 			get
 			{
 				if (DesignMode) return true;
-				return ParentForm.Site != null;
+				return ParentForm != null && ParentForm.Site != null;
 			}
 		}
 
@@ -84,7 +84,8 @@ namespace VideoLib.Sinks
 		{
 			// Only BitmapFrame is accepted; any other Frame type makes the cast throw
 			// InvalidCastException.
-			Draw(((BitmapFrame)frame).Bitmap, caption);
+			using (Bitmap bitmap = ((BitmapFrame)frame).Bitmap)
+				Draw(bitmap, caption);
 		}
 
 		/// <summary>

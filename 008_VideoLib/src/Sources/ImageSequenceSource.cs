@@ -109,6 +109,7 @@ namespace VideoLib.Sources
                     }
 
                     BitmapFrame frame = new BitmapFrame(bitmap) { SequenceNumber = SequenceNumber };
+                    bitmap.Dispose();
                     this.PushFrame("out", frame);
 
                     this.lastFrameNumber = this.SequenceNumber;

@@ -56,10 +56,13 @@ namespace VideoLib.Utils
 
         public void FreeArray(byte[] array)
         {
-            var lst = pool[array.Length];
             lock (lockobj)
             {
-                lst.AddLast(new System.WeakReference(array));
+                if (!pool.ContainsKey(array.Length))
+                {
+                    pool[array.Length] = new LinkedList<System.WeakReference>();
+                }
+                pool[array.Length].AddLast(new System.WeakReference(array));
             }
         }
 
