@@ -185,7 +185,9 @@ namespace VideoLib
         public void Join()
         {
             // The count follows AddNode and Clear, so nodes that finished before Join still count.
-            this.Finished.WaitOne();
+            // Scheduler.Stop clears the topology (and resets the event) right after the last node
+            // finishes; on Mono that reset can swallow the signal, so a cleared count also ends the wait.
+            while (!this.Finished.WaitOne(100) && this.runningNodes > 0) { }
         }
 
         public void NodeFinished()

@@ -35,6 +35,63 @@ namespace RGBZcamera.Tests
             Assert.True(Task.Run(() => scheduler.Join()).Wait(TimeSpan.FromSeconds(60)), "Join did not return");
         }
 
+        internal static Scheduler CreateScheduler(string name, Topology topology)
+        {
+            switch (name)
+            {
+                case "SimpleDeque": return new SimpleDequeScheduler(topology);
+                case "SimpleQueue": return new SimpleQueueScheduler(topology);
+                case "SimpleQueue2": return new SimpleQueueScheduler2(topology);
+                case "Baseline": return new BaselineScheduler(topology);
+                case "Static": return new StaticScheduler(topology);
+                case "Static2": return new StaticScheduler2(topology);
+                case "CudaAware": return new CudaAwareScheduler(topology);
+                default: return new ModularScheduler(topology, new StatusWorkQueue(), new SharedWorkQueue(2));
+            }
+        }
+
+        [Theory]
+        [InlineData("SimpleDeque")] [InlineData("SimpleQueue")] [InlineData("SimpleQueue2")] [InlineData("Baseline")]
+        [InlineData("Static")] [InlineData("Static2")] [InlineData("CudaAware")] [InlineData("Modular")]
+        public void EverySchedulerRunsAGraphWhoseBuffersFillToTheEnd(string name)
+        {
+            foreach (bool profiling in new[] { false, true })
+            {
+                string dir = MakeRawInput(8);
+                Topology.MainInstance.Clear();
+                var topology = Topology.MainInstance;
+                // The source is unpaced, so the slow sink's input buffer fills and the source blocks.
+                var source = new RawSource(Path.Combine(dir, "in-{0:0000}.raw")) { FPS = 100000, LastNumber = 7 };
+                topology.Connect(source, new ConvertFilter(PixelFormat.Grey16), new RawSink(Path.Combine(dir, "out-{0:0000}.raw")));
+
+                var scheduler = CreateScheduler(name, topology);
+                scheduler.Profiling = profiling;
+                RunToEnd(scheduler, 3);
+
+                Assert.Equal(8, Directory.GetFiles(dir, "out-*.raw").Length);
+            }
+        }
+
+        [Fact]
+        public void StopEndsALoopingSourcesRun()
+        {
+            string dir = MakeRawInput(2);
+            Topology.MainInstance.Clear();
+            var topology = Topology.MainInstance;
+            var source = new RawSource(Path.Combine(dir, "in-{0:0000}.raw")) { FPS = 100, LastNumber = 1, Loop = true };
+            topology.Connect(source, new RawSink(Path.Combine(dir, "out-{0:0000}.raw")));
+            var scheduler = new ModularScheduler(topology, new StatusWorkQueue(), new SharedWorkQueue(2));
+            scheduler.Setup();
+            scheduler.StartWorkers(2);
+            var join = Task.Run(() => scheduler.Join());
+            System.Threading.Thread.Sleep(300);
+            Assert.False(join.IsCompleted);
+
+            scheduler.Stop();
+            Assert.True(join.Wait(TimeSpan.FromSeconds(10)), "Join did not return after Stop");
+            Assert.Equal(SchedulerStatus.Stopped, scheduler.Status);
+        }
+
         [Fact]
         public void RawSourceConvertRawSinkGraphRunsToTheEnd()
         {

@@ -41,6 +41,7 @@ namespace VideoLib.Scheduling
                 {
                     node.StatusChanged += NodeStatusChangedListener;
                 }
+                UpdateUpstreamOnPinStatusChanged();
 
                 // Initialize all nodes, and update to find their starting Status.
                 foreach (var node in Topology.Nodes)
@@ -95,11 +96,11 @@ namespace VideoLib.Scheduling
                         // Only process if the scheduler is still running.
                         if (Status == SchedulerStatus.Running)
                         {
-                            Profiler.MarkStarting(node);
+                            if (Profiler != null) Profiler.MarkStarting(node);
                             node.PreProcess();
                             node.Process();
                             node.PostProcess();
-                            Profiler.MarkEnding(node);
+                            if (Profiler != null) Profiler.MarkEnding(node);
                         }
                     }
                     Thread.Sleep(0);

@@ -48,7 +48,11 @@ namespace VideoLib.Scheduling
         public void ProcessProfilingResults(LinkedList<long> timepoints)
         {
             // Check if there's data to process.
-            if (timepoints.Count < 2) return;
+            if (timepoints.Count < 2)
+            {
+                Intervals = new List<double>();
+                return;
+            }
 
             rawdata = new List<long>(timepoints);
 

@@ -88,6 +88,23 @@ namespace VideoLib.Scheduling
 
 
         /// <summary>
+        /// Re-evaluates the upstream nodes whenever an input pin's status changes (e.g. a full buffer frees),
+        /// on a pool thread, since the pin's own node may hold its lock here.
+        /// </summary>
+        protected void UpdateUpstreamOnPinStatusChanged()
+        {
+            foreach (var edge in Topology.IncomingEdges)
+            {
+                var upstream = edge.Value;
+                edge.Key.StatusChanged += (sender, e) =>
+                {
+                    foreach (var outPin in upstream)
+                        ThreadPool.QueueUserWorkItem(_ => outPin.Node.UpdateStatus());
+                };
+            }
+        }
+
+        /// <summary>
         /// Ends a run early. It can be entered from a worker thread, through the node-stopped
         /// handler in the deque scheduler, as well as from outside.
         /// </summary>

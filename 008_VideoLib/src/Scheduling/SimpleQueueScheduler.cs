@@ -37,6 +37,7 @@ namespace VideoLib.Scheduling
             {
                 node.StatusChanged += NodeStatusChangedListener;
             }
+            UpdateUpstreamOnPinStatusChanged();
 
             foreach (var node in this.Topology.Nodes)
             {

@@ -53,6 +53,7 @@ namespace VideoLib.Scheduling
             {
                 node.StatusChanged += NodeStatusChangedListener;
             }
+            UpdateUpstreamOnPinStatusChanged();
 
             // initialize all nodes
             foreach (var node in this.Topology.Nodes)
@@ -70,7 +71,7 @@ namespace VideoLib.Scheduling
             {
 
                 // first thread will transport frames, others will process nodes
-                if (workers[0] == Thread.CurrentThread)
+                if ((int)data == 0)
                 {
                     // While queue is not empty or some node is running
                     while (Status == SchedulerStatus.Running)
@@ -84,9 +85,9 @@ namespace VideoLib.Scheduling
                             if (TransportQueue.Count == 0)
                                 Monitor.Wait(TransportQueue, 100);
 
-                            // if queue is still empty -> abort
+                            // if queue is still empty -> check the status again
                             if (TransportQueue.Count == 0)
-                                return;
+                                continue;
 
                             // Move frame
                             workItem = TransportQueue.Dequeue();
@@ -107,9 +108,9 @@ namespace VideoLib.Scheduling
                             if (ProcessingQueue.Count == 0)
                                 Monitor.Wait(ProcessingQueue, 100);
 
-                            // if queue is still empty -> abort
+                            // if queue is still empty -> check the status again
                             if (ProcessingQueue.Count == 0)
-                                return;
+                                continue;
 
                             workItem = ProcessingQueue.Dequeue();
                         }

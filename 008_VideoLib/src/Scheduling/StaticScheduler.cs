@@ -57,6 +57,7 @@ namespace VideoLib.Scheduling
                 {
                     node.StatusChanged += new NodeStatusChangedHandler(NodeStatusChangedListener);
                 }
+                UpdateUpstreamOnPinStatusChanged();
 
                 // Init nodes here
                 foreach (INode node in this.Topology.Nodes)
@@ -91,7 +92,7 @@ namespace VideoLib.Scheduling
                 }
                 else
                 {
-                    this.NodeAffinity[node] = random.Next(1, NumWorkers); // CPU workers are id 1 to NumWorkers - 1
+                    this.NodeAffinity[node] = NumWorkers > 1 ? random.Next(1, NumWorkers) : 0; // CPU workers are id 1 to NumWorkers - 1
                 }
             }
 
@@ -177,11 +178,11 @@ namespace VideoLib.Scheduling
 
                 if (node != null)
                 {
-                    this.Profiler.MarkStarting(node);
+                    if (this.Profiler != null) this.Profiler.MarkStarting(node);
                     node.PreProcess();
                     node.Process();
                     node.PostProcess();
-                    this.Profiler.MarkEnding(node);
+                    if (this.Profiler != null) this.Profiler.MarkEnding(node);
                 }
             }
             Console.WriteLine(Thread.CurrentThread.Name + ": Stopped. Idletime: {0} s", idleTime / (double)Stopwatch.Frequency);
@@ -269,8 +270,9 @@ namespace VideoLib.Scheduling
                 return;
             }
 
-            // Prepare and get results
+            // Prepare and get results; without profiling there is nothing to rebalance by
 
+            if (this.Profiler == null) return;
             this.Profiler.PrepareResults();
 
             Dictionary<Object, double> InitialAffinity = new Dictionary<Object, double>();

@@ -44,6 +44,7 @@ namespace VideoLib.Scheduling
                 {
                     node.StatusChanged += this.NodeStatusChangedListener;
                 }
+                UpdateUpstreamOnPinStatusChanged();
 
                 foreach (INode node in Topology.Nodes)
                 {
@@ -88,7 +89,7 @@ namespace VideoLib.Scheduling
             for (int i = 0; i < NumWorkers; i++)
             {
                 ReadyQueues[i] = new HashSet<Node>();
-                ReadyQueueSemaphores[i] = new Semaphore(0, 100);
+                ReadyQueueSemaphores[i] = new Semaphore(0, 99999);
             }
 
             // Detect start states and enqueue ready nodes
@@ -185,11 +186,11 @@ namespace VideoLib.Scheduling
                 if (node != null)
                 {
                     lastExec[node] = Stopwatch.GetTimestamp();
-                    Profiler.MarkStarting(node);
+                    if (Profiler != null) Profiler.MarkStarting(node);
                     node.PreProcess();
                     node.Process();
                     node.PostProcess();
-                    Profiler.MarkEnding(node);
+                    if (Profiler != null) Profiler.MarkEnding(node);
                 }
             }
             Console.WriteLine(Thread.CurrentThread.Name + ": Stopped.");
@@ -286,6 +287,7 @@ namespace VideoLib.Scheduling
                 return;
             }
 
+            if (Profiler == null) return;
             Profiler.PrepareResults();
 
             Dictionary<object, double> measurements = new Dictionary<object, double>();
