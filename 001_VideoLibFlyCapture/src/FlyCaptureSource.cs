@@ -9,6 +9,7 @@ namespace VideoLib.FlyCapture
 {
 	public enum Framerates
 	{
+		None = -1,
 		_1_875,
 		_3_75,
 		_7_5,
@@ -89,7 +90,8 @@ namespace VideoLib.FlyCapture
 			Camera.SetProperty(new CameraProperty(PropertyType.FrameRate) { onOff = true, autoManualMode = false });
 
 			// Set the video mode and frame rate
-			Camera.SetVideoModeAndFrameRate(new VideoMode(Width, CaptureFormat), (FrameRate)Framerate);
+			if (Framerate != Framerates.None)
+				Camera.SetVideoModeAndFrameRate(new VideoMode(Width, CaptureFormat), (FrameRate)Framerate);
 
 			Camera.SetTriggerMode(new TriggerMode() { onOff = false });
 			Camera.SetStrobe(new StrobeControl() { onOff = Strobe, polarity = 1, source = 0 });
@@ -112,7 +114,7 @@ namespace VideoLib.FlyCapture
 					// since it's already in MONO8 we don't need to copy the data, we can just reference it
 					// I might be introducing some race conditions here by copying the pointer
 					// we'll see if this causes problems
-					outFrame = new BitmapFrame(new IntPtr(rawImage.data), (int)rawImage.cols, (int)rawImage.stride, (int)rawImage.rows, VideoLib.Frames.PixelFormat.Mono8);
+					outFrame = new BitmapFrame(new IntPtr(rawImage.data), (int)rawImage.cols, (int)rawImage.stride, (int)rawImage.rows, VideoLib.Frames.PixelFormat.Grey8);
 					outFrame.SequenceNumber = SequenceNumber;
 					rawImage.Dispose();
 				}
@@ -124,7 +126,7 @@ namespace VideoLib.FlyCapture
 						rawImage.Dispose();
 						// not totally sure if we're ok with the conversion to BGR
 						// may want to have options
-						outFrame = new BitmapFrame(new IntPtr(convertedImage.data), (int)convertedImage.cols, (int)convertedImage.stride, (int)convertedImage.rows, VideoLib.Frames.PixelFormat.Mono8Linear);
+						outFrame = new BitmapFrame(new IntPtr(convertedImage.data), (int)convertedImage.cols, (int)convertedImage.stride, (int)convertedImage.rows, VideoLib.Frames.PixelFormat.BGR24);
 						outFrame.SequenceNumber = SequenceNumber;
 						convertedImage.Dispose();
 					}
@@ -138,16 +140,16 @@ namespace VideoLib.FlyCapture
 
 		protected override void UpdateStatusImpl()
 		{
-			if (this.Status == NodeStatus.Closed)
+			if (this.Status == NodeStatus.Finished)
 				return;
-			else if (this.Status == NodeStatus.Complete)
+			else if (this.Status == NodeStatus.Finished)
 				return;
-			else if (this.Status == NodeStatus.Errored)
+			else if (this.Status == NodeStatus.Stopped)
 				return;
-			else if (this.Status == NodeStatus.Started)
+			else if (this.Status == NodeStatus.Ready)
 				return;
 			else
-				this.Status = NodeStatus.Started;
+				this.Status = NodeStatus.Ready;
 		}
 
 		protected void CleanUp()

@@ -51,27 +51,27 @@ namespace VideoLib.FlyCapture
 		static VideoMode()
 		{
 			modeMap = new Dictionary<FlyCapture2Managed.VideoMode, VideoMode>();
-			modeMap[FlyCapture2Managed.VideoMode.VideoMode160x120YUV444] = new VideoMode(160, 120, Formats.Yuv444);
-			modeMap[FlyCapture2Managed.VideoMode.VideoMode320x240YUV422] = new VideoMode(320, 240, Formats.Yuv422);
-			modeMap[FlyCapture2Managed.VideoMode.VideoMode640x480YUV411] = new VideoMode(640, 480, Formats.Yuv411);
-			modeMap[FlyCapture2Managed.VideoMode.VideoMode640x480YUV422] = new VideoMode(640, 480, Formats.Yuv422);
-			modeMap[FlyCapture2Managed.VideoMode.VideoMode640x480RGB] = new VideoMode(640, 480, Formats.Rgb);
+			modeMap[FlyCapture2Managed.VideoMode.VideoMode160x120Yuv444] = new VideoMode(160, 120, Formats.Yuv444);
+			modeMap[FlyCapture2Managed.VideoMode.VideoMode320x240Yuv422] = new VideoMode(320, 240, Formats.Yuv422);
+			modeMap[FlyCapture2Managed.VideoMode.VideoMode640x480Yuv411] = new VideoMode(640, 480, Formats.Yuv411);
+			modeMap[FlyCapture2Managed.VideoMode.VideoMode640x480Yuv422] = new VideoMode(640, 480, Formats.Yuv422);
+			modeMap[FlyCapture2Managed.VideoMode.VideoMode640x480Rgb] = new VideoMode(640, 480, Formats.Rgb);
 			modeMap[FlyCapture2Managed.VideoMode.VideoMode640x480Y8] = new VideoMode(640, 480, Formats.Grey8);
 			modeMap[FlyCapture2Managed.VideoMode.VideoMode640x480Y16] = new VideoMode(640, 480, Formats.Grey16);
-			modeMap[FlyCapture2Managed.VideoMode.VideoMode800x600YUV422] = new VideoMode(800, 600, Formats.Yuv422);
-			modeMap[FlyCapture2Managed.VideoMode.VideoMode800x600RGB] = new VideoMode(800, 600, Formats.Rgb);
+			modeMap[FlyCapture2Managed.VideoMode.VideoMode800x600Yuv422] = new VideoMode(800, 600, Formats.Yuv422);
+			modeMap[FlyCapture2Managed.VideoMode.VideoMode800x600Rgb] = new VideoMode(800, 600, Formats.Rgb);
 			modeMap[FlyCapture2Managed.VideoMode.VideoMode800x600Y8] = new VideoMode(800, 600, Formats.Grey8);
 			modeMap[FlyCapture2Managed.VideoMode.VideoMode800x600Y16] = new VideoMode(800, 600, Formats.Grey16);
-			modeMap[FlyCapture2Managed.VideoMode.VideoMode1024x768YUV422] = new VideoMode(1024, 768, Formats.Yuv422);
-			modeMap[FlyCapture2Managed.VideoMode.VideoMode1024x768RGB] = new VideoMode(1024, 768, Formats.Rgb);
+			modeMap[FlyCapture2Managed.VideoMode.VideoMode1024x768Yuv422] = new VideoMode(1024, 768, Formats.Yuv422);
+			modeMap[FlyCapture2Managed.VideoMode.VideoMode1024x768Rgb] = new VideoMode(1024, 768, Formats.Rgb);
 			modeMap[FlyCapture2Managed.VideoMode.VideoMode1024x768Y8] = new VideoMode(1024, 768, Formats.Grey8);
 			modeMap[FlyCapture2Managed.VideoMode.VideoMode1024x768Y16] = new VideoMode(1024, 768, Formats.Grey16);
-			modeMap[FlyCapture2Managed.VideoMode.VideoMode1280x960YUV422] = new VideoMode(1280, 960, Formats.Yuv422);
-			modeMap[FlyCapture2Managed.VideoMode.VideoMode1280x960RGB] = new VideoMode(1280, 960, Formats.Rgb);
+			modeMap[FlyCapture2Managed.VideoMode.VideoMode1280x960Yuv422] = new VideoMode(1280, 960, Formats.Yuv422);
+			modeMap[FlyCapture2Managed.VideoMode.VideoMode1280x960Rgb] = new VideoMode(1280, 960, Formats.Rgb);
 			modeMap[FlyCapture2Managed.VideoMode.VideoMode1280x960Y8] = new VideoMode(1280, 960, Formats.Grey8);
 			modeMap[FlyCapture2Managed.VideoMode.VideoMode1280x960Y16] = new VideoMode(1280, 960, Formats.Grey16);
-			modeMap[FlyCapture2Managed.VideoMode.VideoMode1600x1200YUV422] = new VideoMode(1600, 1200, Formats.Yuv422);
-			modeMap[FlyCapture2Managed.VideoMode.VideoMode1600x1200RGB] = new VideoMode(1600, 1200, Formats.Rgb);
+			modeMap[FlyCapture2Managed.VideoMode.VideoMode1600x1200Yuv422] = new VideoMode(1600, 1200, Formats.Yuv422);
+			modeMap[FlyCapture2Managed.VideoMode.VideoMode1600x1200Rgb] = new VideoMode(1600, 1200, Formats.Rgb);
 			modeMap[FlyCapture2Managed.VideoMode.VideoMode1600x1200Y8] = new VideoMode(1600, 1200, Formats.Grey8);
 			modeMap[FlyCapture2Managed.VideoMode.VideoMode1600x1200Y16] = new VideoMode(1600, 1200, Formats.Grey16);
 		}

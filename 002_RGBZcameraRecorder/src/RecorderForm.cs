@@ -243,7 +243,7 @@ namespace RGBZcamera.Recorder
         // Microsoft Kinect
 
         [Category("Microsoft Kinect"),
-        DefaultValue(Streams.IMAGE | Streams.DEPTH),
+        DefaultValue(Streams.Image | Streams.Depth),
         Description("Which video streams to capture from the Kinect.")]
         public Streams Streams { get; set; }
 
@@ -297,7 +297,7 @@ namespace RGBZcamera.Recorder
             CaptureSource = VideoSource.Kinect;
 
             // Kinect defaults
-            Streams = Streams.IMAGE | Streams.DEPTH;
+            Streams = Streams.Image | Streams.Depth;
             // Each stream defaults to 320x240 at 30 Hz.
             ImageMode = ImageModes.RESOLUTION_320X240 | ImageModes.FRAMERATE_30HZ;
             IRMode = IRModes.RESOLUTION_320X240 | IRModes.FRAMERATE_30HZ;
@@ -338,7 +338,7 @@ namespace RGBZcamera.Recorder
                     file.WriteLine("Streams          : " + Streams);
                     // Flag test: with Streams = IMAGE | DEPTH, this and the DEPTH test pass and
                     // the IR test fails, so the IR mode is not written.
-                    if ((Streams & Streams.IMAGE) == Streams.IMAGE)
+                    if ((Streams & Streams.Image) == Streams.Image)
                     {
                         file.WriteLine("Image Mode       : " + ImageMode);
                     }
@@ -346,7 +346,7 @@ namespace RGBZcamera.Recorder
                     {
                         file.WriteLine("IR Mode          : " + IRMode);
                     }
-                    if ((Streams & Streams.DEPTH) == Streams.DEPTH)
+                    if ((Streams & Streams.Depth) == Streams.Depth)
                     {
                         file.WriteLine("Depth Mode       : " + DepthMode);
                     }
@@ -378,9 +378,17 @@ namespace RGBZcamera.Recorder
         {
             // Main is marked STAThread because Windows Forms needs a single-threaded apartment on
             // the UI thread.
+            // OpenTK must pick its native backend before the form creates its GL video controls.
+            OpenTK.Toolkit.Init(new OpenTK.ToolkitOptions { Backend = OpenTK.PlatformBackend.PreferNative });
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-            Application.Run(new RecorderForm());
+
+            // As in the renderer: errors on any thread are shown, then the form is closed.
+            RegisterUnhandledExceptionEventHandler();
+            Application.SetUnhandledExceptionMode(UnhandledExceptionMode.CatchException);
+            Application.ThreadException += new ThreadExceptionEventHandler(Application_ThreadException);
+
+            Application.Run(dataDisplay = new RecorderForm());
         }
 
         /// <summary>
@@ -433,7 +441,7 @@ namespace RGBZcamera.Recorder
                     case VideoSource.Kinect:
                         // Depth uses the large panel only when it is the sole stream; otherwise it
                         // goes to a side panel next to the image.
-                        if ((settings.Streams & Streams.IMAGE) == Streams.IMAGE)
+                        if ((settings.Streams & Streams.Image) == Streams.Image)
                         {
                             topology.Connect(
                                 kinectSource["image"],
@@ -450,9 +458,9 @@ namespace RGBZcamera.Recorder
                                 new VideoDisplay(dataDisplay.videoPanel4, "IR")
                                 );
                         }
-                        if ((settings.Streams & Streams.DEPTH) == Streams.DEPTH)
+                        if ((settings.Streams & Streams.Depth) == Streams.Depth)
                         {
-                            if (settings.Streams == Streams.DEPTH)
+                            if (settings.Streams == Streams.Depth)
                             {
                                 topology.Connect(
                                     kinectSource["depth"],
@@ -502,12 +510,12 @@ namespace RGBZcamera.Recorder
                         // video-0007.raw and 12345 stays video-12345.raw.
                         if (imageFormat == "raw")
                         {
-                            if ((settings.Streams & Streams.IMAGE) == Streams.IMAGE)
+                            if ((settings.Streams & Streams.Image) == Streams.Image)
                             {
                                 topology.Connect(
                                     kinectSource["image"],
                                     new RawSink(filePath + "\\video-{0:D4}." + imageFormat)
-                                    { Async = true, BufferFrames = settings.CaptureBuffered }
+                                    { Async = settings.CaptureAsync, BufferFrames = settings.CaptureBuffered }
                                     );
                             }
                             if ((settings.Streams & Streams.IR) == Streams.IR)
@@ -518,7 +526,7 @@ namespace RGBZcamera.Recorder
                                     { Async = settings.CaptureAsync, BufferFrames = settings.CaptureBuffered }
                                     );
                             }
-                            if ((settings.Streams & Streams.DEPTH) == Streams.DEPTH)
+                            if ((settings.Streams & Streams.Depth) == Streams.Depth)
                             {
                                 topology.Connect(
                                     kinectSource["depth"],
@@ -529,13 +537,13 @@ namespace RGBZcamera.Recorder
                         }
                         else
                         {
-                            // Image frames go through LibAvConvert to RGBA before being written.
-                            if ((settings.Streams & Streams.IMAGE) == Streams.IMAGE)
+                            // Image frames go through LibAvConvert to BGRA (which GDI+ can save) before being written.
+                            if ((settings.Streams & Streams.Image) == Streams.Image)
                             {
                                 topology.Connect(
                                     kinectSource["image"],
-                                    new LibAvConvert(PixelFormat.PIXEL_RGBA),
-                                    new ImageSequenceSink(filePath + "\\video-{0:D4}." + imageFormat)
+                                    new LibAvConvert(PixelFormat.BGRA32),
+                                    new ImageSequenceSink(Path.Combine(filePath, "video-{0:D4}." + imageFormat))
                                     );
                             }
                             if ((settings.Streams & Streams.IR) == Streams.IR)
@@ -544,18 +552,18 @@ namespace RGBZcamera.Recorder
                                 // scaling as their previews.
                                 topology.Connect(
                                     kinectSource["ir"],
-                                    new ConvertFilter(PixelFormat.PIXEL_BGRA) { ScaleFactor = 2000.0f, Offset = -0.1f },
-                                    new ImageSequenceSink(filePath + "\\ir-{0:D4}." + imageFormat)
+                                    new ConvertFilter(PixelFormat.BGRA32) { ScaleFactor = 2000.0f, Offset = -0.1f },
+                                    new ImageSequenceSink(Path.Combine(filePath, "ir-{0:D4}." + imageFormat))
                                     );
                             }
-                            if ((settings.Streams & Streams.DEPTH) == Streams.DEPTH)
+                            if ((settings.Streams & Streams.Depth) == Streams.Depth)
                             {
                                 // Depth scaling: 65536/10000 = 6.5536, so an input of 10000 maps
                                 // to 65536, spreading the 0–10 m range over the 16-bit span.
                                 topology.Connect(
                                     kinectSource["depth"],
-                                    new ConvertFilter(PixelFormat.PIXEL_BGRA) { ScaleFactor = 65536.0f / 10000.0f },
-                                    new ImageSequenceSink(filePath + "\\depth-{0:D4}." + imageFormat)
+                                    new ConvertFilter(PixelFormat.BGRA32) { ScaleFactor = 65536.0f / 10000.0f },
+                                    new ImageSequenceSink(Path.Combine(filePath, "depth-{0:D4}." + imageFormat))
                                     );
                             }
                         }

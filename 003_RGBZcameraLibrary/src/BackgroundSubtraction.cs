@@ -4,7 +4,6 @@ using OpenTK;
 using OpenTK.Graphics.OpenGL;
 using VideoLib.Frames;
 using VideoLib.OpenGL;
-using VideoLib.PipelineUtils;
 
 namespace RGBZcamera.Library
 {

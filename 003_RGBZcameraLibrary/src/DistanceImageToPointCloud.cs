@@ -56,6 +56,8 @@ namespace RGBZcamera.Library
 
 		/// <summary>
 		/// Depth/distance scale factor. The distance d is scaled as: d*(1/scale);
+		/// d is already in metres: depth frames are Grey16 millimetres, which the shader converts
+		/// (Shaders/DistanceImageToPointCloud.frag), so the scale is 1 for them.
 		/// </summary>
 		[UniformAttribute]
 		[Description("Depth/distance scale factor.")]
@@ -97,7 +99,7 @@ namespace RGBZcamera.Library
 			textureMap = new List<TextureBinding>
 			{
 				// the depth input
-				new TextureBinding { Pin = "in", Uniform = "input", Unit = 0 }
+				new TextureBinding { Pin = "in", Uniform = "inputTex", Unit = 0 }
 			};
 
 			// call base class to bind the resources for each input/input
@@ -113,7 +115,7 @@ namespace RGBZcamera.Library
 		/// <returns>The image where each pixel contains the unprojected X-, Y- and Z-cooridate respectively.</returns>
 		public override TextureFrame Draw(Dictionary<string, TextureFrame> inputs)
 		{
-			this.AssertFrameProperties(inputs, Node.FrameProps.Evaluated);
+			AssertFrameProperties(inputs, Node.FrameProps.SequenceNumber);
 
 			// The output keeps the input's size but is always Rgba32f, so coordinates are not
 			// clamped to [0, 1] as they would be in an 8-bit format.

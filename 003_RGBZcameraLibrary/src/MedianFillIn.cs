@@ -33,7 +33,7 @@ namespace RGBZcamera.Library
 			textureMap = new List<TextureBinding>
 			{
 				// the depth input
-				new TextureBinding { Pin = "in", Uniform = "input", Unit = 0 },
+				new TextureBinding { Pin = "in", Uniform = "inputTex", Unit = 0 },
 			};
 
 			// call base class to bind the resources for each input/input
@@ -48,7 +48,7 @@ namespace RGBZcamera.Library
 		public override VideoLib.OpenGL.TextureFrame Draw(Dictionary<string, TextureFrame> inputs)
 		{
 			// The input must already be evaluated before the filter runs.
-			this.AssertFrameProperties(inputs, Node.FrameProps.Evaluated);
+			AssertFrameProperties(inputs, Node.FrameProps.SequenceNumber);
 			
 			// create an output frame that matches the input
 			var output = TextureFrame.CreateToMatch(inputs["in"]);

@@ -24,7 +24,7 @@ namespace RGBZcamera.Library
 				Utils.CreateShaderFromResource("Shaders.PixelSearchReplace.frag")});
             this.textureMap = new List<TextureBinding>()
 			{
-				new TextureBinding() { Pin="in", Uniform="input", Unit=0 },  
+				new TextureBinding() { Pin="in", Uniform="inputTex", Unit=0 },  
 			};
             base.Init();
         }

@@ -18,7 +18,7 @@ namespace RGBZcamera.Library
 
 		public PointCloudToDistanceMap()
 		{
-			Format = PixelFormat.RGBAFloat;
+			Format = PixelFormat.Float;
 			AddDefaultPins();
 		}
 

@@ -86,7 +86,7 @@ namespace RGBZcamera.Library
 
         public override void Process()
         {
-            Dictionary<string, Frames.Frame> inputs = GetInputFrames();
+            Dictionary<string, VideoLib.Frames.Frame> inputs = GetInputFrames();
 
             // Pass on end-of-stream message if any of the inputs
             // are of the sort.
@@ -98,7 +98,7 @@ namespace RGBZcamera.Library
 
             // All inputs must match in size because the output is created to match the distance
             // input.
-            AssertFrameProperties(tInputs, FrameProps.HasSameSize | FrameProps.HasSameEnable);
+            AssertFrameProperties(tInputs, FrameProps.Size);
 
             TextureFrame result;
             if (Enabled)

@@ -190,6 +190,10 @@ namespace RGBZcamera.Library
 					sMaxX = 639;
 					sMaxY = 479;
 					break;
+				case SensorType.Kinect2:
+					sMaxX = 511;
+					sMaxY = 423;
+					break;
 			}
 			// Projects the eight corners of the source view frustum, between CropNear and CropFar,
 			// into the target camera to find the area both cameras see.

@@ -76,7 +76,7 @@ namespace VideoLib.OpenNI
             // updates.
             while (true)
             {
-                if (SyncMode == SyncMode.WaitAnd)
+                if (SyncMode == SyncMode.WaitAnd || SyncMode == SyncMode.Hardware)
                 {
                     context.WaitAndUpdateAll();
                 }
@@ -158,7 +158,7 @@ namespace VideoLib.OpenNI
                     imageMetaData.XRes,
                     3 * imageMetaData.XRes,
                     imageMetaData.YRes,
-                    VideoLib.Frames.PixelFormat.Rgb8)
+                    VideoLib.Frames.PixelFormat.RGB24)
                 {
                     SequenceNumber = SequenceNumber
                 };
@@ -180,7 +180,7 @@ namespace VideoLib.OpenNI
                     depthMetaData.XRes,
                     2 * depthMetaData.XRes,
                     depthMetaData.YRes,
-                    VideoLib.Frames.PixelFormat.Gray16)
+                    VideoLib.Frames.PixelFormat.Grey16)
                 {
                     SequenceNumber = SequenceNumber
                 };
@@ -201,7 +201,7 @@ namespace VideoLib.OpenNI
                     irMetaData.XRes,
                     2 * irMetaData.XRes,
                     irMetaData.YRes,
-                    VideoLib.Frames.PixelFormat.Gray16)
+                    VideoLib.Frames.PixelFormat.Grey16)
                 {
                     SequenceNumber = SequenceNumber
                 };

@@ -36,26 +36,55 @@ namespace VideoLib.OpenNI
     {
         WaitAny,
         WaitAnd,
-        DropFrames
+        DropFrames,
+        // The device delivers depth and image frames in step, so Process waits for all without dropping any.
+        Hardware
     }
 
     /// <summary>
     /// Per-stream mode values are Modes combinations so they can be cast to Modes for decoding.
     /// </summary>
+    [Flags]
     public enum ImageModes
     {
+        RESOLUTION_320X240 = (int)Modes.QVGA,
+        RESOLUTION_640X480 = (int)Modes.VGA,
+        RESOLUTION_1280X1024 = (int)Modes.SXGA,
+        RESOLUTION_1600X1200 = (int)Modes.UXGA,
+        FRAMERATE_15HZ = (int)Modes.Fps15,
+        FRAMERATE_25HZ = (int)Modes.Fps25,
+        FRAMERATE_30HZ = (int)Modes.Fps30,
+        FRAMERATE_60HZ = (int)Modes.Fps60,
         VGA_30fps = (int)(Modes.VGA | Modes.Fps30),
         SXGA_15fps = (int)(Modes.SXGA | Modes.Fps15)
     }
 
+    [Flags]
     public enum DepthModes
     {
+        RESOLUTION_320X240 = (int)Modes.QVGA,
+        RESOLUTION_640X480 = (int)Modes.VGA,
+        RESOLUTION_1280X1024 = (int)Modes.SXGA,
+        RESOLUTION_1600X1200 = (int)Modes.UXGA,
+        FRAMERATE_15HZ = (int)Modes.Fps15,
+        FRAMERATE_25HZ = (int)Modes.Fps25,
+        FRAMERATE_30HZ = (int)Modes.Fps30,
+        FRAMERATE_60HZ = (int)Modes.Fps60,
         VGA_30fps = (int)(Modes.VGA | Modes.Fps30)
 
     }
 
+    [Flags]
     public enum IRModes
     {
+        RESOLUTION_320X240 = (int)Modes.QVGA,
+        RESOLUTION_640X480 = (int)Modes.VGA,
+        RESOLUTION_1280X1024 = (int)Modes.SXGA,
+        RESOLUTION_1600X1200 = (int)Modes.UXGA,
+        FRAMERATE_15HZ = (int)Modes.Fps15,
+        FRAMERATE_25HZ = (int)Modes.Fps25,
+        FRAMERATE_30HZ = (int)Modes.Fps30,
+        FRAMERATE_60HZ = (int)Modes.Fps60,
         VGA_30fps = (int)(Modes.VGA | Modes.Fps30),
         SXGA_15fps = (int)(Modes.SXGA | Modes.Fps15)
     }

@@ -47,7 +47,7 @@ namespace LibAvWrap
             }
         }
 
-        public unsafe ByteIOContext* Pointer
+        internal unsafe ByteIOContext* Pointer
         {
             set
             {

@@ -44,11 +44,16 @@ namespace LibAvWrap
         #endregion
 
         /// <summary>
-        /// Shuts down the codec opened on this context. The context struct itself stays allocated.
+        /// Shuts down the codec opened on this context, and drops the last encoded packet. The
+        /// context struct itself stays allocated.
         /// </summary>
         public unsafe void Close()
         {
             Module1.avcodec_close(pointer);
+            if (pointer->opaque != null)
+            {
+                Module1.av_packet_free(&pointer->opaque);
+            }
         }
 
         /// <summary>
@@ -67,11 +72,54 @@ namespace LibAvWrap
 
         /// <summary>
         /// Encodes the frame's picture into buf_ptr, which holds size bytes. Returns the bytes
-        /// written, zero when the encoder holds the frame back, or a negative error code.
+        /// written, zero when the encoder holds the frame back, or a negative error code. A null
+        /// frame flushes the encoder: call it until it returns zero to get the held-back frames.
         /// </summary>
         public unsafe int EncodeVideo(IntPtr buf_ptr, int size, LibAvFrame f)
         {
-            return Module1.avcodec_encode_video(pointer, (byte*)buf_ptr, size, f.Pointer);
+            return Module1.avcodec_encode_video(pointer, (byte*)buf_ptr, size, f == null ? null : f.Pointer);
+        }
+
+        /// <summary>
+        /// Gives p the timestamps of the packet EncodeVideo last wrote, in the time base of stream st.
+        /// </summary>
+        public unsafe void SetPacketPts(LibAvPacket p, LibAvStream st)
+        {
+            AVPacket* coded = pointer->opaque;
+            if (coded == null)
+            {
+                return;
+            }
+            p.Pointer->pts = coded->pts;
+            p.Pointer->dts = coded->dts;
+            Module1.av_packet_rescale_ts(p.Pointer, pointer->time_base, st.pointer->time_base);
+        }
+
+        /// <summary>
+        /// Marks p as a key frame if the packet EncodeVideo last wrote is one.
+        /// </summary>
+        public unsafe void HandlePacketFlagKey(LibAvPacket p)
+        {
+            AVPacket* coded = pointer->opaque;
+            if (coded != null)
+            {
+                p.Pointer->flags |= coded->flags & Module1.AV_PKT_FLAG_KEY;
+            }
+        }
+
+        /// <summary>
+        /// Decodes packet p. gotPicture is nonzero when picture holds a whole frame, with its size
+        /// and format. At the end of the file, pass an empty packet until gotPicture is zero to get
+        /// the frames the decoder still holds. Returns the bytes used or a negative error code.
+        /// </summary>
+        public unsafe int DecodeVideo(out LibAvFrame picture, LibAvPacket p, out int gotPicture)
+        {
+            picture = new LibAvFrame();
+            int got;
+            int res = Module1.avcodec_decode_video(pointer, picture.Pointer, &got, p.Pointer);
+            gotPicture = got;
+            picture.ReadSizeAndFormat();
+            return res;
         }
 
         /// <summary>

@@ -31,6 +31,7 @@ namespace LibAvWrap
                 AVFormatContext* ptr = pointer;
                 if (ptr != null)
                 {
+                    FreeCodecContexts();
                     Module1.av_free(pointer);
                     pointer = null;
                 }
@@ -60,7 +61,9 @@ namespace LibAvWrap
 
         public unsafe void CloseInputFile()
         {
+            FreeCodecContexts();
             Module1.av_close_input_file(pointer);
+            pointer = null;
         }
 
         /// <summary>
@@ -75,6 +78,7 @@ namespace LibAvWrap
                 throw new Exception("Could not allocate stream.");
             }
             LibAvStream result = new LibAvStream((IntPtr)str);
+            AddStreamCodec(result);
             return result;
         }
 
@@ -164,6 +168,7 @@ namespace LibAvWrap
         /// </summary>
         public unsafe void WriteHeader()
         {
+            CopyCodecParameters();
             Module1.av_write_header(pointer);
         }
 
@@ -173,7 +178,7 @@ namespace LibAvWrap
         }
 
         /// <summary>
-        /// Reads the filename buffer as ANSI text up to its first null byte.
+        /// Reads the file name as ANSI text up to its first null byte. The setter stores a copy.
         /// </summary>
         public unsafe string Filename
         {
@@ -184,6 +189,11 @@ namespace LibAvWrap
                 IntPtr p = new IntPtr(formatCtx->filename);
                 string result = Marshal.PtrToStringAnsi(p);
                 return result;
+            }
+            set
+            {
+                Module1.av_free(pointer->filename);
+                pointer->filename = Module1.av_strdup(value);
             }
         }
 
@@ -202,13 +212,13 @@ namespace LibAvWrap
         {
             get
             {
-                uint a = (uint)pointer->oformat;
-                if (a == (uint)0)
+                AVOutputFormat* a = pointer->oformat;
+                if (a == null)
                 {
                     return null;
                 }
 
-                return new LibAvOutputFormat((IntPtr)(void*)a);
+                return new LibAvOutputFormat((IntPtr)a);
             }
             set
             {

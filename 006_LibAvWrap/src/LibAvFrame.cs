@@ -11,6 +11,7 @@
 namespace LibAvWrap
 {
     using System;
+    using System.Runtime.InteropServices;
 
     public class LibAvFrame : LibAvFrameBase, IDisposable
     {
@@ -41,6 +42,58 @@ namespace LibAvWrap
         }
 
         /// <summary>
+        /// Allocates a w by h picture in fmt, owned and freed by this frame. Rows start on 4-byte
+        /// boundaries, as BitmapFrame strides do.
+        /// </summary>
+        public unsafe LibAvFrame(PixelFormat fmt, int w, int h) : this()
+        {
+            int size = Module1.av_image_get_buffer_size((global::PixelFormat)fmt, w, h, 4);
+            LibAvUtils.ThrowIfError(size);
+            byte* buf = (byte*)Module1.av_malloc((UIntPtr)size);
+            if (buf == null)
+            {
+                throw new OutOfMemoryException("Could not allocate the picture.");
+            }
+            Module1.av_image_fill_arrays(&pointer->data0, &pointer->linesize0, buf, (global::PixelFormat)fmt, w, h, 4);
+            needToFreeData = true;
+            SetSizeAndFormat(fmt, w, h);
+        }
+
+        /// <summary>
+        /// Uses data, a packed picture with rows stride bytes apart, as the frame's first plane.
+        /// The array stays pinned until the frame is disposed.
+        /// </summary>
+        public unsafe LibAvFrame(byte[] data, PixelFormat fmt, int width, int stride, int height) : this()
+        {
+            pin = GCHandle.Alloc(data, GCHandleType.Pinned);
+            pointer->data0 = (byte*)pin.AddrOfPinnedObject();
+            pointer->linesize0 = stride;
+            SetSizeAndFormat(fmt, width, height);
+        }
+
+        GCHandle pin;
+
+        unsafe void SetSizeAndFormat(PixelFormat fmt, int w, int h)
+        {
+            width = w;
+            height = h;
+            pixelFormat = fmt;
+            pointer->width = w;
+            pointer->height = h;
+            pointer->format = (int)fmt;
+        }
+
+        /// <summary>
+        /// Takes the size and format that the decoder wrote into the native frame.
+        /// </summary>
+        internal unsafe void ReadSizeAndFormat()
+        {
+            width = pointer->width;
+            height = pointer->height;
+            pixelFormat = (PixelFormat)pointer->format;
+        }
+
+        /// <summary>
         /// When true, disposal also frees the first plane buffer, data0, before it frees the frame
         /// struct. It starts false.
         /// </summary>
@@ -68,6 +121,10 @@ namespace LibAvWrap
                     pointer = null;
                 }
             }
+            if (pin.IsAllocated)
+            {
+                pin.Free();
+            }
         }
 
         /// <summary>
@@ -91,6 +148,10 @@ namespace LibAvWrap
                     Module1.av_free(pointer);
                     pointer = null;
                 }
+            }
+            if (pin.IsAllocated)
+            {
+                pin.Free();
             }
         }
 

@@ -9,6 +9,13 @@ namespace LibAvWrap
 
     public class LibAvStream : LibAvStreamBase, IDisposable
     {
+        /// <summary>
+        /// The codec context that LibAvFormatContext.CreateNewStream made for this stream.
+        /// </summary>
+        internal unsafe AVCodecContext* codec;
+
+        long ptsVal;
+
         public LibAvStream(IntPtr ptr) : base(ptr)
         {
         }
@@ -44,7 +51,7 @@ namespace LibAvWrap
         {
             get
             {
-                return new LibAvCodecContext((IntPtr)this.pointer->codec);
+                return new LibAvCodecContext((IntPtr)this.codec);
             }
         }
 
@@ -56,15 +63,18 @@ namespace LibAvWrap
             }
         }
 
+        /// <summary>
+        /// FFmpeg 5.1 streams keep no current pts of their own, so the value is kept here.
+        /// </summary>
         public unsafe long PtsVal
         {
             get
             {
-                return this.pointer->pts.val;
+                return this.ptsVal;
             }
             set
             {
-                this.pointer->pts.val = value;
+                this.ptsVal = value;
             }
         }
 

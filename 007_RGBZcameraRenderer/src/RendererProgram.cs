@@ -29,6 +29,7 @@ using RGBZcamera.Library.Hatching;
 using RGBZcamera.Library.XToon;
 using RGBZcamera.Library.WinnemoellerAbstraction;
 using PixelFormat = VideoLib.Frames.PixelFormat;
+using VideoDisplay = VideoLib.OpenGL.VideoDisplay;
 
 namespace RGBZcamera.Renderer
 {
@@ -143,14 +144,14 @@ namespace RGBZcamera.Renderer
                     });
                 // This branch off the undistorted video ends in a texture output and goes no
                 // further.
-                topology.Connect(undistortedVideo, new TextureOutput(PixelFormat.RgbUnorm));
+                topology.Connect(undistortedVideo, new TextureOutput(PixelFormat.RGB24));
 
                 // The factor stays 1.0 (values unchanged) unless the config names a Kinect2
                 // sensor. A missing setting falls back to Kinect.
                 float scaleFactor = 1.0f;
                 // For Kinect2 every channel is multiplied by the same factor, e.g. a depth sample
                 // of 100 becomes 1310.72.
-                if (config.ReadSetting("General", "SensorType", RGBZcamera.Library.Config.SensorType.Kinect) == RGBZcamera.Library.Config.SensorType.Kinect2)
+                if ((RGBZcamera.Library.Config.SensorType)config.ReadSetting("General", "SensorType", RGBZcamera.Library.Config.SensorType.Kinect) == RGBZcamera.Library.Config.SensorType.Kinect2)
                 {
                     // Rescale Kinect 2 to match the Kinect depth range.
                     scaleFactor = 13.1072f;
@@ -181,7 +182,7 @@ namespace RGBZcamera.Renderer
                     });
                 
                 // This half-precision preview is used only by the debug displays.
-                var depthPreview = topology.Connect(undistortedDepth, new TextureOutput(PixelFormat.RUnormHalf));
+                var depthPreview = topology.Connect(undistortedDepth, new TextureOutput(PixelFormat.Grey | PixelFormat.Half));
 
                 // Create a combined filter that converts depth images to 3D points and aligns these with the colour pixels.
                 var pointCloud = new DistanceImageToPointCloud
@@ -300,9 +301,9 @@ namespace RGBZcamera.Renderer
                     // to half-precision RGBA first.
                     topology.Connect(videoSource, sync["in0"]);
                     topology.Connect(depthPreview, sync["in1"]);
-                    topology.Connect(reprojection["colourOut"], new TextureOutput { TargetFormat = PixelFormat.RgbaUnormHalf }, sync["in2"]);
-                    topology.Connect(reprojection["pointsOut"], new TextureOutput { TargetFormat = PixelFormat.RgbaUnormHalf }, sync["in3"]);
-                    topology.Connect(depthFrames, new TextureOutput { TargetFormat = PixelFormat.RgbaUnormHalf }, sync["in4"]);
+                    topology.Connect(reprojection["colourOut"], new TextureOutput { TargetFormat = PixelFormat.RGBA | PixelFormat.Half | PixelFormat.Alpha }, sync["in2"]);
+                    topology.Connect(reprojection["pointsOut"], new TextureOutput { TargetFormat = PixelFormat.RGBA | PixelFormat.Half | PixelFormat.Alpha }, sync["in3"]);
+                    topology.Connect(depthFrames, new TextureOutput { TargetFormat = PixelFormat.RGBA | PixelFormat.Half | PixelFormat.Alpha }, sync["in4"]);
                 }
                 else
                 {
@@ -319,7 +320,7 @@ namespace RGBZcamera.Renderer
                         videoFrames,
                         new TextureOutput
                         {
-                            TargetFormat = PixelFormat.RgbaUnormInt
+                            TargetFormat = PixelFormat.RGBA32
                         },
                         new RawSink(Path.Combine(config.OutputDir, "processed\\video-{0:D4}.raw")));
                     // Processed depth is stored as half-precision RGBA and is read back later into
@@ -328,7 +329,7 @@ namespace RGBZcamera.Renderer
                         depthFrames,
                         new TextureOutput
                         {
-                            TargetFormat = PixelFormat.RgbaUnormHalf
+                            TargetFormat = PixelFormat.RGBA | PixelFormat.Half | PixelFormat.Alpha
                         },
                         new RawSink(Path.Combine(config.OutputDir, "processed\\depth-{0:D4}.raw")));
                 }
@@ -395,7 +396,8 @@ namespace RGBZcamera.Renderer
             //
             {
                 // MeshRenderer output
-                var videoControl = new VideoDisplay(form.videoControl6);
+                // Built only when it is connected: Topology.Join waits for every node that exists.
+                var videoControl = settings.DisplayRenderings ? new VideoDisplay(form.videoControl6) : null;
                 {
                     // The mesh renderer uses only the points from output 0, rendered at 640x480
                     // from a fixed eye and look-at point.
@@ -437,7 +439,7 @@ namespace RGBZcamera.Renderer
                         // Display and save each get their own texture output. The display copy is
                         // half-precision, while the saved copy uses the default format.
                         if (settings.DisplayRenderings)
-                            topology.Connect(toonRenderer, new TextureOutput(PixelFormat.RgbaUnormHalf), videoControl);
+                            topology.Connect(toonRenderer, new TextureOutput(PixelFormat.RGBA | PixelFormat.Half | PixelFormat.Alpha), videoControl);
 
                         if (settings.SaveRenderings)
                             topology.Connect(toonRenderer, new TextureOutput(), new ImageSequenceSink(Path.Combine(config.ResultsDir, "diffuse\\diffuse-{0:D4}.png")));
@@ -516,7 +518,7 @@ namespace RGBZcamera.Renderer
 
                         // Render image
                         if (settings.DisplayRenderings)
-                            topology.Connect(xtoon, videoControl);
+                            topology.Connect(xtoonTexture, videoControl);
 
                         // Save image
                         if (settings.SaveRenderings)
@@ -668,7 +670,7 @@ namespace RGBZcamera.Renderer
 
                         // Both view textures go into the full-colour anaglyph, which is what the
                         // shared control displays.
-                        var filter = new AnaglyphFilter(AnaglyphMethod.ColourFull);
+                        var filter = new AnaglyphFilter(AnaglyphMethod.Colour);
                         var left = topology.Connect(outputLeft, new TextureOutput());
                         var right = topology.Connect(outputRight, new TextureOutput());
 
@@ -722,6 +724,8 @@ namespace RGBZcamera.Renderer
         [STAThread]
         static void Main()
         {
+            // Before any other OpenTK use: the native backend, which GLControl needs.
+            Toolkit.Init(new ToolkitOptions { Backend = PlatformBackend.PreferNative });
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
 

@@ -64,7 +64,9 @@ namespace VideoLib
                 this.IncomingEdges.Remove(pin);
             }
 
-            this.Nodes.Remove(node);
+            // A removed node no longer counts towards Join (inner nodes leave with Topology = null).
+            if (this.Nodes.Remove(node) && node.Status != NodeStatus.Finished)
+                Interlocked.Decrement(ref this.runningNodes);
         }
 
         public void Clear()

@@ -175,7 +175,7 @@ namespace VideoLib.LibAv {
             var srcLibAvFrame = bitmapFrame.ToLibAvFrame ();
             var dstLibAvFrame = new LibAvFrame (dstFormat, targetWidth, targetHeight);
 
-            LibAvFrame.Scale (srcLibAvFrame, dstLibAvFrame, Mode);
+            LibAvFrame.Scale (srcLibAvFrame, dstLibAvFrame, (SwsFlags)Mode);
 
             var returnedBitmapFrame = dstLibAvFrame.ToBitmapFrame ();
             dstLibAvFrame.Dispose ();

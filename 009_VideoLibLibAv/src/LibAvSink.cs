@@ -43,6 +43,25 @@ namespace VideoLib.LibAv {
         }
         IntPtr videoBuffer = IntPtr.Zero;
 
+        public override void Process () {
+            var inputFrame = GetInputFrame ("in");
+            if (inputFrame is EndOfStreamFrame) {
+                CloseVideoFile ();
+            }
+            if (PassOnEndOfStreamFrame (inputFrame)) {
+                return;
+            }
+
+            var bitmapFrame = CastFrameTo<BitmapFrame> (inputFrame);
+            if (!open) {
+                // the video takes the size of the first frame
+                Width = bitmapFrame.Width;
+                Height = bitmapFrame.Height;
+                OpenVideoFile ();
+            }
+            WriteVideoFrame (bitmapFrame);
+        }
+
         protected override void Dispose (bool disposing) {
             CloseVideoFile ();
             base.Dispose (disposing);
@@ -68,7 +87,7 @@ namespace VideoLib.LibAv {
                 throw new Exception ("Invalid output format parameters.");
             }
 
-            if (videoStream.IntPointer != IntPtr.Zero) {
+            if (videoStream != null && videoStream.IntPointer != IntPtr.Zero) {
                 OpenVideo ();
             }
 
@@ -97,10 +116,15 @@ namespace VideoLib.LibAv {
 
             open = false;
 
+            // write the frames the encoder still holds
+            while (EncodeAndWriteFrame (videoStream.Codec, null) > 0) {
+            }
+
             formatContext.WriteTrailer ();
 
             // close each codec
             videoStream.Codec.Close ();
+            picture.Dispose ();
             if (videoBuffer != IntPtr.Zero) {
                 Marshal.FreeHGlobal (videoBuffer);
                 videoBuffer = IntPtr.Zero;
@@ -116,15 +140,7 @@ namespace VideoLib.LibAv {
         }
 
         private void WriteVideoFrame (BitmapFrame bitmapFrame) {
-            var pixelFormat = LibAvWrap.PixelFormat.Unknown;
-            switch (bitmapFrame.Format) {
-                case PixelFormat.Bgr24:
-                    pixelFormat = LibAvWrap.PixelFormat.Bgr24;
-                    break;
-                case PixelFormat.Bgra32:
-                    pixelFormat = LibAvWrap.PixelFormat.Rgba32;
-                    break;
-            }
+            var pixelFormat = Utils.ToLibAvPixelFormat (bitmapFrame.Format);
 
             var frame = new LibAvFrame (bitmapFrame.Data, pixelFormat, bitmapFrame.Width, bitmapFrame.Stride, bitmapFrame.Height);
             WriteVideoFrame (frame, pixelFormat);
@@ -138,11 +154,20 @@ namespace VideoLib.LibAv {
                 // as we only generate a YUV420P picture, we must convert it
                 // to the codec pixel format if needed
                 pict.ConvertTo (picture);
-            } else {
-                picture = pict;
+                pict = picture;
             }
 
-            int length = codecContext.EncodeVideo (videoBuffer, VideoBufferSize, picture);
+            EncodeAndWriteFrame (codecContext, pict);
+
+            frame_count++;
+        }
+
+        /// <summary>
+        /// Encodes pict (null flushes the encoder) and writes the packet it gives, if any.
+        /// </summary>
+        /// <returns>The packet's size, 0 if there is none.</returns>
+        private int EncodeAndWriteFrame (LibAvCodecContext codecContext, LibAvFrame pict) {
+            int length = codecContext.EncodeVideo (videoBuffer, VideoBufferSize, pict);
             if (length > 0) {
                 var packet = new LibAvPacket ();
                 codecContext.SetPacketPts (packet, videoStream);
@@ -154,10 +179,9 @@ namespace VideoLib.LibAv {
                 // write the compressed frame in the media file
                 LibAvUtils.ThrowIfError (formatContext.WriteFrame (packet));
 
-                packet.Free ();
+                packet.Dispose ();
             }
-
-            frame_count++;
+            return length;
         }
 
         private LibAvStream AddVideoStream () {
@@ -171,6 +195,9 @@ namespace VideoLib.LibAv {
             codecContext.Width = Width; // resolution must be a multiple of two
             codecContext.Height = Height;  // resolution must be a multiple of two
             codecContext.SetTimeBase (1, FrameRate);
+            if ((formatContext.OutputFormat.Flags & Av.AvFormatGlobalHeader) != 0) {
+                codecContext.Flags |= CodecFlags.GlobalHeader;
+            }
 
             /* emit one intra frame every twelve frames at most */
             codecContext.GopSize = 12;
@@ -194,7 +221,9 @@ namespace VideoLib.LibAv {
             LibAvUtils.ThrowIfError (c.OpenEncoder ());
 
             if ((formatContext.OutputFormat.Flags & Av.AvRawPicture)==0) {
-                // Allocate output buffer
+                // Allocate output buffer. A frame that does not fit is lost, and at the best
+                // quality an MPEG frame can take up to about 8 bytes a pixel.
+                VideoBufferSize = Math.Max (VideoBufferSize, 8 * c.Width * c.Height + 10000);
                 videoBuffer = Marshal.AllocHGlobal (VideoBufferSize);
             }
 

@@ -12,6 +12,7 @@ namespace VideoLib.LibAv {
     public class LibAvSource : Node {
         bool ready;// true if decoder and codec properly configured and opened
         bool finished;// true if file decompression ended
+        bool endOfFile;// true once every packet is read: the decoder is then drained
         LibAvFormatContext formatContext;
         LibAvCodecContext codecContext;
         public string Filename{get; protected set;}
@@ -38,7 +39,7 @@ namespace VideoLib.LibAv {
             SequenceNumber = 0; // earlier frames are not read
             SkipFirstFrames = 0;
             FPS = 10;
-            Format = PixelFormat.Bgr24;
+            Format = PixelFormat.BGR24;
 
             AddOutputPin ("out");
         }
@@ -65,49 +66,58 @@ namespace VideoLib.LibAv {
         }
 
         protected override void UpdateStatusImpl () {
-            if (Status == NodeStatus.FatalError) {
+            if (Status == NodeStatus.Stopped) {
                 return;
             }
 
-            if (ready && !finished && OutputPins["out"].Status == PinStatus.Free) {
+            if (ready && !finished && OutputPins["out"].Status == PinStatus.Ready) {
                 Status = NodeStatus.Ready;
                 return;
             }
 
             if (finished) {
-                Status = NodeStatus.Exhausted;
+                Status = NodeStatus.Finished;
+                return;
             }
 
             if (Status == NodeStatus.Ready) {
                 return;
             }
 
-            Status = NodeStatus.Suspended;
+            Status = NodeStatus.Waiting;
         }
 
         //unleash libAv
         public override void Process () {
-            var packet = new LibAvPacket (); // give blank parameters to packet
+            using (var packet = new LibAvPacket ()) { // give blank parameters to packet
             int frameFinished; // handles when frame not complete
 
-            while (formatContext.ReadFrame (packet) >= 0) {
+            // after the last packet, an empty one gets the frames the decoder still holds
+            while (endOfFile || formatContext.ReadFrame (packet) >= 0 || (endOfFile = true)) {
                 // Is this a packet from the video stream?
-                if (packet.StreamIndex == videoStream) {
-                    // allocate empty video frame that will receive decompressed data
-                    var picture = new LibAvFrame ();
+                if (endOfFile || packet.StreamIndex == videoStream) {
+                    // video frame that receives decompressed data
+                    LibAvFrame picture;
 
                     //Decode video frame
                     codecContext.DecodeVideo (out picture, packet, out frameFinished);
                     packet.Free ();
 
                     // Did we get a full video frame?
-                    if (frameFinished != 0) {
+                    if (frameFinished == 0) {
+                        picture.Dispose ();
+                        if (endOfFile) {
+                            break;
+                        }
+                    } else {
                         if (SequenceNumber < SkipFirstFrames) {
                             SequenceNumber++;
+                            picture.Dispose ();
                             continue;
                         } else {
                             var convertedFrame = new LibAvFrame (Utils.ToLibAvPixelFormat (Format), picture.Width, picture.Height);
                             picture.ConvertTo (convertedFrame);
+                            picture.Dispose ();
                             var rgbFrame = convertedFrame.ToBitmapFrame ();
                             rgbFrame.SequenceNumber = SequenceNumber;
                             SequenceNumber++;
@@ -120,7 +130,10 @@ namespace VideoLib.LibAv {
                             return;
                         }
                     }
+                } else {
+                    packet.Free ();
                 }
+            }
             }
 
             CleanUp ();
@@ -129,7 +142,7 @@ namespace VideoLib.LibAv {
 
             GetOutputPin("out").PushFrame (finalFrame);
 
-            Status = NodeStatus.Exhausted;
+            Status = NodeStatus.Finished;
         }
 
         protected void CleanUp () {

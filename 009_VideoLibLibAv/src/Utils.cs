@@ -17,22 +17,22 @@ namespace VideoLib.LibAv {
 
             switch (pixelFormat) {
                 case LibAvWrap.PixelFormat.Gray:
-                    videoLibPixelFormat = PixelFormat.Gray;
+                    videoLibPixelFormat = PixelFormat.Grey8;
                     break;
                 case LibAvWrap.PixelFormat.Gray16Le:
-                    videoLibPixelFormat = PixelFormat.Gray16Le;
+                    videoLibPixelFormat = PixelFormat.Grey16;
                     break;
                 case LibAvWrap.PixelFormat.Bgr24:
-                    videoLibPixelFormat = PixelFormat.Bgr24;
+                    videoLibPixelFormat = PixelFormat.BGR24;
                     break;
                 case LibAvWrap.PixelFormat.Rgb24:
-                    videoLibPixelFormat = PixelFormat.Rgb24;
+                    videoLibPixelFormat = PixelFormat.RGB24;
                     break;
                 case LibAvWrap.PixelFormat.Bgra32:
-                    videoLibPixelFormat = PixelFormat.Bgra32;
+                    videoLibPixelFormat = PixelFormat.BGRA32;
                     break;
                 case LibAvWrap.PixelFormat.Rgba32:
-                    videoLibPixelFormat = PixelFormat.Rgba32;
+                    videoLibPixelFormat = PixelFormat.RGBA32;
                     break;
             }
             return videoLibPixelFormat;
@@ -42,19 +42,19 @@ namespace VideoLib.LibAv {
         {
             switch (formatType)
             {
-                case PixelFormat.Gray:
+                case PixelFormat.Grey8:
                     return LibAvWrap.PixelFormat.Gray;
-                case PixelFormat.Gray16Le:
+                case PixelFormat.Grey16:
                     return LibAvWrap.PixelFormat.Gray16Le;
-                case PixelFormat.Rgb24:
+                case PixelFormat.RGB24:
                     return LibAvWrap.PixelFormat.Rgb24;
-                case PixelFormat.Bgr24:
+                case PixelFormat.BGR24:
                     return LibAvWrap.PixelFormat.Bgr24;
-                case PixelFormat.Bgra32:
-                case PixelFormat.Bgr32:
+                case PixelFormat.BGRA32:
+                case PixelFormat.BGR32:
                     return LibAvWrap.PixelFormat.Bgra32;
-                case PixelFormat.Rgba32:
-                case PixelFormat.Rgb32:
+                case PixelFormat.RGBA32:
+                case PixelFormat.RGB32:
                     return LibAvWrap.PixelFormat.Rgba32;
                 default:
                     return LibAvWrap.PixelFormat.Unknown;

@@ -23,7 +23,7 @@ namespace VideoLib.OpenGL
             programID = Utils.LinkShaders(new int[] { Utils.CreateShaderFromResource("Shaders.BilateralFilter.frag") });
             textureMap = new List<TextureBinding>
             {
-                new TextureBinding { Pin = "in", Uniform = "input", Unit = 0 }
+                new TextureBinding { Pin = "in", Uniform = "inputTex", Unit = 0 }
             };
             base.Init();
         }

@@ -18,6 +18,8 @@ namespace VideoLib.OpenGL
         GreyR = AsGrey | R,
         GreyG = AsGrey | G,
         GreyB = AsGrey | B,
-        GreyA = AsGrey | A
+        GreyA = AsGrey | A,
+        /// <summary>Only the first two channels (u, v), shown in red and green.</summary>
+        OnlyUV = R | G
     }
 }

@@ -30,7 +30,7 @@ namespace VideoLib.OpenGL
         public override void Init()
         {
             programID = Utils.LinkShaders(new int[] { Utils.CreateShaderFromResource("Shaders.DownsamplingFilter.frag") });
-            textureMap = new List<TextureBinding> { new TextureBinding { Pin = "in", Uniform = "input", Unit = 0 } };
+            textureMap = new List<TextureBinding> { new TextureBinding { Pin = "in", Uniform = "inputTex", Unit = 0 } };
             base.Init();
         }
 

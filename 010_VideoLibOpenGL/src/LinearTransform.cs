@@ -31,7 +31,7 @@ namespace VideoLib.OpenGL
 
 			textureMap = new List<TextureBinding>
 			{
-				new TextureBinding { Pin = "in", Uniform = "input", Unit = 0 },
+				new TextureBinding { Pin = "in", Uniform = "inputTex", Unit = 0 },
 			};
 
 			base.Init();

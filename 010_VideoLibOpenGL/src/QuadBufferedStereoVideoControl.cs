@@ -1,3 +1,4 @@
+extern alias compat;
 using System;
 using System.ComponentModel;
 using System.Drawing;
@@ -7,12 +8,13 @@ using OpenTK.Graphics;
 using OpenTK.Graphics.OpenGL;
 using VideoLib.Frames;
 using VideoLib.Sinks;
+using TextPrinter = compat::OpenTK.Graphics.TextPrinter;
 
 namespace VideoLib.OpenGL {
     public class QuadBufferedStereoVideoControl: GLControl, IStereoVideoControl {
         public bool ShowCaption { get; set; }
 
-        protected bool InDesignMode => DesignMode || ParentForm.Site != null;
+        protected bool InDesignMode => DesignMode || (ParentForm != null && ParentForm.Site != null);
 
         IContainer components;
 
@@ -106,6 +108,7 @@ namespace VideoLib.OpenGL {
                 return;
 
             this.caption = caption;
+            MakeCurrent();
 
             var size = new Size(bitmapL.Width, bitmapL.Height);
             if (AutoSize && textureSize != size) {
@@ -126,24 +129,9 @@ namespace VideoLib.OpenGL {
         void FillTexture(int textureId, BitmapFrame bitmap)
         {
             GL.BindTexture(TextureTarget.Texture2D, textureId);
-            switch (bitmap.Format) {
-                case VideoLib.Frames.PixelFormat.Alpha8:
-                    GL.TexSubImage2D<byte>(TextureTarget.Texture2D, 0, 0, 0, bitmap.Width, bitmap.Height, OpenTK.Graphics.OpenGL.PixelFormat.Luminance, PixelType.UnsignedByte, bitmap.Data);
-                    break;
-                case VideoLib.Frames.PixelFormat.Bgra8:
-                    GL.PixelStore(PixelStoreParameter.UnpackAlignment, 1);
-                    GL.TexSubImage2D<byte>(TextureTarget.Texture2D, 0, 0, 0, bitmap.Width, bitmap.Height, OpenTK.Graphics.OpenGL.PixelFormat.Bgr, PixelType.UnsignedByte, bitmap.Data);
-                    break;
-                case VideoLib.Frames.PixelFormat.Rgba8:
-                case VideoLib.Frames.PixelFormat.YCbCrA:
-                    GL.PixelStore(PixelStoreParameter.UnpackAlignment, 4);
-                    GL.TexSubImage2D<byte>(TextureTarget.Texture2D, 0, 0, 0, bitmap.Width, bitmap.Height, OpenTK.Graphics.OpenGL.PixelFormat.Bgra, PixelType.UnsignedByte, bitmap.Data);
-                    break;
-                case VideoLib.Frames.PixelFormat.Rgba32f:
-                    GL.PixelStore(PixelStoreParameter.UnpackAlignment, 4);
-                    GL.TexSubImage2D<byte>(TextureTarget.Texture2D, 0, 0, 0, bitmap.Width, bitmap.Height, OpenTK.Graphics.OpenGL.PixelFormat.Luminance, PixelType.Float, bitmap.Data);
-                    break;
-            }
+            // BitmapFrame rows are 4-aligned; the layout and component type come from the frame's format.
+            GL.PixelStore(PixelStoreParameter.UnpackAlignment, 4);
+            GL.TexSubImage2D<byte>(TextureTarget.Texture2D, 0, 0, 0, bitmap.Width, bitmap.Height, bitmap.Format.ToOpenGLPixelFormat(), bitmap.Format.ToOpenGLPixelType(), bitmap.Data);
             GL.BindTexture(TextureTarget.Texture2D, 0);
         }
 

@@ -1,3 +1,4 @@
+extern alias compat;
 using System;
 using System.Drawing;
 using System.Windows.Forms;
@@ -9,6 +10,8 @@ using VideoLib;
 using VideoLib.Frames;
 using VideoLib.OpenGL;
 using VideoLib.Sinks;
+using TextPrinter = compat::OpenTK.Graphics.TextPrinter;
+using TextExtents = compat::OpenTK.Graphics.TextExtents;
 
 namespace VideoLib.OpenGL
 {
@@ -25,7 +28,7 @@ namespace VideoLib.OpenGL
         new protected bool InDesignMode
         {
             get {
-                return base.DesignMode || ParentForm.Site != null;
+                return base.DesignMode || (ParentForm != null && ParentForm.Site != null);
             }
         }
 
@@ -180,6 +183,9 @@ namespace VideoLib.OpenGL
                     )
                 );
 
+                // Row interlacing maps gl_FragCoord to screen rows with the control's height.
+                GL.Uniform1(GL.GetUniformLocation(programID, "height"), (float)Height);
+
                 if (dirty) {
                     GL.Uniform1(
                         GL.GetUniformLocation(programID, "inputL"),
@@ -240,9 +246,6 @@ namespace VideoLib.OpenGL
 
                 GL.DepthMask(true);
                 GL.Enable(EnableCap.DepthTest);
-                // Destroy textures.
-                textureLeft.Free();
-                textureRight.Free();
             }
 
             SwapBuffers();

@@ -61,6 +61,25 @@ namespace VideoLib.OpenGL {
             Height = Texture.Height;
         }
 
+        // Copies share the texture of the frame they were made from and hold a reference to it.
+        private TextureFrame(TextureFrame source)
+        {
+            refCount = 1;
+            needToFree = false;
+            shared = source;
+
+            Texture = source.Texture;
+            Width = source.Width;
+            Height = source.Height;
+            SequenceNumber = source.SequenceNumber;
+        }
+
+        public override void copyTo(ref Frame newFrame)
+        {
+            RefInc();
+            newFrame = new TextureFrame(this);
+        }
+
         public static implicit operator Texture(TextureFrame frame)
         {
             return frame.Texture;
@@ -80,6 +99,7 @@ namespace VideoLib.OpenGL {
         #region Reference counting
         int refCount;
         bool needToFree;
+        TextureFrame shared;
 
         public int RefCount { get { return refCount; } }
 
@@ -107,6 +127,10 @@ namespace VideoLib.OpenGL {
                 if (Texture != null && needToFree) {
                     DeleteTextureHandler((int)Texture);
                     Texture = null;
+                }
+                if (shared != null) {
+                    shared.RefDec();
+                    shared = null;
                 }
             }
         }

@@ -43,6 +43,7 @@ namespace VideoLib.OpenGL
 			if (Property.PropertyType.Equals(typeof(Texture)))
 			{
 				var tex = (Texture)value;
+				GL.Uniform1(Location, Attribute.Unit);
 				tex.Bind((TextureUnit.Texture0 + Attribute.Unit));
 				return;
 			}

@@ -170,10 +170,11 @@ namespace VideoLib.OpenGL
 			VLPixelFormat typeBits = format & VLPixelFormat.TypeMask;
 			switch (typeBits)
 			{
-				case VLPixelFormat.UnsignedByte: return PixelType.UnsignedByte;
-				case VLPixelFormat.UnsignedShort: return PixelType.UnsignedShort;
-				case VLPixelFormat.UnsignedInt: return PixelType.UnsignedInt;
-				case VLPixelFormat.Float: return PixelType.Float;
+				case VLPixelFormat.Byte: return PixelType.UnsignedByte;
+				case VLPixelFormat.Short: return PixelType.UnsignedShort;
+				case VLPixelFormat.Int: return PixelType.UnsignedInt;
+				case VLPixelFormat.Single: return PixelType.Float;
+				case VLPixelFormat.Half: return PixelType.HalfFloat;
 				default: throw new NotSupportedException(String.Format("Pixel datatype \"{0}\" is not supported.", typeBits));
 			}
 		}
@@ -189,11 +190,11 @@ namespace VideoLib.OpenGL
 			VLPixelFormat layoutBits = format & VLPixelFormat.LayoutMask;
 			switch (layoutBits)
 			{
-				case VLPixelFormat.Luminance: return GLPixelFormat.Luminance;
-				case VLPixelFormat.Bgr: return GLPixelFormat.Bgr;
-				case VLPixelFormat.Rgb: return GLPixelFormat.Rgb;
-				case VLPixelFormat.Bgra & VLPixelFormat.LayoutMask: return GLPixelFormat.Bgra;
-				case VLPixelFormat.Rgba & VLPixelFormat.LayoutMask: return GLPixelFormat.Rgba;
+				case VLPixelFormat.Grey: return GLPixelFormat.Luminance;
+				case VLPixelFormat.BGR: return GLPixelFormat.Bgr;
+				case VLPixelFormat.RGB: return GLPixelFormat.Rgb;
+				case (VLPixelFormat.BGRA | VLPixelFormat.Alpha) & VLPixelFormat.LayoutMask: return GLPixelFormat.Bgra;
+				case (VLPixelFormat.RGBA | VLPixelFormat.Alpha) & VLPixelFormat.LayoutMask: return GLPixelFormat.Rgba;
 				default: throw new NotSupportedException(String.Format("Pixel layout \"{0}\" is not supported.", layoutBits));
 			}
 		}
@@ -208,11 +209,11 @@ namespace VideoLib.OpenGL
 		{
 			switch (format)
 			{
-				case GLPixelFormat.Bgr: return VLPixelFormat.Bgr;
-				case GLPixelFormat.Bgra: return VLPixelFormat.Bgra;
-				case GLPixelFormat.Luminance: return VLPixelFormat.Luminance;
-				case GLPixelFormat.Rgb: return VLPixelFormat.Rgb;
-				case GLPixelFormat.Rgba: return VLPixelFormat.Rgba;
+				case GLPixelFormat.Bgr: return VLPixelFormat.BGR;
+				case GLPixelFormat.Bgra: return VLPixelFormat.BGRA | VLPixelFormat.Alpha;
+				case GLPixelFormat.Luminance: return VLPixelFormat.Grey;
+				case GLPixelFormat.Rgb: return VLPixelFormat.RGB;
+				case GLPixelFormat.Rgba: return VLPixelFormat.RGBA | VLPixelFormat.Alpha;
 				default: throw new NotSupportedException(String.Format("Pixel format \"{0}\" is not supported.", format));
 			}
 		}
@@ -227,10 +228,11 @@ namespace VideoLib.OpenGL
 		{
 			switch (type)
 			{
-				case PixelType.Float: return VLPixelFormat.Float;
-				case PixelType.UnsignedByte: return VLPixelFormat.UnsignedByte;
-				case PixelType.UnsignedInt: return VLPixelFormat.UnsignedInt;
-				case PixelType.UnsignedShort: return VLPixelFormat.UnsignedShort;
+				case PixelType.Float: return VLPixelFormat.Single;
+				case PixelType.UnsignedByte: return VLPixelFormat.Byte;
+				case PixelType.UnsignedInt: return VLPixelFormat.Int;
+				case PixelType.UnsignedShort: return VLPixelFormat.Short;
+				case PixelType.HalfFloat: return VLPixelFormat.Half;
 				default: throw new NotSupportedException(String.Format("Pixel type \"{0}\" is not supported.", type));
 			}
 		}

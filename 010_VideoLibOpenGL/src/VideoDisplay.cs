@@ -195,7 +195,7 @@ namespace VideoLib.OpenGL
 		{
 			this.VideoControl = null;
 
-			Status = NodeStatus.InputEnded;
+			Status = NodeStatus.Stopped;
 		}
 
         /// <summary>

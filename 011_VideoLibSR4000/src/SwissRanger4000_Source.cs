@@ -3,6 +3,7 @@ using System.Reflection;
 using System.Threading;
 
 using VideoLib;
+using VideoLib.Frames;
 
 namespace VideoLib.SR4000
 {
@@ -81,16 +82,50 @@ namespace VideoLib.SR4000
             ApplySettings(force: true);
         }
 
-        public override void UpdateStatusImpl()
+        protected override void UpdateStatusImpl()
         {
-            if (Status == NodeStatus.Initialising) return;
-            if (Status == NodeStatus.Ok)
+            if (Status == NodeStatus.Running) return;
+            if (Status == NodeStatus.Ready)
                 return;
-            if (Status == NodeStatus.Initialised)
+            if (Status == NodeStatus.Finished)
                 return;
             if (Status == NodeStatus.Stopped)
                 return;
-            Status = NodeStatus.Stopped;
+            base.UpdateStatusImpl();
+        }
+
+        public override unsafe void Process()
+        {
+            ApplySettings();
+            Acquire();
+
+            ImgEntry* images;
+            int count = Module1.SR_GetImageList(*_srcam, &images);
+            for (int i = 0; i < count; i++)
+            {
+                string pin = images[i].imgType == ImageType.Distance ? "depth"
+                           : images[i].imgType == ImageType.Amplitude ? "amplitude"
+                           : images[i].imgType == ImageType.ConfMap ? "confidence" : null;
+                if (pin == null || images[i].dataType != DataType.UShort)
+                    continue;
+                var frame = new BitmapFrame(new IntPtr(images[i].data), images[i].width, images[i].width * 2, images[i].height, PixelFormat.Grey16);
+                frame.SequenceNumber = SequenceNumber;
+                PushFrame(pin, frame);
+            }
+
+            if (Coordinates)
+            {
+                var coords = new BitmapFrame(Width, Height, PixelFormat.FloatRGB);
+                coords.SequenceNumber = SequenceNumber;
+                fixed (byte* data = coords.Data)
+                {
+                    var x = (float*)data;
+                    Module1.SR_CoordTrfFlt(*_srcam, x, x + 1, x + 2, 12, 12, 12);
+                }
+                PushFrame("coords", coords);
+            }
+
+            SequenceNumber++;
         }
 
         protected unsafe void Acquire()
@@ -127,7 +162,7 @@ namespace VideoLib.SR4000
         protected unsafe void OpenDialog(int mode, HWND__* parent)
         {
             Close();
-            _srcam = (CMesaDevice**)Module1.@new(4u);
+            _srcam = (CMesaDevice**)Module1.@new((uint)IntPtr.Size);
 
             if (0 == Module1.SR_OpenDlg(_srcam, mode, parent))
                 throw new Exception(
@@ -142,7 +177,7 @@ namespace VideoLib.SR4000
         protected unsafe void OpenUSB(uint serialNumber)
         {
             Close();
-            _srcam = (CMesaDevice**)Module1.@new(4u);
+            _srcam = (CMesaDevice**)Module1.@new((uint)IntPtr.Size);
 
             if (0 == Module1.SR_OpenUSB(_srcam, serialNumber))
                 throw new Exception(
@@ -234,7 +269,7 @@ namespace VideoLib.SR4000
         {
             var rawFit = (float)(10.0 * ((double)milliseconds - (double)0.3f));
             var clamped = Math.Max(0.0f, Math.Min(255.0f, rawFit));
-            return (byte)clamped;
+            return (byte)Math.Round(clamped);
         }
 
         /// <summary>

@@ -77,7 +77,7 @@ namespace RGBZcamera.Library.AbstractedLines
 				Utils.CreateShaderFromResource ("AbstractedLines.Shaders.RidgeDetector.frag")
 			);
 			textureMap = new System.Collections.Generic.List<TextureBinding> () {
-				new TextureBinding {Pin = "in", Uniform = "input", Unit = 0},
+				new TextureBinding {Pin = "in", Uniform = "inputTex", Unit = 0},
 				new TextureBinding {Pin = "video", Uniform = "video", Unit = 1},
 			};
 			base.Init ();

@@ -24,5 +24,6 @@ namespace RGBZcamera.Library.AbstractedLines
 		[Description("Depth values.")] Depth = 10,
 		[Description("A point cloud, outputted to file.")] Pointcloud = 11,
 		[Description("Squared distance threshold.")] Distance = 12,
+		[Description("The input video, lit by the diffuse tone.")] ColorTone = 13,
 	}
 }

@@ -10,5 +10,6 @@ namespace RGBZcamera.Library.Config
 	{
 		FleaSR,
 		Kinect,
+		Kinect2,
 	};
 }

@@ -36,7 +36,7 @@ namespace RGBZcamera.Library.FillIn
 
             textureMap = new List<TextureBinding>()
             {
-                new TextureBinding() {Pin = "in", Uniform = "input", Unit = 0 }
+                new TextureBinding() {Pin = "in", Uniform = "inputTex", Unit = 0 }
             };
 
             base.Init();

@@ -92,7 +92,7 @@ namespace RGBZcamera.Library.FillIn
         {
             // Colour, points and rawpoints must have equal size because the output matches points
             // and all three are sampled at the same coordinates.
-            AssertFrameProperties(inputs, FrameProps.HasSameSize | FrameProps.HasSameEnable);
+            AssertFrameProperties(inputs, FrameProps.Size);
             // Create target frame by cloning input.
             TextureFrame target = TextureFrame.CreateToMatch(inputs["points"]);
 

@@ -183,7 +183,7 @@ namespace RGBZcamera.Library.FillIn
         private static BitmapFrame ReadDistanceMapFrame(TextureFrame points)
         {
             points.Bind();
-            BitmapFrame frame = new BitmapFrame(points.Width, points.Height, VideoLib.Frames.PixelFormat.Luminance);
+            BitmapFrame frame = new BitmapFrame(points.Width, points.Height, VideoLib.Frames.PixelFormat.Grey8);
             // A 4-byte row alignment means widths that are not a multiple of 4 get padded rows.
             GL.PixelStore(PixelStoreParameter.PackAlignment, 4);
             GL.GetTexImage(TextureTarget.Texture2D, 0, OpenTK.Graphics.OpenGL.PixelFormat.Alpha, PixelType.UnsignedByte, frame.Data);

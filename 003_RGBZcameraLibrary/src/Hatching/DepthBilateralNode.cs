@@ -35,7 +35,7 @@ namespace RGBZcamera.Library.Hatching
 
             textureMap = new List<TextureBinding>()
             {
-                new TextureBinding() {Pin = "in", Uniform = "input", Unit = 0 }
+                new TextureBinding() {Pin = "in", Uniform = "inputTex", Unit = 0 }
             };
 
             base.Init();

@@ -30,7 +30,7 @@ namespace RGBZcamera.Library.Hatching
 				Utils.CreateShaderFromResource ("Hatching.Shaders.DepthBlur.frag")
 			);
 			textureMap = new System.Collections.Generic.List<TextureBinding> () {
-				new TextureBinding {Uniform = "input", Unit = 0},
+				new TextureBinding {Uniform = "inputTex", Unit = 0},
 			};
 			base.Init ();
 		}

@@ -196,20 +196,11 @@ namespace RGBZcamera.Library.Hatching {
                 IntPtr.Zero, BufferUsageHint.StreamDraw);
             GL.BindBuffer(BufferTarget.ArrayBuffer, 0);
 
-            // The quad pass relies on a geometry shader that expands each point into a 4-vertex
-            // triangle strip, so initialisation stops here if the extension is absent.
-            if (!GL.GetString(StringName.Extensions).Contains("EXT_geometry_shader4")) {
-                throw new NotSupportedException("Your video card does not support EXT_geometry_shader4. Please update your drivers.");
-            }
-
             advectionProgram = Utils.LinkShaders(Utils.CreateShaderFromResource("Hatching.Shaders.SpriteAdvection.frag"));
 
             renderQuadsProgram = GL.CreateProgram();
-            // Geometry shader input/output types and vertex count must be set before linking for
-            // EXT_geometry_shader4 to apply them.
-            GL.Ext.ProgramParameter(renderQuadsProgram, ExtGeometryShader4.GeometryInputTypeExt, (int)(BeginMode.Points));
-            GL.Ext.ProgramParameter(renderQuadsProgram, ExtGeometryShader4.GeometryOutputTypeExt, (int)(BeginMode.TriangleStrip));
-            GL.Ext.ProgramParameter(renderQuadsProgram, ExtGeometryShader4.GeometryVerticesOutExt, 4);
+            // The geometry shader declares its input (points) and output (a 4-vertex triangle
+            // strip) with layout qualifiers.
             Utils.LinkShaderProgram(renderQuadsProgram,
                                     VideoLib.OpenGL.Utils.CreateShaderFromResource("Shaders.Mesh.vert"),
                                     VideoLib.OpenGL.Utils.CreateShaderFromResource("Hatching.Shaders.RenderQuads.vert"),
@@ -241,7 +232,7 @@ namespace RGBZcamera.Library.Hatching {
             }
 
             var glInputs = CastFramesTo<TextureFrame>(inputs);
-            AssertFrameProperties(glInputs, FrameProps.SameDimensions);
+            AssertFrameProperties(glInputs, FrameProps.Size);
 
             // Order matters: sprites move first, coverage is then measured at the new positions,
             // sprites are added or removed against it, and only then drawn.
@@ -258,7 +249,7 @@ namespace RGBZcamera.Library.Hatching {
                 sw = Stopwatch.StartNew();
             }
             
-            var localCoverage = coverage.Texture.ReadFrame(VideoLib.Frames.PixelFormat.Depth);
+            var localCoverage = coverage.Texture.ReadFrame(VideoLib.Frames.PixelFormat.Float);
             // The coverage texture is only needed for the CPU readback, so its reference is
             // released immediately.
             coverage.RefDec(); coverage = null;
@@ -357,7 +348,7 @@ namespace RGBZcamera.Library.Hatching {
             input.Unbind();
             input.Free();
 
-            var frame = output.ReadFrame(VideoLib.Frames.PixelFormat.Rgba32f);
+            var frame = output.ReadFrame(VideoLib.Frames.PixelFormat.FloatRGBA);
             output.Free();
             unsafe {
                 fixed (byte* buffer = frame.Data) {
@@ -538,7 +529,7 @@ namespace RGBZcamera.Library.Hatching {
                 GL.Uniform3(GL.GetUniformLocation(renderQuadsProgram, "lightDirection"), LightDirection);
                 GL.Uniform1(GL.GetUniformLocation(renderQuadsProgram, "jitterPosition"), JitterPosition);
                 GL.Uniform1(GL.GetUniformLocation(renderQuadsProgram, "jitterRotation"), JitterRotation);
-                GL.Uniform1(GL.GetUniformLocation(renderQuadsProgram, "input"), OrientByColour ? 4 : SmoothOrientation ? 3 : 2);
+                GL.Uniform1(GL.GetUniformLocation(renderQuadsProgram, "inputMode"), OrientByColour ? 4 : SmoothOrientation ? 3 : 2);
 
                 colour.Bind(TextureUnit.Texture1);
                 inputs["colour"].Bind(TextureUnit.Texture0);

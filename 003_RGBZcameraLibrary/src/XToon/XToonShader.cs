@@ -9,7 +9,6 @@ using OpenTK;
 using OpenTK.Graphics.OpenGL;
 using VideoLib.Frames;
 using VideoLib.OpenGL;
-using VideoLib.PipelineUtils;
 
 namespace RGBZcamera.Library.XToon
 {
@@ -140,6 +139,12 @@ namespace RGBZcamera.Library.XToon
         private Texture ToonTex { get; set; }
 
         /// <summary>
+        /// The silhouette smoothing flag of the look.
+        /// </summary>
+        [UniformAttribute("silhouetteSmoothing")]
+        private bool SilhouetteSmoothing { get { return (Look & Look.SilhouetteSmoothingOn) != 0; } }
+
+        /// <summary>
         /// Starts true so the first Draw uploads a texture even before any property changes.
         /// </summary>
         private bool updateToonTexture = true;
@@ -209,7 +214,7 @@ namespace RGBZcamera.Library.XToon
                 // The resource name is the enum value padded to two digits, so DepthSmooth (1)
                 // loads "xtoon-01.png" and Joan_Pho_6 (21) loads "xtoon-21.png".
                 const string pattern = "xtoon-{0:D2}.png";
-                string name = String.Format(pattern, (int)Look);
+                string name = String.Format(pattern, (int)(Look & ~Look.SilhouetteSmoothingOn));
                 // The lookup is scoped by this type's namespace, so the png files must sit beside
                 // this class in the resources.
                 using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(GetType(), name))
@@ -253,7 +258,16 @@ namespace RGBZcamera.Library.XToon
         /// <summary>
         /// Highlight-based (phong) attribute map.
         /// </summary>
-        Highlights
+        Highlights,
+
+        DebugDepthAM = 3,
+        DebugDiffuse = 4,
+        DebugSpecular = 5,
+
+        /// <summary>
+        /// The tone's colour follows its intensity (the map's diagonal).
+        /// </summary>
+        ColorIntensity = 6,
     }
 
     /// <c>Look</c> represents the possible toon looks in <see cref="XToonShader"/>.
@@ -360,5 +374,15 @@ namespace RGBZcamera.Library.XToon
         /// One of the XToon composition shaders.
         /// </summary>
         Joan_Pho_6 = 21,
+
+        /// <summary>
+        /// Yellow highlights over the tone.
+        /// </summary>
+        YellowHighlight = 22,
+
+        /// <summary>
+        /// Flag, combined with a look: smooths the normals along silhouettes.
+        /// </summary>
+        SilhouetteSmoothingOn = 0x100,
     }
 }

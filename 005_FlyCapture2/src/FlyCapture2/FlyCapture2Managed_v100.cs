@@ -75,7 +75,7 @@ namespace FlyCapture2Managed
 		[return: MarshalAs(UnmanagedType.U1)]
 		internal unsafe bool IsNativeImageValid()
 		{
-			return m_pImage == null;
+			return m_pImage != null;
 		}
 
 		internal unsafe Image* GetNativeImage()
@@ -199,7 +199,7 @@ namespace FlyCapture2Managed
 }
 namespace FlyCapture2Managed.Gui
 {
-	public class CameraControlDialog : IDisposable
+	public partial class CameraControlDialog : IDisposable
 	{
 		private unsafe CameraControlDlg* m_pCamControlGui;
 
@@ -266,7 +266,7 @@ namespace FlyCapture2Managed.Gui
 		}
 	}
 
-	public class CameraSelectionDialog : IDisposable
+	public partial class CameraSelectionDialog : IDisposable
 	{
 		private readonly ArrayList m_selectedGuids;
 

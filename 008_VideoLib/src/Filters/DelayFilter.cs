@@ -9,6 +9,7 @@ namespace VideoLib.Filters
 	public class DelayFilter : Node
 	{
 		private Queue<Frame> queuedFrames = new Queue<Frame>();
+		private bool flushing = false;
 		
 		/// <summary>
 		/// The number of frames by which the output is delayed.
@@ -54,30 +55,15 @@ namespace VideoLib.Filters
 		/// </summary>
 		public override void Process()
 		{
-			var frame = this.GetInputFrame("in");
-
-			// At the end of the stream, the queued frames are flushed, then the end is passed on.
-			if (frame is EndOfStreamFrame)
-			{
-				while (this.queuedFrames.Count > 0)
-				{
-					var queuedFrame = this.queuedFrames.Dequeue();
-					PushFrame(queuedFrame);
-					var refCountedQueued = queuedFrame as VideoLib.Frames.IRefCountedFrame;
-					if (refCountedQueued != null)
-					{
-						refCountedQueued.RefDec();
-					}
-				}
-				this.PassOnEndOfStreamFrame(frame);
-				return;
-			}
+			// Once the end of the stream has arrived, each run passes on one queued frame, the end last.
+			var frame = this.flushing ? null : this.GetInputFrame("in");
+			this.flushing = this.flushing || frame is EndOfStreamFrame;
 			
-			this.queuedFrames.Enqueue(frame);
+			if (frame != null) this.queuedFrames.Enqueue(frame);
             Frame frameOut = null;
             bool idesh = false;
 
-			if(this.queuedFrames.Count > this.Delay)
+			if(this.queuedFrames.Count > this.Delay || this.flushing)
             {
 	    		frameOut = this.queuedFrames.Dequeue();
                 idesh = true;
@@ -91,7 +77,7 @@ namespace VideoLib.Filters
             if(frameOut != null)
             {
                 if (this.PassOnEndOfStreamFrame(frameOut)) return;
-                if (Renumber)
+                if (Renumber && !this.flushing)
                 {
                     frameOut.SequenceNumber = frame.SequenceNumber;
                 }
@@ -106,6 +92,16 @@ namespace VideoLib.Filters
                 }
                 
             }
+		}
+
+		/// <summary>
+		/// While flushing, the queued frames stand in for the input: the node is ready whenever its output is.
+		/// </summary>
+		protected override void UpdateStatusImpl()
+		{
+			base.UpdateStatusImpl();
+			if (this.flushing && this.Status == NodeStatus.Waiting && this.OutputPins["out"].Status == PinStatus.Ready)
+				this.Status = NodeStatus.Ready;
 		}
 	}
 }

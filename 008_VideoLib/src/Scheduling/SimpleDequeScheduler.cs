@@ -21,6 +21,11 @@ namespace VideoLib.Scheduling
         /// Guarded by lock(Ready); every push pulses one waiting worker.
         /// </summary>
         Deque<WorkItem> Ready = new Deque<WorkItem>();
+
+        /// <summary>
+        /// Pending frame transports, guarded by lock(Ready) and drained under lock(Transports).
+        /// </summary>
+        System.Collections.Generic.Queue<WorkItem> Transports = new System.Collections.Generic.Queue<WorkItem>();
         
         public SimpleDequeScheduler(Topology topology) : base(topology) { }
 
@@ -121,8 +126,25 @@ namespace VideoLib.Scheduling
             // consumer.
             foreach (InputPin inPin in Topology.OutgoingEdges[p]){
                 lock (Ready){
-                    Ready.PushFront(new TransportWorkItem(p, inPin, e));
+                    // Frames keep their order: transports wait in a FIFO that one worker at a time drains.
+                    Transports.Enqueue(new TransportWorkItem(p, inPin, e));
+                    Ready.PushFront(new ActionWorkItem(RunTransports));
                     Monitor.Pulse(Ready);
+                }
+            }
+        }
+
+        private void RunTransports()
+        {
+            lock (Transports){
+                while (true){
+                    WorkItem transport;
+                    lock (Ready){
+                        if (Transports.Count == 0)
+                            return;
+                        transport = Transports.Dequeue();
+                    }
+                    transport.Run();
                 }
             }
         }

@@ -5,7 +5,6 @@ using System.Drawing;
 
 namespace VideoLib.Utils
 {
-	[System.Obsolete("Broken: cannot edit values.")]
 	public class NodePropertyGrid : System.Windows.Forms.TableLayoutPanel
 	{
 		private ComboBox comboBox;

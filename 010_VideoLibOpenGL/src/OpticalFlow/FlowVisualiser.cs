@@ -78,7 +78,7 @@ namespace VideoLib.OpenGL.OpticalFlow
 
 			var textures = CastFramesTo<TextureFrame>(inputs);
 
-			BitmapFrame flowFrame = textures["flow"].Texture.ReadFrame(VideoLib.Frames.PixelFormat.Float | VideoLib.Frames.PixelFormat.Bgra);
+			BitmapFrame flowFrame = textures["flow"].Texture.ReadFrame(VideoLib.Frames.PixelFormat.FloatBGRA);
 
 			// Use same frame buffer object for drawing always
 			TextureFrame texFrame = new TextureFrame(Width, Height)

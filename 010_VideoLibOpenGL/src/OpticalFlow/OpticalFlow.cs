@@ -566,6 +566,7 @@ using System.Diagnostics;
             GL.Uniform1(GL.GetUniformLocation(mJacobiProgram, "texTensor2"), 2);
             GL.Uniform1(GL.GetUniformLocation(mJacobiProgram, "texTensor3"), 3);
             GL.Uniform1(GL.GetUniformLocation(mJacobiProgram, "texUVField"), 4);
+            GL.Uniform1(GL.GetUniformLocation(mJacobiProgram, "texDUVField"), 5);
             GL.Uniform1(GL.GetUniformLocation(mJacobiProgram, "texPhi3"), 6);
         }
 
@@ -1328,7 +1329,8 @@ using System.Diagnostics;
                 {
                     throw new ArgumentException("Cannot create mipmap without data.", "data");
                 }
-                OpenTK.Graphics.Glu.Build2DMipmap(target, (int)internalFormat, width, height, format, type, data);
+                GL.TexImage2D(target, 0, internalFormat, width, height, 0, format, type, data);
+                GL.GenerateMipmap((GenerateMipmapTarget)target);
             }
             else
             {

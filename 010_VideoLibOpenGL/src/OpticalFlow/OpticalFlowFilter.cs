@@ -114,16 +114,16 @@ namespace VideoLib.OpenGL.OpticalFlow
 			}
 
 			var textures = CastFramesTo<TextureFrame>(inputs);
-			AssertFrameProperties<TextureFrame>(textures, FrameProps.Dimensions | FrameProps.Type);
+			AssertFrameProperties<TextureFrame>(textures, FrameProps.Size | FrameProps.Type);
 
 			// Initialise flow algorithm on first use
 			if (opticalFlow == null)
 			{
 				opticalFlow = new OpticalFlow
 				{
-					FineLevel = FineLevel,
 					CoarseLevel = CoarseLevel,
 					LevelOffset = LevelOffset,
+					FineLevel = FineLevel,
 				};
 				opticalFlow.Init(textures["in0"].Width, textures["in0"].Height);
 				needToUpdateParameters = true;
@@ -141,6 +141,7 @@ namespace VideoLib.OpenGL.OpticalFlow
 			var flowFrame = new TextureFrame(textures["in0"].Width, textures["in0"].Height)
 			{
 				SequenceNumber = textures["in0"].SequenceNumber,
+				InternalFormat = OpenTK.Graphics.OpenGL.PixelInternalFormat.Rgba32f,
 			};
 
 			flowFrame.Texture.Alloc();

@@ -2,6 +2,7 @@ using OpenTK.Graphics.OpenGL;
 using System;
 using System.Drawing;
 using VideoLib.Frames;
+using PixelFormat = VideoLib.Frames.PixelFormat;
 
 namespace VideoLib.OpenGL.OpticalFlow
 {
@@ -47,12 +48,12 @@ namespace VideoLib.OpenGL.OpticalFlow
 
             var bitmaps = CastFramesTo<BitmapFrame>(frames);
 
-            if ((bitmaps["flow"].Format & PixelFormat.FormatMask) != PixelFormat.Float)
+            if ((bitmaps["flow"].Format & PixelFormat.TypeMask) != PixelFormat.Single)
             {
                 throw new NotSupportedException(string.Format("Flow needs to have float components (format is {0}).", bitmaps["flow"].Format));
             }
 
-            if ((bitmaps["flow"].Format & (PixelFormat)0xF000) == 0)
+            if ((bitmaps["flow"].Format & PixelFormat.FourColours) == 0)
             {
                 throw new NotSupportedException(
                     string.Format("Flow needs to have 4 components (format is {0}).", bitmaps["flow"].Format));
@@ -80,7 +81,7 @@ namespace VideoLib.OpenGL.OpticalFlow
 
             StopDrawing();
 
-            var bitmap = RenderTexture.ReadFrame(PixelFormat.BgrByteDefault);
+            var bitmap = RenderTexture.ReadFrame(PixelFormat.BGR24);
             bitmap.SequenceNumber = bitmaps["image"].SequenceNumber;
 
             PushFrame(bitmap);

@@ -1,0 +1,16 @@
+#version 150 compatibility
+// MeshRenderer: grey diffuse shading under a head light at the virtual camera; triangles that touch a
+// missing point are dropped.
+uniform vec3 eye;
+
+in vec3 position;
+in vec3 normal;
+in float valid;
+
+void main()
+{
+	if (valid < 0.999)
+		discard;
+	float diffuse = dot(normal, normal) > 0.0 ? abs(dot(normalize(normal), normalize(eye - position))) : 1.0;
+	gl_FragColor = vec4(vec3(0.15 + 0.85 * diffuse), 1.0);
+}

@@ -1,0 +1,327 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using VideoLib;
+using VideoLib.Filters;
+using VideoLib.Frames;
+using VideoLib.Parameters;
+using VideoLib.Scheduling;
+using VideoLib.Sinks;
+using VideoLib.Sources;
+using VideoLib.Utils;
+using Xunit;
+using PixelFormat = VideoLib.Frames.PixelFormat;
+
+namespace RGBZcamera.Tests
+{
+    public class VideoLibNodeTests
+    {
+        /// <summary>Pushes the given frames, then the end of the stream.</summary>
+        class Source : Node
+        {
+            readonly Queue<Frame> frames;
+            public Source(params Frame[] frames) { this.frames = new Queue<Frame>(frames); AddOutputPin("out"); }
+            public override void Process()
+            {
+                if (frames.Count > 0) { PushFrame(frames.Dequeue()); return; }
+                PushFrame(new EndOfStreamFrame());
+                Status = NodeStatus.Finished;
+            }
+        }
+
+        /// <summary>Keeps the frames it gets until the end of the stream.</summary>
+        class Sink : Node
+        {
+            public List<BitmapFrame> Frames = new List<BitmapFrame>();
+            public Sink() { AddInputPin("in"); }
+            public override void Process()
+            {
+                var frame = GetInputFrame("in");
+                if (frame is EndOfStreamFrame) Status = NodeStatus.Finished;
+                else Frames.Add((BitmapFrame)frame);
+            }
+        }
+
+        class StereoControl : IStereoVideoControl
+        {
+            public List<BitmapFrame> Left = new List<BitmapFrame>();
+            public void Draw(BitmapFrame l, BitmapFrame r, string caption) { Left.Add(l); Assert.Equal(l.SequenceNumber, r.SequenceNumber); }
+            public event EventHandler Disposed { add { } remove { } }
+        }
+
+        class Settings
+        {
+            [Parameter] public bool Enabled { get; set; }
+            [Parameter(Minimum = 0, Maximum = 10)] public int Level { get; set; }
+            [Parameter] public string Label { get; set; }
+        }
+
+        /// <summary>A frame whose bytes are value + index.</summary>
+        static BitmapFrame MakeFrame(int w, int h, PixelFormat format, int seq, int value = 0)
+        {
+            var frame = new BitmapFrame(w, h, format) { SequenceNumber = seq };
+            for (int i = 0; i < frame.Data.Length; i++) frame.Data[i] = (byte)(value + i);
+            return frame;
+        }
+
+        static Sink Pipe(Node filter, params Frame[] frames)
+        {
+            return (Sink)Topology.MainInstance.Connect(new Source(frames), filter, new Sink());
+        }
+
+        /// <summary>One worker: with more, two transports from one output can overtake each other (a scheduler race).</summary>
+        static void Run()
+        {
+            VideoLibTests.RunToEnd(new SimpleDequeScheduler(Topology.MainInstance), 1);
+        }
+
+        [Fact]
+        public void ConvertFilterScalesTypesGreysColourAndExpandsGreyToBgra()
+        {
+            Topology.MainInstance.Clear();
+            var grey16 = new BitmapFrame(2, 1, PixelFormat.Grey16);
+            BitConverter.GetBytes((ushort)1000).CopyTo(grey16.Data, 0);   // 1 m of depth
+            BitConverter.GetBytes((ushort)20000).CopyTo(grey16.Data, 2);  // 20 m: clamped
+            var depth = Pipe(new ConvertFilter(PixelFormat.BGRA32) { ScaleFactor = 65536f / 10000 }, grey16);
+            var bgr = MakeFrame(1, 1, PixelFormat.BGR24, 0);
+            bgr.Data[0] = 255; bgr.Data[1] = 0; bgr.Data[2] = 0;          // pure blue
+            var grey = Pipe(new ConvertFilter(PixelFormat.Grey8), bgr);
+            var wrap = Pipe(new ConvertFilter(PixelFormat.Byte) { ScaleFactor = 2, Offset = 0.2f, Clamp = false }, MakeFrame(4, 1, PixelFormat.Grey8, 0, 100));
+            Run();
+
+            Assert.Equal(new byte[] { 26, 26, 26, 255, 255, 255, 255, 255 }, depth.Frames[0].Data);
+            Assert.Equal(PixelFormat.Grey8, grey.Frames[0].Format);
+            Assert.Equal(29, grey.Frames[0].Data[0]);
+            // (v/255*2 + 0.2)*255 = 2v + 51 for v = 100..103, the last wrapped
+            Assert.Equal(new byte[] { 251, 253, 255, 1 }, wrap.Frames[0].Data);
+        }
+
+        [Fact]
+        public void CropResampleFloatToGreyAndAlphaExtractorMakeTheirFrames()
+        {
+            Topology.MainInstance.Clear();
+            var crop = Pipe(new CropFilter { TopLeft = new Point(1, 1), Size = new Size(2, 1) }, MakeFrame(4, 3, PixelFormat.Grey8, 5));
+            var resample = Pipe(new ResamplingFilter(4, 4) { Mode = ResamplingMode.NearestNeighbour }, MakeFrame(8, 8, PixelFormat.BGR24, 0));
+            var floats = new BitmapFrame(2, 1, PixelFormat.Float);
+            BitConverter.GetBytes(0.25f).CopyTo(floats.Data, 0);
+            BitConverter.GetBytes(9f).CopyTo(floats.Data, 4);
+            var toGrey = Pipe(new FloatToGreyNode { ScaleFactor = 100 }, floats);
+            var alpha = Pipe(new AlphaExtractor(), MakeFrame(2, 1, PixelFormat.BGRA32, 0));
+            Run();
+
+            Assert.Equal(new[] { 2, 1, 5 }, new[] { crop.Frames[0].Width, crop.Frames[0].Height, crop.Frames[0].SequenceNumber });
+            Assert.Equal(new byte[] { 5, 6 }, crop.Frames[0].Data.Take(2));
+            Assert.Equal(new[] { 4, 4 }, new[] { resample.Frames[0].Width, resample.Frames[0].Height });
+            Assert.Equal(new byte[] { 25, 255 }, toGrey.Frames[0].Data.Take(2));
+            Assert.Equal(new byte[] { 3, 7 }, alpha.Frames[0].Data.Take(2));
+        }
+
+        [Fact]
+        public void DelayFilterPassesAllFramesThenTheEnd()
+        {
+            Topology.MainInstance.Clear();
+            var delayed = Pipe(new DelayFilter(1), MakeFrame(4, 1, PixelFormat.Grey8, 0), MakeFrame(4, 1, PixelFormat.Grey8, 1), MakeFrame(4, 1, PixelFormat.Grey8, 2));
+            var duplicated = Pipe(new DelayFilter(1) { DuplicateFirst = true }, MakeFrame(4, 1, PixelFormat.Grey8, 0), MakeFrame(4, 1, PixelFormat.Grey8, 1));
+            Run();
+
+            Assert.Equal(new[] { 0, 1, 2 }, delayed.Frames.Select(f => f.SequenceNumber));
+            Assert.Equal(new[] { 0, 0, 1 }, duplicated.Frames.Select(f => f.SequenceNumber));
+        }
+
+        [Fact]
+        public void DiffSwitchSyncAndAnaglyphCombineTheirInputs()
+        {
+            var topology = Topology.MainInstance;
+            topology.Clear();
+            var diff = new DiffFilter { Scale = 2, Offset = 0.2 };
+            topology.Connect(new Source(MakeFrame(4, 1, PixelFormat.Grey8, 0, 100)), diff["in0"]);
+            topology.Connect(new Source(MakeFrame(4, 1, PixelFormat.Grey8, 0, 90)), diff["in1"]);
+            var diffOut = (Sink)topology.Connect(diff, new Sink());
+
+            var sw = new SwitchFilter(2, "video") { SelectedOutput = 1 };
+            topology.Connect(new Source(MakeFrame(4, 1, PixelFormat.Grey8, 0), MakeFrame(4, 1, PixelFormat.Grey8, 1)), sw["videoIn"]);
+            var off = (Sink)topology.Connect(sw["videoOut0"], new Sink());
+            var on = (Sink)topology.Connect(sw["videoOut1"], new Sink());
+
+            var sync = new SyncFilter(2);
+            var anaglyph = new AnaglyphFilter(AnaglyphMethod.Colour);
+            var left = MakeFrame(1, 1, PixelFormat.BGRA32, 0); left.Data[0] = 10; left.Data[1] = 20; left.Data[2] = 30; left.Data[3] = 0;
+            var right = MakeFrame(1, 1, PixelFormat.BGRA32, 0); right.Data[0] = 40; right.Data[1] = 50; right.Data[2] = 60; right.Data[3] = 0;
+            topology.Connect(new Source(left), sync["in0"]);
+            topology.Connect(new Source(right), sync["in1"]);
+            topology.Connect(sync["out0"], anaglyph["inL"]);
+            topology.Connect(sync["out1"], anaglyph["inR"]);
+            var red = (Sink)topology.Connect(anaglyph, new Sink());
+            Run();
+
+            // ((100 - 90) / 255 * 2 + 0.2) * 255 = 71
+            Assert.Equal(new byte[] { 71, 71, 71, 71 }, diffOut.Frames[0].Data);
+            Assert.Empty(off.Frames);
+            Assert.Equal(new[] { 0, 1 }, on.Frames.Select(f => f.SequenceNumber));
+            Assert.Equal(new byte[] { 40, 50, 30, 255 }, red.Frames[0].Data);
+        }
+
+        [Fact]
+        public void ImageSequenceRoundTripAndSingleImageSource()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "rgbz-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            var pngs = new[] { MakeFrame(8, 6, PixelFormat.Grey8, 0), MakeFrame(8, 6, PixelFormat.BGR24, 1, 7) };
+            foreach (var f in pngs)
+                using (var bitmap = f.Bitmap) bitmap.Save(Path.Combine(dir, string.Format("in-{0}.png", f.SequenceNumber)));
+
+            Topology.MainInstance.Clear();
+            Topology.MainInstance.Connect(new ImageSequenceSource(Path.Combine(dir, "in-{0}.png")) { FPS = 100 },
+                new ImageSequenceSink(Path.Combine(dir, "out", "{0}.png")));
+            Run();
+            foreach (var f in pngs)
+            {
+                var loaded = new BitmapFrame(new Bitmap(Path.Combine(dir, "out", f.SequenceNumber + ".png")));
+                Assert.Equal(f.Format, loaded.Format);
+                Assert.Equal(f.Data.Take(f.Stride * 6), loaded.Data.Take(f.Stride * 6));
+            }
+
+            Topology.MainInstance.Clear();
+            var sink = (Sink)Topology.MainInstance.Connect(new SingleImageSource(Path.Combine(dir, "in-1.png")) { FPS = 100 }, new Sink());
+            var scheduler = new SimpleDequeScheduler(Topology.MainInstance);
+            scheduler.Setup();
+            scheduler.StartWorkers(1);
+            for (int i = 0; i < 100 && sink.Frames.Count < 3; i++) Thread.Sleep(50);
+            scheduler.Stop();
+            Assert.True(sink.Frames.Count >= 3);
+            Assert.Equal(pngs[1].Data, sink.Frames[2].Data);
+        }
+
+        [Fact]
+        public void DisplaysShowTheirFrames()
+        {
+            var topology = Topology.MainInstance;
+            topology.Clear();
+            var frame = MakeFrame(64, 48, PixelFormat.BGR24, 0);
+            for (int i = 0; i < frame.Data.Length; i += 3) { frame.Data[i] = 0; frame.Data[i + 1] = 0; frame.Data[i + 2] = 200; }
+            using (var lone = new VideoPanel())   // outside any Form
+            using (var shown = new Bitmap(lone.Width, lone.Height))
+                lone.DrawToBitmap(shown, new Rectangle(0, 0, lone.Width, lone.Height));
+            using (var form = new Form())
+            {
+                var panel = new VideoPanel();
+                form.Controls.Add(panel);
+                form.Show();
+                topology.Connect(new Source(frame), new VideoDisplay(panel, "red"));
+                topology.Connect(new Source(MakeFrame(4, 1, PixelFormat.Grey8, 0)), new NullVideoDisplay(panel, "null"));
+                var stereo = new StereoControl();
+                var stereoDisplay = new StereoVideoDisplay(stereo, "stereo");
+                topology.Connect(new Source(MakeFrame(4, 1, PixelFormat.Grey8, 3)), stereoDisplay["inL"]);
+                topology.Connect(new Source(MakeFrame(4, 1, PixelFormat.Grey8, 3)), stereoDisplay["inR"]);
+                var scheduler = new SimpleDequeScheduler(topology);
+                scheduler.Setup();
+                scheduler.StartWorkers(1);
+                var join = new Thread(scheduler.Join);
+                join.Start();
+                for (int i = 0; i < 200 && join.IsAlive; i++) { Application.DoEvents(); Thread.Sleep(20); }
+                Assert.False(join.IsAlive, "Join did not return");
+                Application.DoEvents();
+
+                Assert.Equal(new Size(64, 48), panel.VideoSize);
+                using (var shown = new Bitmap(panel.Width, panel.Height))
+                {
+                    panel.DrawToBitmap(shown, new Rectangle(0, 0, panel.Width, panel.Height));
+                    Assert.Equal(Color.FromArgb(200, 0, 0).ToArgb(), shown.GetPixel(60, 44).ToArgb());
+                }
+                Assert.Equal(3, stereo.Left.Single().SequenceNumber);
+            }
+        }
+
+        [Fact]
+        public void BitmapFramesOfEachAllocatorSurviveDisposeAndCollection()
+        {
+            foreach (var allocator in new MemoryAllocator[] { new BuiltinAllocator(), new MemoryPoolAllocator(), new MultiMemoryPoolAllocator() })
+            {
+                BitmapFrame.Allocator = allocator;
+                Topology.MainInstance.Clear();
+                var sink = Pipe(new ConvertFilter(PixelFormat.Grey16), MakeFrame(4, 2, PixelFormat.Grey8, 0), MakeFrame(4, 2, PixelFormat.Grey8, 1));
+                Run();
+                Assert.Equal(2, sink.Frames.Count);
+                sink.Frames.ForEach(f => f.Dispose());
+                sink.Frames.Clear();
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+            }
+            BitmapFrame.Allocator = new BuiltinAllocator();
+        }
+
+        [Fact]
+        public void ParameterControlEditsParameters()
+        {
+            var settings = new Settings { Level = 3 };
+            using (var control = new ParameterControl())
+            {
+                control.LinkWithVariable(settings);
+                control.Controls.OfType<CheckBox>().Single().Checked = true;
+                control.Controls.OfType<HScrollBar>().Single().Value = 7;
+            }
+            Assert.True(settings.Enabled);
+            Assert.Equal(7, settings.Level);
+        }
+
+        [Fact]
+        public void NodePropertyGridListsNodesAndEditsTheSelectedOne()
+        {
+            Topology.MainInstance.Clear();
+            var delay = new DelayFilter(1) { Verbose = true };
+            var convert = new ConvertFilter();
+            using (var form = new Form())
+            {
+                var grid = new NodePropertyGrid();
+                form.Controls.Add(grid);
+                form.Show();
+                grid.SetNodes(Topology.MainInstance.Nodes);
+                Application.DoEvents();
+                var combo = grid.Controls.OfType<ComboBox>().Single();
+                var propertyGrid = grid.Controls.OfType<PropertyGrid>().Single();
+                Assert.Equal(new INode[] { delay, convert }, combo.Items.Cast<INode>());
+                Assert.Same(delay, propertyGrid.SelectedObject);
+
+                // Reset (the grid's context menu) sets Verbose back to its default.
+                var root = propertyGrid.SelectedGridItem;
+                while (root.Parent != null) root = root.Parent;
+                propertyGrid.SelectedGridItem = Descendants(root).First(g => g.Label == "Verbose");
+                var menu = propertyGrid.ContextMenuStrip;
+                menu.Show(propertyGrid, 0, 0);
+                menu.Items[0].PerformClick();
+                Assert.False(delay.Verbose);
+
+                combo.SelectedIndex = 1;
+                Assert.Same(convert, propertyGrid.SelectedObject);
+            }
+        }
+
+        static IEnumerable<GridItem> Descendants(GridItem item)
+        {
+            return item.GridItems.Cast<GridItem>().SelectMany(g => new[] { g }.Concat(Descendants(g)));
+        }
+
+        [Fact]
+        public void HalfFloatFramesRoundTripThroughRawFiles()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "rgbz-" + Guid.NewGuid().ToString("N") + ".raw");
+            var half = MakeFrame(3, 2, PixelFormat.RGBA | PixelFormat.Half | PixelFormat.Alpha, 0);
+            RawSink.SaveFrameToFile(half, file);
+            var loaded = RawSource.LoadFrameFromFile(file);
+            Assert.Equal(new[] { 24, 48 }, new[] { loaded.Stride, loaded.Data.Length });
+            Assert.Equal(half.Data, loaded.Data);
+        }
+
+        [Fact]
+        public void FrameRateCounterCountsFramesPerSecond()
+        {
+            var counter = new FrameRateCounter(0.2, 1.0);
+            for (int i = 0; i < 30; i++) { Thread.Sleep(20); counter.NewFrame(); }
+            Assert.InRange(counter.FPS, 30, 55);
+        }
+    }
+}
