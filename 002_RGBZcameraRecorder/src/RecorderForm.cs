@@ -1,7 +1,7 @@
 /*
  * Hosts the recorder window and the capture pipeline behind it. Preview or Record starts
  * RecorderProgram.Start on a new thread. Start reads the Settings object edited in the property
- * grid and connects a Kinect source on the shared Topology to on-screen displays and, when
+ * grid and connects a Kinect source, or the Flea camera and the SR4000, on the shared Topology to on-screen displays and, when
  * recording, to per-stream file sinks in a new timestamped folder. Start then blocks in
  * scheduler.Join until the Stop button, on another thread, calls Stop, which halts the scheduler
  * and clears the topology; only then does Start dispose the source. RecorderProgram's static
@@ -29,6 +29,7 @@ using VideoLib.OpenNI;
 using VideoLib.Scheduling;
 using VideoLib.Sinks;
 using VideoLib.Sources;
+using VideoLib.SR4000;
 
 namespace RGBZcamera.Recorder
 {
@@ -176,8 +177,7 @@ namespace RGBZcamera.Recorder
     }
 
     /// <summary>
-    /// Start handles only Kinect; choosing FleaSR4000 reaches its default branch, which throws
-    /// ArgumentException.
+    /// FleaSR4000 captures video from a Point Grey Flea camera and depth from a SwissRanger SR4000.
     /// </summary>
     public enum VideoSource
     {
@@ -280,6 +280,20 @@ namespace RGBZcamera.Recorder
         Description("Synchronisation mode for multiple image streams.")]
         public SyncMode SyncMode { get; set; }
 
+        // Point Grey Flea
+
+        [Category("Point Grey Flea"),
+        DefaultValue(Framerates._15),
+        TypeConverter(typeof(FramerateConverter)),
+        Description("Frame rate of the Flea's video stream.")]
+        public Framerates Framerate { get; set; }
+
+        [Category("Point Grey Flea"),
+        DefaultValue(640),
+        TypeConverter(typeof(ResolutionConverter)),
+        Description("Width of the Flea's video stream (the height is three quarters of it).")]
+        public int Width { get; set; }
+
         /// <summary>
         /// These assignments, not the DefaultValue attributes, are what a new Settings actually
         /// holds.
@@ -303,6 +317,10 @@ namespace RGBZcamera.Recorder
             IRMode = IRModes.RESOLUTION_320X240 | IRModes.FRAMERATE_30HZ;
             DepthMode = DepthModes.RESOLUTION_320X240 | DepthModes.FRAMERATE_30HZ;
             SyncMode = SyncMode.Hardware;
+
+            // Flea defaults
+            Framerate = Framerates._15;
+            Width = 640;
         }
 
         /// <summary>
@@ -351,6 +369,14 @@ namespace RGBZcamera.Recorder
                         file.WriteLine("Depth Mode       : " + DepthMode);
                     }
                     file.WriteLine("Sync Mode        : " + SyncMode);
+                    file.WriteLine();
+                }
+                else
+                {
+                    file.WriteLine("Point Grey Flea");
+                    file.WriteLine("----------------------------------------");
+                    file.WriteLine("Frame Rate       : " + Framerate);
+                    file.WriteLine("Width            : " + Width);
                     file.WriteLine();
                 }
             }
@@ -410,6 +436,8 @@ namespace RGBZcamera.Recorder
 
             // Get the input data source
             KinectSource kinectSource = null;
+            FlyCaptureSource fleaSource = null;
+            SwissRanger4000Source swissrangerSource = null;
 
             // Unknown sources throw here before anything is connected, so nothing is left
             // half-built in the topology.
@@ -425,6 +453,15 @@ namespace RGBZcamera.Recorder
                         DepthMode = settings.DepthMode,
                         SyncMode = settings.SyncMode
                     };
+                    break;
+                case VideoSource.FleaSR4000:
+                    // Like the Kinect modes, the Flea's frame rate and width are copied once.
+                    fleaSource = new FlyCaptureSource()
+                    {
+                        Framerate = settings.Framerate,
+                        Width = settings.Width
+                    };
+                    swissrangerSource = new SwissRanger4000Source() { ConfidenceMap = true };
                     break;
                 default:
                     throw new ArgumentException("Unknown video source.");
@@ -477,6 +514,26 @@ namespace RGBZcamera.Recorder
                                 );
                             }
                         }
+                        break;
+                    case VideoSource.FleaSR4000:
+                        // The Flea's video goes to the large panel, the SR4000's images to the
+                        // side panels from top to bottom.
+                        topology.Connect(
+                            fleaSource["out"],
+                            new VideoDisplay(dataDisplay.videoPanel4, "Video")
+                            );
+                        topology.Connect(
+                            swissrangerSource["depth"],
+                            new VideoDisplay(dataDisplay.videoPanel2, "Depth")
+                            );
+                        topology.Connect(
+                            swissrangerSource["amplitude"],
+                            new VideoDisplay(dataDisplay.videoPanel1, "Amplitude")
+                            );
+                        topology.Connect(
+                            swissrangerSource["confidence"],
+                            new VideoDisplay(dataDisplay.videoPanel3, "Confidence")
+                            );
                         break;
                 }
             }
@@ -568,6 +625,42 @@ namespace RGBZcamera.Recorder
                             }
                         }
                         break;
+                    case VideoSource.FleaSR4000:
+                        // The Flea's BGR video is written like the Kinect's image, the SR4000's
+                        // 16-bit images (already spread over the 16-bit span) like its depth.
+                        if (imageFormat == "raw")
+                        {
+                            topology.Connect(
+                                fleaSource["out"],
+                                new RawSink(Path.Combine(filePath, "video-{0:D4}." + imageFormat))
+                                { Async = settings.CaptureAsync, BufferFrames = settings.CaptureBuffered }
+                                );
+                            foreach (string stream in new[] { "depth", "amplitude", "confidence" })
+                            {
+                                topology.Connect(
+                                    swissrangerSource[stream],
+                                    new RawSink(Path.Combine(filePath, stream + "-{0:D4}." + imageFormat))
+                                    { Async = settings.CaptureAsync, BufferFrames = settings.CaptureBuffered }
+                                    );
+                            }
+                        }
+                        else
+                        {
+                            topology.Connect(
+                                fleaSource["out"],
+                                new LibAvConvert(PixelFormat.BGRA32),
+                                new ImageSequenceSink(Path.Combine(filePath, "video-{0:D4}." + imageFormat))
+                                );
+                            foreach (string stream in new[] { "depth", "amplitude", "confidence" })
+                            {
+                                topology.Connect(
+                                    swissrangerSource[stream],
+                                    new ConvertFilter(PixelFormat.BGRA32),
+                                    new ImageSequenceSink(Path.Combine(filePath, stream + "-{0:D4}." + imageFormat))
+                                    );
+                            }
+                        }
+                        break;
                 }
             }
 
@@ -586,6 +679,11 @@ namespace RGBZcamera.Recorder
             {
                 kinectSource.Dispose();
                 kinectSource = null;
+            }
+            if (fleaSource != null)
+            {
+                fleaSource.Dispose();
+                swissrangerSource.Dispose();
             }
         }
 
@@ -682,7 +780,7 @@ namespace RGBZcamera.Recorder
 
         public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)
         {
-            if ((destinationType == typeof(String)) && (value is Framerates))
+            if ((destinationType == typeof(String)) && (value is Framerates) && ((Framerates)value != Framerates.None))
             {
                 Framerates v = (Framerates)value;
                 // Worked example: "_7_5" loses its leading underscore to become "7_5", then "7.5",
@@ -706,6 +804,8 @@ namespace RGBZcamera.Recorder
         public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
         {
             string v = (value as String);
+            // None keeps its name ("None"), since it is no number of frames a second.
+            if (!v.EndsWith(" fps")) return base.ConvertFrom(context, culture, value);
             // Reverses ConvertTo: "7.5 fps" drops its last four characters to "7.5", becomes
             // "7_5", gains an underscore to give "_7_5", and EnumConverter parses that name.
             string latest = "_" + v.Substring(0, v.Length - 4).Replace('.', '_');

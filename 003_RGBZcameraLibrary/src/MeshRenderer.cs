@@ -27,9 +27,8 @@ namespace RGBZcamera.Library
 		[Description("Point the virtual camera looks at (in metres).")]
 		public Vector3 LookAt { get; set; }
 
-		[Category("Virtual camera")]
-		[Description("Vertical field of view of the virtual camera (in degrees).")]
-		public float FieldOfView { get; set; }
+		/// <summary>Vertical field of view of the virtual camera (in degrees).</summary>
+		private const float FieldOfView = 60;
 
 		private int FramebufferID;
 		private int DepthRenderbufferID;
@@ -45,7 +44,6 @@ namespace RGBZcamera.Library
 			Size = new Size(640, 480);
 			Eye = Vector3.Zero;
 			LookAt = Vector3.UnitZ;
-			FieldOfView = 60;
 			AddInputPin("in");
 			AddOutputPin("out");
 		}
@@ -85,7 +83,8 @@ namespace RGBZcamera.Library
 			var eye = Vector3.Transform(Eye, flip);
 			var lookAt = Vector3.Transform(LookAt, flip);
 			var modelView = flip * Matrix4.LookAt(eye, lookAt, Vector3.UnitY);
-			var projection = Matrix4.CreatePerspectiveFieldOfView(MathHelper.DegreesToRadians(FieldOfView), Size.Width / (float) Size.Height, 0.1f, 10);
+			// Texture row 0 is the image's top row, so clip-space y is flipped.
+			var projection = Matrix4.CreatePerspectiveFieldOfView(MathHelper.DegreesToRadians(FieldOfView), Size.Width / (float) Size.Height, 0.1f, 10) * Matrix4.CreateScale(1, -1, 1);
 			GL.MatrixMode(MatrixMode.Projection);
 			GL.LoadMatrix(ref projection);
 			GL.MatrixMode(MatrixMode.Modelview);

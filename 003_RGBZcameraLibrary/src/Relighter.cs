@@ -16,7 +16,7 @@ namespace RGBZcamera.Library
 	{
 		/// <summary>
 		/// Irradiance coefficients L00, L1-1, L10, L11, L2-2, L2-1, L20, L21, L22 (RGB each) of the named maps, in a frame
-		/// whose z axis points up.
+		/// whose y axis points up.
 		/// </summary>
 		private static readonly Dictionary<EnvironmentMap, float[]> Coefficients = new Dictionary<EnvironmentMap, float[]>
 		{

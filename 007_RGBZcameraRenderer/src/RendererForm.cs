@@ -30,6 +30,17 @@ namespace RGBZcamera.Renderer {
     public partial class RendererForm : Form {
         public RendererForm() {
             InitializeComponent();
+            // Mono's TableLayoutPanel leaves the row-spanning left panel out of its preferred size
+            // (an auto-sized form shrinks to one pixel high) and spreads spare height over auto-sized
+            // rows, pushing the settings off the form: there the form and the left rows keep fixed sizes.
+            if( Type.GetType( "Mono.Runtime" ) != null ) {
+                AutoSize = false;
+                leftTableLayoutPanel.RowStyles[0] = new RowStyle( SizeType.Absolute, 78 );
+                leftTableLayoutPanel.RowStyles[1] = new RowStyle( SizeType.Absolute, 131 );
+                leftTableLayoutPanel.RowStyles[2] = new RowStyle( SizeType.Percent, 100 );
+                videoSourceTableLayoutPanel.RowStyles[0] = new RowStyle( SizeType.Absolute, 27 );
+                videoSourceTableLayoutPanel.RowStyles[1] = new RowStyle( SizeType.Absolute, 26 );
+            }
         }
 
         /// <summary>

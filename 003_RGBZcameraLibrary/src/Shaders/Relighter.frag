@@ -16,7 +16,7 @@ bool isValid(vec4 p);
 vec3 normalAt(sampler2D pts, ivec2 px);
 bool isForeground(vec4 plane, float threshold, vec3 p);
 
-// Irradiance for the unit normal n (z up), after Ramamoorthi and Hanrahan's quadratic form.
+// Irradiance for the unit normal n (y up), after Ramamoorthi and Hanrahan's quadratic form.
 vec3 irradiance(vec3 n)
 {
 	const float c1 = 0.429043, c2 = 0.511664, c3 = 0.743125, c4 = 0.886227, c5 = 0.247708;
@@ -44,10 +44,10 @@ void main()
 	if (environmentMap == 10)
 		light = vec3(max(dot(n, normalize(vec3(-0.5, -0.5, 0.0) - p.xyz)), 0.0));	// point light above left of the camera
 	else {
-		// camera frame (x right, y down, z forward) to the environment's frame (z up), then the rotation
+		// camera frame (x right, y down, z forward) to the environment's frame (y up), then the rotation
 		float a = radians(rotation);
-		vec3 e = vec3(n.x, n.z, -n.y);
-		light = max(irradiance(vec3(cos(a) * e.x - sin(a) * e.y, sin(a) * e.x + cos(a) * e.y, e.z)), 0.0);
+		vec3 e = vec3(n.x, -n.y, -n.z);
+		light = max(irradiance(vec3(cos(a) * e.x + sin(a) * e.z, e.y, cos(a) * e.z - sin(a) * e.x)), 0.0);
 	}
 	gl_FragColor = vec4(scaleAlbedo * texture(colour, st).rgb * light, 1.0);
 }

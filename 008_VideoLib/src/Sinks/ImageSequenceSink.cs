@@ -40,9 +40,10 @@ namespace VideoLib.Sinks {
 			if (!madeDirs) MakeDirs(nextname);
 			// Cast to a bitmap-ish class
 			BitmapFrame bmpframe = CastFrameTo<BitmapFrame>(frame);
-			// Save the bitmap
+			// Save the bitmap (through a managed stream: GDI+ ignores MONO_IOMAP for backslash paths)
 			using (var bitmap = bmpframe.Bitmap)
-				bitmap.Save(nextname, ImageFormat);
+			using (var file = File.Create(nextname))
+				bitmap.Save(file, ImageFormat);
 		}
 		private ImageFormat GuessFormat() {
 			string dummyname = string.Format(Filenames, 0);

@@ -105,7 +105,8 @@ namespace VideoLib.Sources
                     Bitmap bitmap;
                     lock (locker) // Required, due to weird bug in Bitmap constructor.
                     {
-                        bitmap = new Bitmap(filename);
+                        // Read through a managed stream: GDI+ ignores MONO_IOMAP for backslash paths.
+                        bitmap = new Bitmap(new System.IO.MemoryStream(System.IO.File.ReadAllBytes(filename)));
                     }
 
                     BitmapFrame frame = new BitmapFrame(bitmap) { SequenceNumber = SequenceNumber };

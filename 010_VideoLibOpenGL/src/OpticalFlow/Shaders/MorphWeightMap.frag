@@ -18,8 +18,8 @@ void main()
 	vec2 f01 = texture2D(opticalflow0, st).xy;
 	vec2 f02 = texture2D(opticalflow1, st).xy;
 	vec2 p = w.y * f01 + w.z * f02;
-	vec4 c0 = texture2D(source0, st - p * dxy);
-	vec4 c1 = texture2D(source1, st - (p - f01) * dxy);
-	vec4 c2 = texture2D(source2, st - (p - f02) * dxy);
+	vec4 c0 = texture2D(source0, st - p * abs(dxy));
+	vec4 c1 = texture2D(source1, st - (p - f01) * abs(dxy));
+	vec4 c2 = texture2D(source2, st - (p - f02) * abs(dxy));
 	gl_FragColor = w.x * c0 + w.y * c1 + w.z * c2;
 }
