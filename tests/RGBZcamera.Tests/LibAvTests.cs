@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
-using System.Threading.Tasks;
 using LibAvWrap;
 using VideoLib;
 using VideoLib.Frames;
@@ -16,33 +15,6 @@ namespace RGBZcamera.Tests
 {
     public class LibAvTests : IDisposable
     {
-        /// <summary>Pushes the given frames, then the end of the stream.</summary>
-        class Source : Node
-        {
-            readonly Queue<Frame> frames;
-            public Source(IEnumerable<Frame> frames) { this.frames = new Queue<Frame>(frames); AddOutputPin("out"); }
-            public override void Process()
-            {
-                if (frames.Count > 0) { PushFrame(frames.Dequeue()); return; }
-                PushFrame(new EndOfStreamFrame());
-                Status = NodeStatus.Finished;
-            }
-        }
-
-        /// <summary>Keeps the frames it gets until the end of the stream.</summary>
-        class Sink : Node
-        {
-            public List<BitmapFrame> Frames = new List<BitmapFrame>();
-            public bool Ended;
-            public Sink() { AddInputPin("in"); }
-            public override void Process()
-            {
-                var frame = GetInputFrame("in");
-                if (frame is EndOfStreamFrame) { Ended = true; Status = NodeStatus.Finished; }
-                else Frames.Add((BitmapFrame)frame);
-            }
-        }
-
         readonly string dir = Path.Combine(Path.GetTempPath(), "libav-" + Guid.NewGuid().ToString("N"));
 
         public LibAvTests()
@@ -60,10 +32,7 @@ namespace RGBZcamera.Tests
         static void Run(params object[] chain)
         {
             Topology.MainInstance.Connect(chain);
-            var scheduler = new SimpleDequeScheduler(Topology.MainInstance);
-            scheduler.Setup();
-            scheduler.StartWorkers(1);
-            Assert.True(Task.Run(() => scheduler.Join()).Wait(TimeSpan.FromSeconds(60)), "Join did not return");
+            VideoLibTests.RunToEnd(new SimpleDequeScheduler(Topology.MainInstance), 1);
             Topology.MainInstance.Clear();
         }
 
@@ -112,7 +81,7 @@ namespace RGBZcamera.Tests
         {
             var frames = new List<Frame>();
             for (int i = 0; i < 2; i++) frames.Add(TwoColours(PixelFormat.RGB24, 64, 48, i, Orange, Blue));
-            Run(new Source(frames), new LibAvConvert(PixelFormat.BGRA32), new ImageSequenceSink(Path.Combine(dir, "rgb-{0}.png")));
+            Run(new FrameSource(frames), new LibAvConvert(PixelFormat.BGRA32), new ImageSequenceSink(Path.Combine(dir, "rgb-{0}.png")));
 
             for (int i = 0; i < 2; i++)
                 using (var png = new Bitmap(Path.Combine(dir, "rgb-" + i + ".png")))
@@ -127,9 +96,9 @@ namespace RGBZcamera.Tests
         [Fact]
         public void ConvertScalesBgr24ToRgb24()
         {
-            var sink = new Sink();
+            var sink = new FrameSink();
             var convert = new LibAvConvert(new Size(32, 24)) { OutFormat = PixelFormat.RGB24, Mode = ResamplingMode.Bilinear };
-            Run(new Source(new Frame[] { TwoColours(PixelFormat.BGR24, 64, 48, 7, Orange, Blue) }), convert, sink);
+            Run(new FrameSource(new Frame[] { TwoColours(PixelFormat.BGR24, 64, 48, 7, Orange, Blue) }), convert, sink);
 
             var f = Assert.Single(sink.Frames);
             Assert.Equal(new object[] { 32, 24, PixelFormat.RGB24, 7 }, new object[] { f.Width, f.Height, f.Format, f.SequenceNumber });
@@ -147,7 +116,7 @@ namespace RGBZcamera.Tests
             string file = Path.Combine(dir, "out.vob");
             var frames = new List<Frame>();
             for (int i = 0; i < 3; i++) frames.Add(TwoColours(PixelFormat.BGR24, 64, 48, i, Orange, Blue));
-            Run(new Source(frames), new LibAvSink(file));
+            Run(new FrameSource(frames), new LibAvSink(file));
 
             var ctx = new LibAvFormatContext(file);
             Assert.NotEqual(IntPtr.Zero, ctx.IntPointer);
@@ -177,9 +146,9 @@ namespace RGBZcamera.Tests
             string file = Path.Combine(dir, "in.vob");
             var frames = new List<Frame>();
             for (int i = 0; i < 3; i++) frames.Add(TwoColours(PixelFormat.BGRA32, 64, 48, i, Orange, Blue));
-            Run(new Source(frames), new LibAvSink(file));
+            Run(new FrameSource(frames), new LibAvSink(file));
 
-            var sink = new Sink();
+            var sink = new FrameSink();
             Run(new LibAvSource(file) { FPS = 100 }, sink);
 
             Assert.True(sink.Ended);

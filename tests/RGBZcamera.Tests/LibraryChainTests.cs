@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading.Tasks;
 using OpenTK;
 using RGBZcamera.Library;
 using RGBZcamera.Library.Config;
@@ -10,7 +9,6 @@ using VideoLib;
 using VideoLib.Filters;
 using VideoLib.Frames;
 using VideoLib.OpenGL;
-using VideoLib.Scheduling;
 using VideoLib.Sinks;
 using VideoLib.Sources;
 using VideoLib.Vision;
@@ -74,14 +72,6 @@ namespace RGBZcamera.Tests
             int channels = f.Stride / f.Width / 4, at = y * f.Stride + x * channels * 4;
             Func<int, float> c = k => k < channels ? BitConverter.ToSingle(f.Data, at + 4 * k) : 0;
             return new Vector4(c(0), c(1), c(2), c(3));
-        }
-
-        void Run()
-        {
-            var scheduler = new ModularScheduler(topology, new OpenGLWorkQueue(), new StatusWorkQueue(), new SharedWorkQueue(4));
-            scheduler.Setup();
-            scheduler.StartWorkers(4);
-            Assert.True(Task.Run(() => scheduler.Join()).Wait(TimeSpan.FromSeconds(120)), "Join did not return");
         }
 
         static IntrinsicParameters Intrinsics(float f, float cx, float cy)
@@ -159,7 +149,7 @@ namespace RGBZcamera.Tests
             var chain = topology.Connect(depth, new TextureInput { InternalFormat = OpenTK.Graphics.OpenGL.PixelInternalFormat.R32f },
                 new MedianFillIn(), new PixelSearchReplace());
             Capture(chain, "out", PixelFormat.Float);
-            Run();
+            TestGraph.Run();
 
             var result = Result("out", 0);
             Func<int, int, float> mm = (x, y) => At(result, x, y).X * 65535;
@@ -178,7 +168,7 @@ namespace RGBZcamera.Tests
             var range = Points(depth, k, DistanceImageToPointCloud.DistanceImageType.DistanceMap);
             Capture(range, "distancemap", PixelFormat.FloatRGBA);
             topology.Connect(range, new PointCloudToDistanceMap(), new RawSink(Path.Combine(dir, "distance-{0}.raw")));
-            Run();
+            TestGraph.Run();
 
             BitmapFrame depthMap = Result("depthmap", 0), distanceMap = Result("distancemap", 0), distance = Result("distance", 0);
             foreach (var p in new[] { new[] { 0, 0 }, new[] { 31, 23 }, new[] { 15, 11 }, new[] { 5, 20 } })
@@ -214,7 +204,7 @@ namespace RGBZcamera.Tests
             topology.Connect(video, new TextureInput(), reprojection["colourIn"]);
             Capture(reprojection.OutputPins["pointsOut"], "points", PixelFormat.FloatRGBA);
             Capture(reprojection.OutputPins["colourOut"], "colour", PixelFormat.RGB24);
-            Run();
+            TestGraph.Run();
             points = Result("points", 0);
             colour = Result("colour", 0);
         }
@@ -279,7 +269,7 @@ namespace RGBZcamera.Tests
             topology.Connect(video, new TextureInput(), fillIn["colour"]);
             topology.Connect(Points(depth, Intrinsics(30, 15.5f, 11.5f), DistanceImageToPointCloud.DistanceImageType.DepthMap), fillIn["points"]);
             Capture(fillIn, "out", PixelFormat.FloatRGBA);
-            Run();
+            TestGraph.Run();
 
             var result = Result("out", 0);
             for (int y = 8; y < 16; y++)
@@ -302,7 +292,7 @@ namespace RGBZcamera.Tests
             topology.Connect(flow, new TextureInput { InternalFormat = OpenTK.Graphics.OpenGL.PixelInternalFormat.Rgba32f }, filter["flow"]);
             topology.Connect(Points(depth, Intrinsics(30, 15.5f, 11.5f), DistanceImageToPointCloud.DistanceImageType.DepthMap), filter["distance"]);
             Capture(filter, "out", PixelFormat.FloatRGBA);
-            Run();
+            TestGraph.Run();
 
             Func<int, double[]> z = i => Enumerable.Range(0, 32 * 24).Select(n => (double)At(Result("out", i), n % 32, n / 32).Z).ToArray();
             Func<double[], double> spread = v => Math.Sqrt(v.Select(a => (a - v.Average()) * (a - v.Average())).Average());
@@ -323,7 +313,7 @@ namespace RGBZcamera.Tests
             topology.Connect(frames, new TextureInput { InternalFormat = OpenTK.Graphics.OpenGL.PixelInternalFormat.Rgba32f }, averager["in"]);
             topology.Connect(flow, new TextureInput { InternalFormat = OpenTK.Graphics.OpenGL.PixelInternalFormat.Rgba32f }, averager["flow"]);
             Capture(averager, "out", PixelFormat.FloatRGBA);
-            Run();
+            TestGraph.Run();
 
             var second = Result("out", 1);
             Assert.Equal(1, At(second, 12, 4).X, 0.001);  // 0.2 without the flow

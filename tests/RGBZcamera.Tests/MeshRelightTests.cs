@@ -1,14 +1,12 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading.Tasks;
 using OpenTK;
 using RGBZcamera.Library;
 using RGBZcamera.Library.Config;
 using VideoLib;
 using VideoLib.Frames;
 using VideoLib.OpenGL;
-using VideoLib.Scheduling;
 using Xunit;
 using OpenTK.Graphics.OpenGL;
 using PixelFormat = VideoLib.Frames.PixelFormat;
@@ -19,20 +17,6 @@ namespace RGBZcamera.Tests
     public class MeshRelightTests
     {
         const int W = 64, H = 48;
-
-        class Source : Node
-        {
-            Frame frame;
-            public Source(Frame frame) { this.frame = frame; AddOutputPin("out"); }
-            public override void Process() { PushFrame(frame ?? new EndOfStreamFrame()); if (frame == null) Status = NodeStatus.Finished; frame = null; }
-        }
-
-        class Sink : Node
-        {
-            public BitmapFrame Frame;
-            public Sink() { AddInputPin("in"); }
-            public override void Process() { var f = GetInputFrame("in"); if (f is EndOfStreamFrame) Status = NodeStatus.Finished; else Frame = (BitmapFrame)f; }
-        }
 
         public MeshRelightTests()
         {
@@ -53,18 +37,14 @@ namespace RGBZcamera.Tests
                     if (points) Buffer.BlockCopy(new[] { p.X, p.Y, p.Z, p.Length }, 0, f.Data, y * f.Stride + 16 * x, 16);
                     else Buffer.BlockCopy(box ? new byte[] { 40, 80, 200, 255 } : new byte[] { 180, 180, 180, 255 }, 0, f.Data, y * f.Stride + 4 * x, 4);
                 }
-            return Topology.MainInstance.Connect(new Source(f), points ? new TextureInput { InternalFormat = PixelInternalFormat.Rgba32f } : new TextureInput());
+            return Topology.MainInstance.Connect(new FrameSource(f), points ? new TextureInput { InternalFormat = PixelInternalFormat.Rgba32f } : new TextureInput());
         }
 
         static BitmapFrame[] Run(params Node[] nodes)
         {
-            var topology = Topology.MainInstance;
-            var sinks = nodes.Select(n => { var s = new Sink(); topology.Connect(n.OutputPins["out"], new TextureOutput(), s); return s; }).ToList();
-            var scheduler = new ModularScheduler(topology, new OpenGLWorkQueue(), new StatusWorkQueue(), new SharedWorkQueue(4));
-            scheduler.Setup();
-            scheduler.StartWorkers(4);
-            Assert.True(Task.Run(() => scheduler.Join()).Wait(TimeSpan.FromSeconds(120)), "Join did not return");
-            return sinks.Select(s => s.Frame).ToArray();
+            var sinks = TestGraph.ReadBack(nodes.Select(n => n.OutputPins["out"]));
+            TestGraph.Run();
+            return sinks.Select(s => s.Frames.LastOrDefault()).ToArray();
         }
 
         static int[] Px(BitmapFrame f, int x, int y) { return f.Data.Skip(y * f.Stride + 4 * x).Take(3).Select(b => (int)b).ToArray(); }

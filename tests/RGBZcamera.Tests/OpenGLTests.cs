@@ -2,13 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
 using OpenTK;
 using VideoLib;
 using VideoLib.Frames;
 using VideoLib.OpenGL;
-using VideoLib.Scheduling;
 using VideoLib.Vision;
 using Xunit;
 using Form = System.Windows.Forms.Form;
@@ -20,32 +17,6 @@ namespace RGBZcamera.Tests
     /// <summary>GPU filters of VideoLib.OpenGL run on the OpenGLWorkQueue, and its video controls.</summary>
     public class OpenGLTests
     {
-        /// <summary>Pushes the given frames, then the end of the stream.</summary>
-        class Source : Node
-        {
-            readonly Queue<Frame> frames;
-            public Source(params Frame[] frames) { this.frames = new Queue<Frame>(frames); AddOutputPin("out"); }
-            public override void Process()
-            {
-                if (frames.Count > 0) { PushFrame(frames.Dequeue()); return; }
-                PushFrame(new EndOfStreamFrame());
-                Status = NodeStatus.Finished;
-            }
-        }
-
-        /// <summary>Keeps the frames it gets until the end of the stream.</summary>
-        class Sink : Node
-        {
-            public List<BitmapFrame> Frames = new List<BitmapFrame>();
-            public Sink() { AddInputPin("in"); }
-            public override void Process()
-            {
-                var frame = GetInputFrame("in");
-                if (frame is EndOfStreamFrame) Status = NodeStatus.Finished;
-                else Frames.Add((BitmapFrame)frame);
-            }
-        }
-
         public OpenGLTests()
         {
             Toolkit.Init(new ToolkitOptions { Backend = PlatformBackend.PreferNative });
@@ -55,13 +26,7 @@ namespace RGBZcamera.Tests
         /// <summary>Runs the main topology to its end, keeping the forms responsive meanwhile.</summary>
         static void Run()
         {
-            var scheduler = new ModularScheduler(Topology.MainInstance, new OpenGLWorkQueue(), new StatusWorkQueue(), new SharedWorkQueue(4));
-            scheduler.Setup();
-            scheduler.StartWorkers(4);
-            var join = Task.Run(() => scheduler.Join());
-            for (var end = DateTime.Now.AddSeconds(60); !join.IsCompleted && DateTime.Now < end; Thread.Sleep(5))
-                Application.DoEvents();
-            Assert.True(join.IsCompleted, "Join did not return");
+            TestGraph.Run(Application.DoEvents);
             Application.DoEvents();
         }
 
@@ -87,8 +52,8 @@ namespace RGBZcamera.Tests
         /// <summary>Runs float RGBA frames through TextureInput -> filter -> TextureOutput.</summary>
         static List<BitmapFrame> Filter(Node filter, params BitmapFrame[] frames)
         {
-            var sink = new Sink();
-            Topology.MainInstance.Connect(new Source(frames), new TextureInput { InternalFormat = OpenTK.Graphics.OpenGL.PixelInternalFormat.Rgba32f },
+            var sink = new FrameSink();
+            Topology.MainInstance.Connect(new FrameSource(frames), new TextureInput { InternalFormat = OpenTK.Graphics.OpenGL.PixelInternalFormat.Rgba32f },
                 filter, new TextureOutput(PixelFormat.FloatRGBA), sink);
             Run();
             Assert.Equal(frames.Length, sink.Frames.Count);
@@ -123,8 +88,8 @@ namespace RGBZcamera.Tests
         {
             var bgra = new BitmapFrame(5, 3, PixelFormat.BGRA32) { SequenceNumber = 7 };
             for (int i = 0; i < bgra.Data.Length; i++) bgra.Data[i] = (byte)(i * 3);
-            var sink = new Sink();
-            Topology.MainInstance.Connect(new Source(bgra), new TextureInput(), new TextureOutput(), sink);
+            var sink = new FrameSink();
+            Topology.MainInstance.Connect(new FrameSource(bgra), new TextureInput(), new TextureOutput(), sink);
             Run();
             Assert.Equal(PixelFormat.BGRA32, sink.Frames[0].Format);
             Assert.Equal(7, sink.Frames[0].SequenceNumber);
@@ -175,11 +140,11 @@ namespace RGBZcamera.Tests
         {
             // Noise as large as RangeSigma: only the clean guide lets it be smoothed away.
             var filter = new JointBilateralFilter { SpatialSigma = 2, RangeSigma = 0.1f };
-            var sink = new Sink();
+            var sink = new FrameSink();
             var t = Topology.MainInstance;
             var rgba32f = OpenTK.Graphics.OpenGL.PixelInternalFormat.Rgba32f;
-            t.Connect(new Source(NoisyStep(0)), new TextureInput { InternalFormat = rgba32f }, filter["edges"]);
-            t.Connect(new Source(NoisyStep(0.1f)), new TextureInput { InternalFormat = rgba32f }, filter["values"]);
+            t.Connect(new FrameSource(NoisyStep(0)), new TextureInput { InternalFormat = rgba32f }, filter["edges"]);
+            t.Connect(new FrameSource(NoisyStep(0.1f)), new TextureInput { InternalFormat = rgba32f }, filter["values"]);
             t.Connect(filter, new TextureOutput(PixelFormat.FloatRGBA), sink);
             Run();
             var result = sink.Frames[0];
@@ -264,7 +229,7 @@ namespace RGBZcamera.Tests
                 {
                     LimitDisplayRate = false, Factor = 0.5f, Offset = 0.25f, Display = DisplayOptions.RG
                 };
-                Topology.MainInstance.Connect(new Source(Quadrants()), display);
+                Topology.MainInstance.Connect(new FrameSource(Quadrants()), display);
                 Run();
                 // The 2x2 frame fills a centred 60x60 square; red shows as (0.75, 0.25, 0).
                 var shot = Screenshot(control);
@@ -277,7 +242,7 @@ namespace RGBZcamera.Tests
                 // TextureFrames from the OpenGL work queue, the blue channel as grey.
                 Topology.MainInstance.Clear();
                 display = new VideoLib.OpenGL.VideoDisplay(control, "test") { LimitDisplayRate = false, Factor = 1, Offset = 0, Display = DisplayOptions.GreyB };
-                Topology.MainInstance.Connect(new Source(Quadrants()), new TextureInput(), display);
+                Topology.MainInstance.Connect(new FrameSource(Quadrants()), new TextureInput(), display);
                 Run();
                 shot = Screenshot(control);
                 Assert.Equal(Color.FromArgb(0, 0, 0), shot.GetPixel(c + 15, 20));
@@ -309,8 +274,8 @@ namespace RGBZcamera.Tests
                 Application.DoEvents();
                 var display = new VideoLib.Sinks.StereoVideoDisplay(control, "stereo");
                 Color left = Color.FromArgb(200, 100, 50), right = Color.FromArgb(20, 40, 240);
-                Topology.MainInstance.Connect(new Source(Plain(left)), display["inL"]);
-                Topology.MainInstance.Connect(new Source(Plain(right)), display["inR"]);
+                Topology.MainInstance.Connect(new FrameSource(Plain(left)), display["inL"]);
+                Topology.MainInstance.Connect(new FrameSource(Plain(right)), display["inR"]);
                 Run();
 
                 int x = control.Width / 2, y = 30;

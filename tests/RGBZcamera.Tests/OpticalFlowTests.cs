@@ -1,14 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Threading.Tasks;
 using OpenTK.Graphics.OpenGL;
 using VideoLib;
 using VideoLib.Filters;
 using VideoLib.Frames;
 using VideoLib.OpenGL;
 using VideoLib.OpenGL.OpticalFlow;
-using VideoLib.Scheduling;
 using Xunit;
 using PixelFormat = VideoLib.Frames.PixelFormat;
 
@@ -17,32 +15,6 @@ namespace RGBZcamera.Tests
     public class OpticalFlowTests
     {
         const int W = 64, H = 48;
-
-        /// <summary>Pushes the given frames, then the end of the stream.</summary>
-        class Source : Node
-        {
-            readonly Queue<Frame> frames;
-            public Source(params Frame[] frames) { this.frames = new Queue<Frame>(frames); AddOutputPin("out"); }
-            public override void Process()
-            {
-                if (frames.Count > 0) { PushFrame(frames.Dequeue()); return; }
-                PushFrame(new EndOfStreamFrame());
-                Status = NodeStatus.Finished;
-            }
-        }
-
-        /// <summary>Keeps the frames it gets until the end of the stream.</summary>
-        class Sink : Node
-        {
-            public List<BitmapFrame> Frames = new List<BitmapFrame>();
-            public Sink() { AddInputPin("in"); }
-            public override void Process()
-            {
-                var frame = GetInputFrame("in");
-                if (frame is EndOfStreamFrame) Status = NodeStatus.Finished;
-                else Frames.Add((BitmapFrame)frame);
-            }
-        }
 
         public OpticalFlowTests()
         {
@@ -86,14 +58,6 @@ namespace RGBZcamera.Tests
             return frame.Data[y * frame.Stride + 4 * x + c];
         }
 
-        static void Run(Topology topology)
-        {
-            var scheduler = new ModularScheduler(topology, new OpenGLWorkQueue(), new StatusWorkQueue(), new SharedWorkQueue(4));
-            scheduler.Setup();
-            scheduler.StartWorkers(4);
-            Assert.True(Task.Run(() => scheduler.Join()).Wait(TimeSpan.FromSeconds(60)), "Join did not return");
-        }
-
         /// <summary>Mean absolute difference of the blue channel to the texture moved by (dx, dy), inside a margin of 10 pixels.</summary>
         static double ErrorTo(BitmapFrame frame, double dx, double dy)
         {
@@ -108,12 +72,12 @@ namespace RGBZcamera.Tests
         static List<BitmapFrame> ComputeFlow(OpticalFlowFilter flowFilter, params BitmapFrame[] images)
         {
             var topology = Topology.MainInstance;
-            var video = topology.Connect(new Source(images), new TextureInput());
+            var video = topology.Connect(new FrameSource(images), new TextureInput());
             topology.Connect(video, new DelayFilter(1) { DuplicateFirst = true }, flowFilter["in0"]);
             topology.Connect(video, flowFilter["in1"]);
-            var sink = new Sink();
+            var sink = new FrameSink();
             topology.Connect(flowFilter, new TextureOutput(PixelFormat.FloatRGBA), sink);
-            Run(topology);
+            TestGraph.Run();
             return sink.Frames;
         }
 
@@ -154,11 +118,11 @@ namespace RGBZcamera.Tests
         {
             var topology = Topology.MainInstance;
             var warper = new FlowWarper { WarpDirection = WarpDirection.TargetInterpolate };
-            topology.Connect(new Source(Image(3, 2, 0)), new TextureInput(), warper["image"]);
-            topology.Connect(new Source(Flow(3, 2, 0)), new TextureInput { InternalFormat = PixelInternalFormat.Rgba32f }, warper["flow"]);
-            var sink = new Sink();
+            topology.Connect(new FrameSource(Image(3, 2, 0)), new TextureInput(), warper["image"]);
+            topology.Connect(new FrameSource(Flow(3, 2, 0)), new TextureInput { InternalFormat = PixelInternalFormat.Rgba32f }, warper["flow"]);
+            var sink = new FrameSink();
             topology.Connect(warper, new TextureOutput(PixelFormat.BGRA32), sink);
-            Run(topology);
+            TestGraph.Run();
 
             Assert.True(ErrorTo(sink.Frames[0], 0, 0) < 2, "warped image differs from the first: " + ErrorTo(sink.Frames[0], 0, 0));
             Assert.True(ErrorTo(sink.Frames[0], 3, 2) > 10);
@@ -169,12 +133,12 @@ namespace RGBZcamera.Tests
         {
             var topology = Topology.MainInstance;
             var morpher = new FlowMorpher { Value = 0.5f };
-            topology.Connect(new Source(Image(0, 0, 0)), new TextureInput(), morpher["source"]);
-            topology.Connect(new Source(Image(4, 2, 0)), new TextureInput(), morpher["target"]);
-            topology.Connect(new Source(Flow(4, 2, 0)), new TextureInput { InternalFormat = PixelInternalFormat.Rgba32f }, morpher["flow"]);
-            var sink = new Sink();
+            topology.Connect(new FrameSource(Image(0, 0, 0)), new TextureInput(), morpher["source"]);
+            topology.Connect(new FrameSource(Image(4, 2, 0)), new TextureInput(), morpher["target"]);
+            topology.Connect(new FrameSource(Flow(4, 2, 0)), new TextureInput { InternalFormat = PixelInternalFormat.Rgba32f }, morpher["flow"]);
+            var sink = new FrameSink();
             topology.Connect(morpher, new TextureOutput(PixelFormat.BGRA32), sink);
-            Run(topology);
+            TestGraph.Run();
 
             Assert.True(ErrorTo(sink.Frames[0], 2, 1) < 2, "morph differs from the in-between frame: " + ErrorTo(sink.Frames[0], 2, 1));
         }
@@ -184,11 +148,11 @@ namespace RGBZcamera.Tests
         {
             var topology = Topology.MainInstance;
             var visualiser = new FlowVisualiser { Width = W, Height = H, ArrowColor = Color.Red };
-            topology.Connect(new Source(Flow(4, 0, 0)), new TextureInput { InternalFormat = PixelInternalFormat.Rgba32f }, visualiser["flow"]);
-            topology.Connect(new Source(Image(0, 0, 0)), new TextureInput(), visualiser["image"]);
-            var sink = new Sink();
+            topology.Connect(new FrameSource(Flow(4, 0, 0)), new TextureInput { InternalFormat = PixelInternalFormat.Rgba32f }, visualiser["flow"]);
+            topology.Connect(new FrameSource(Image(0, 0, 0)), new TextureInput(), visualiser["image"]);
+            var sink = new FrameSink();
             topology.Connect(visualiser, new TextureOutput(PixelFormat.BGRA32), sink);
-            Run(topology);
+            TestGraph.Run();
 
             var frame = sink.Frames[0];
             // Arrows start on the grid (4 + 8i, 4 + 8j) and are 4 pixels long along x: the rest shows the image.
@@ -209,11 +173,11 @@ namespace RGBZcamera.Tests
         {
             var topology = Topology.MainInstance;
             var visualiser = new TraceVisualiser { Width = W, Height = H, GridSize = 16, LineColor = Color.White };
-            topology.Connect(new Source(Image(0, 0, 0), Image(0, 0, 1), Image(0, 0, 2)), visualiser["image"]);
-            topology.Connect(new Source(Flow(2, 1, 0), Flow(2, 1, 1), Flow(2, 1, 2)), visualiser["flow"]);
-            var sink = new Sink();
+            topology.Connect(new FrameSource(Image(0, 0, 0), Image(0, 0, 1), Image(0, 0, 2)), visualiser["image"]);
+            topology.Connect(new FrameSource(Flow(2, 1, 0), Flow(2, 1, 1), Flow(2, 1, 2)), visualiser["flow"]);
+            var sink = new FrameSink();
             topology.Connect(visualiser, sink);
-            Run(topology);
+            TestGraph.Run();
 
             Assert.Equal(3, sink.Frames.Count);
             // Centroid of the lit pixels around the first grid point (8, 8): each frame adds a segment of (2, 1) further on.

@@ -3,13 +3,11 @@ using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using RGBZcamera.Recorder;
 using VideoLib;
 using VideoLib.Frames;
-using VideoLib.Sources;
 using Xunit;
 
 namespace RGBZcamera.Tests
@@ -40,29 +38,8 @@ namespace RGBZcamera.Tests
         // Start on its own thread as Preview and Record do, then Stop as the Stop button does.
         string Run(Settings settings, bool record, int milliseconds)
         {
-            Type program = typeof(RecorderForm).Assembly.GetType("RGBZcamera.Recorder.RecorderProgram");
-            Exception error = null;
-            var start = new Thread(() =>
-            {
-                try { program.GetMethod("Start").Invoke(null, new object[] { form, settings, record }); }
-                catch (TargetInvocationException e) { error = e.InnerException; }
-            });
-            start.Start();
-            Thread.Sleep(milliseconds);
-            program.GetMethod("Stop").Invoke(null, new object[] { form });
-            Assert.True(start.Join(5000), "Start did not return after Stop");
-            Assert.Null(error);
+            TestGraph.StartAndStop(form, settings, record, milliseconds);
             return record ? Directory.GetDirectories(dir).Single() : null;
-        }
-
-        static BitmapFrame[] Load(string dir, string stream)
-        {
-            return Directory.GetFiles(dir, stream + "-*.raw").OrderBy(f => f).Select(RawSource.LoadFrameFromFile).ToArray();
-        }
-
-        static object Field(object o, string name)
-        {
-            return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
         }
 
         [Fact]
@@ -82,9 +59,9 @@ namespace RGBZcamera.Tests
             foreach (var panel in new[] { Tuple.Create("videoPanel4", "Video", 640), Tuple.Create("videoPanel2", "Depth", 176),
                 Tuple.Create("videoPanel1", "Amplitude", 176), Tuple.Create("videoPanel3", "Confidence", 176) })
             {
-                var control = Field(form, panel.Item1);
-                Assert.StartsWith(panel.Item2 + "\nFrame: ", (string)Field(control, "caption"));
-                Assert.Equal(panel.Item3, ((VideoLib.OpenGL.Texture)Field(control, "texture")).Width);
+                var control = TestGraph.Field(form, panel.Item1);
+                Assert.StartsWith(panel.Item2 + "\nFrame: ", (string)TestGraph.Field(control, "caption"));
+                Assert.Equal(panel.Item3, ((VideoLib.OpenGL.Texture)TestGraph.Field(control, "texture")).Width);
             }
         }
 
@@ -96,7 +73,7 @@ namespace RGBZcamera.Tests
             var expected = new[] { 640, 480, 1920, (int)PixelFormat.BGR24 };
             foreach (var stream in new[] { "video", "depth", "amplitude", "confidence" })
             {
-                var frames = Load(raw, stream);
+                var frames = TestGraph.Load(raw, stream);
                 Assert.InRange(frames.Length, 5, 40);
                 Assert.All(frames, f => Assert.Equal(expected, new[] { f.Width, f.Height, f.Stride, (int)f.Format }));
                 expected = new[] { 176, 144, 352, (int)PixelFormat.Grey16 };
@@ -121,14 +98,14 @@ namespace RGBZcamera.Tests
             grid["Width"].SetValue(settings, grid["Width"].Converter.ConvertFromString("320"));
             string recording = Run(settings, true, 1500);
 
-            var video = Load(recording, "video");
+            var video = TestGraph.Load(recording, "video");
             Assert.InRange(video.Length, 1, 4);
             Assert.All(video, f => Assert.Equal(new[] { 320, 240 }, new[] { f.Width, f.Height }));
             Directory.Delete(recording, true);
 
             // None leaves the camera in its own mode (640x480 at 15 fps)
             grid["Framerate"].SetValue(settings, framerates.ConvertFromString("None"));
-            video = Load(Run(settings, true, 1000), "video");
+            video = TestGraph.Load(Run(settings, true, 1000), "video");
             Assert.NotEmpty(video);
             Assert.All(video, f => Assert.Equal(640, f.Width));
         }

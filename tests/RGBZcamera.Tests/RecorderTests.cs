@@ -10,7 +10,6 @@ using VideoLib.Frames;
 using VideoLib.OpenNI;
 using VideoLib.Scheduling;
 using VideoLib.Sinks;
-using VideoLib.Sources;
 using Xunit;
 
 namespace RGBZcamera.Tests
@@ -58,28 +57,12 @@ namespace RGBZcamera.Tests
         // Runs RecorderProgram.Start on its own thread as the Preview and Record buttons do, then Stop as the Stop button does.
         void Run(Settings settings, bool record, int milliseconds)
         {
-            Type program = typeof(RecorderForm).Assembly.GetType("RGBZcamera.Recorder.RecorderProgram");
-            Exception error = null;
-            var start = new Thread(() =>
-            {
-                try { program.GetMethod("Start").Invoke(null, new object[] { form, settings, record }); }
-                catch (TargetInvocationException e) { error = e.InnerException; }
-            });
-            start.Start();
-            Thread.Sleep(milliseconds);
-            program.GetMethod("Stop").Invoke(null, new object[] { form });
-            Assert.True(start.Join(5000), "Start did not return after Stop");
-            Assert.Null(error);
+            TestGraph.StartAndStop(form, settings, record, milliseconds);
         }
 
         string[] Recordings(Settings settings)
         {
             return Directory.Exists(settings.CapturePath) ? Directory.GetDirectories(settings.CapturePath).OrderBy(d => d).ToArray() : new string[0];
-        }
-
-        static object Field(object o, string name)
-        {
-            return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
         }
 
         [Fact]
@@ -93,9 +76,9 @@ namespace RGBZcamera.Tests
             // The frames reached the image panel and the depth panel, at the mode's size.
             foreach (var panel in new[] { Tuple.Create("videoPanel4", "Video"), Tuple.Create("videoPanel2", "Depth") })
             {
-                var control = Field(form, panel.Item1);
-                Assert.StartsWith(panel.Item2 + "\nFrame: ", (string)Field(control, "caption"));
-                var texture = (VideoLib.OpenGL.Texture)Field(control, "texture");
+                var control = TestGraph.Field(form, panel.Item1);
+                Assert.StartsWith(panel.Item2 + "\nFrame: ", (string)TestGraph.Field(control, "caption"));
+                var texture = (VideoLib.OpenGL.Texture)TestGraph.Field(control, "texture");
                 Assert.Equal(new[] { 320, 240 }, new[] { texture.Width, texture.Height });
             }
         }
@@ -109,8 +92,8 @@ namespace RGBZcamera.Tests
 
             string recording = Recordings(settings).Single();
             Assert.Contains("Sync Mode        : Hardware", File.ReadAllText(Path.Combine(recording, "_settings.txt")));
-            var video = Load(recording, "video");
-            var depth = Load(recording, "depth");
+            var video = TestGraph.Load(recording, "video");
+            var depth = TestGraph.Load(recording, "depth");
             Assert.InRange(video.Length, 5, 40);
             Assert.True(File.Exists(Path.Combine(recording, "video-0000.raw")));
             Assert.All(video, f => Assert.Equal(new[] { 320, 240, 960, (int)PixelFormat.RGB24 }, new[] { f.Width, f.Height, f.Stride, (int)f.Format }));
@@ -125,8 +108,8 @@ namespace RGBZcamera.Tests
 
             recording = Recordings(settings).Last();
             Assert.Empty(Directory.GetFiles(recording, "video-*"));
-            Assert.NotEmpty(Load(recording, "ir"));
-            Assert.All(Load(recording, "ir").Concat(Load(recording, "depth")),
+            Assert.NotEmpty(TestGraph.Load(recording, "ir"));
+            Assert.All(TestGraph.Load(recording, "ir").Concat(TestGraph.Load(recording, "depth")),
                 f => Assert.Equal(new[] { 640, 480, 1280, (int)PixelFormat.Grey16 }, new[] { f.Width, f.Height, f.Stride, (int)f.Format }));
         }
 
@@ -168,11 +151,6 @@ namespace RGBZcamera.Tests
             Assert.True(join.Join(5000), "Join did not return after Stop");
         }
 
-        static BitmapFrame[] Load(string dir, string stream)
-        {
-            return Directory.GetFiles(dir, stream + "-*.raw").OrderBy(f => f).Select(RawSource.LoadFrameFromFile).ToArray();
-        }
-
         static string[] Numbers(string dir, string stream)
         {
             return Directory.GetFiles(dir, stream + "-*.raw").Select(f => Path.GetFileName(f).Substring(stream.Length)).OrderBy(f => f).ToArray();
@@ -191,8 +169,8 @@ namespace RGBZcamera.Tests
             Topology.MainInstance.Connect(kinect["depth"], new RawSink(Path.Combine(dir, "depth-{0:D4}.raw")));
             RunFor(500);
 
-            var video = Load(dir, "video");
-            var depth = Load(dir, "depth");
+            var video = TestGraph.Load(dir, "video");
+            var depth = TestGraph.Load(dir, "depth");
             Assert.InRange(video.Length, 3, 20);
             // Both streams share the frame numbers (Stop may cut the last pair short).
             int pairs = Math.Min(video.Length, depth.Length);

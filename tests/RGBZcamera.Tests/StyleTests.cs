@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading.Tasks;
 using OpenTK;
 using RGBZcamera.Library;
 using RGBZcamera.Library.AbstractedLines;
@@ -10,7 +9,6 @@ using RGBZcamera.Library.XToon;
 using VideoLib;
 using VideoLib.Frames;
 using VideoLib.OpenGL;
-using VideoLib.Scheduling;
 using VideoLib.Vision;
 using Xunit;
 using PixelFormat = VideoLib.Frames.PixelFormat;
@@ -22,30 +20,6 @@ namespace RGBZcamera.Tests
     {
         const int W = 64, H = 48;
         const float F = 60;
-
-        class Source : Node
-        {
-            readonly Queue<Frame> frames;
-            public Source(IEnumerable<Frame> frames) { this.frames = new Queue<Frame>(frames); AddOutputPin("out"); }
-            public override void Process()
-            {
-                if (frames.Count > 0) { PushFrame(frames.Dequeue()); return; }
-                PushFrame(new EndOfStreamFrame());
-                Status = NodeStatus.Finished;
-            }
-        }
-
-        class Sink : Node
-        {
-            public List<BitmapFrame> Frames = new List<BitmapFrame>();
-            public Sink() { AddInputPin("in"); }
-            public override void Process()
-            {
-                var frame = GetInputFrame("in");
-                if (frame is EndOfStreamFrame) Status = NodeStatus.Finished;
-                else Frames.Add((BitmapFrame)frame);
-            }
-        }
 
         public StyleTests()
         {
@@ -87,16 +61,13 @@ namespace RGBZcamera.Tests
         }
 
         /// <summary>Connects colour and points sources to the named pins; each output pin goes to a sink.</summary>
-        static List<Sink> Run(string colourPin, string pointsPin, IEnumerable<Frame> colour, IEnumerable<Frame> points, params OutputPin[] outputs)
+        static List<FrameSink> Run(string colourPin, string pointsPin, IEnumerable<Frame> colour, IEnumerable<Frame> points, params OutputPin[] outputs)
         {
             var topology = Topology.MainInstance;
-            if (colourPin != null) topology.Connect(new Source(colour), Input(false), topology.Nodes.OfType<Node>().First(n => n.InputPins.ContainsKey(colourPin))[colourPin]);
-            if (pointsPin != null) topology.Connect(new Source(points), Input(true), topology.Nodes.OfType<Node>().First(n => n.InputPins.ContainsKey(pointsPin))[pointsPin]);
-            var sinks = outputs.Select(o => { var s = new Sink(); topology.Connect(o, new TextureOutput(), s); return s; }).ToList();
-            var scheduler = new ModularScheduler(topology, new OpenGLWorkQueue(), new StatusWorkQueue(), new SharedWorkQueue(4));
-            scheduler.Setup();
-            scheduler.StartWorkers(4);
-            Assert.True(Task.Run(() => scheduler.Join()).Wait(TimeSpan.FromSeconds(120)), "Join did not return");
+            if (colourPin != null) topology.Connect(new FrameSource(colour), Input(false), topology.Nodes.OfType<Node>().First(n => n.InputPins.ContainsKey(colourPin))[colourPin]);
+            if (pointsPin != null) topology.Connect(new FrameSource(points), Input(true), topology.Nodes.OfType<Node>().First(n => n.InputPins.ContainsKey(pointsPin))[pointsPin]);
+            var sinks = TestGraph.ReadBack(outputs);
+            TestGraph.Run();
             return sinks;
         }
 
@@ -125,8 +96,8 @@ namespace RGBZcamera.Tests
         {
             var outputs = Enum.GetValues(typeof(ToneOutput)).Cast<ToneOutput>().ToList();
             var nodes = outputs.Select(o => new ToneRendererNode { ToneOutput = o }).ToList();
-            var colour = Topology.MainInstance.Connect(new Source(new[] { Colour() }), Input(false));
-            var points = Topology.MainInstance.Connect(new Source(new[] { Points(0.6f) }), Input(true));
+            var colour = Topology.MainInstance.Connect(new FrameSource(new[] { Colour() }), Input(false));
+            var points = Topology.MainInstance.Connect(new FrameSource(new[] { Points(0.6f) }), Input(true));
             foreach (var node in nodes) { Topology.MainInstance.Connect(colour, node["colour"]); Topology.MainInstance.Connect(points, node["depth"]); }
             var results = Run(null, null, null, null, nodes.Select(n => n.OutputPins["out"]).ToArray()).Select(s => s.Frames[0]).ToList();
             for (int i = 0; i < results.Count; i++)
@@ -146,7 +117,7 @@ namespace RGBZcamera.Tests
         {
             var xtoon = new XToonShader { LightDirection = new Vector3(1, 0, -1) };
             var flagged = new XToonShader { AttributeMap = AttributeMapType.Highlights, Look = Look.YellowHighlight | Look.SilhouetteSmoothingOn };
-            var points = Topology.MainInstance.Connect(new Source(new[] { Points(0.6f) }), Input(true));
+            var points = Topology.MainInstance.Connect(new FrameSource(new[] { Points(0.6f) }), Input(true));
             Topology.MainInstance.Connect(points, xtoon);
             Topology.MainInstance.Connect(points, flagged);
             var sinks = Run(null, null, null, null, xtoon.OutputPins["out"], flagged.OutputPins["out"]);
@@ -167,7 +138,7 @@ namespace RGBZcamera.Tests
                 for (int p = 0; p < W * H; p++) Buffer.BlockCopy(new[] { 3f, 0f, 0f, 0f }, 0, f.Data, 16 * p, 16);
                 return (Frame)f;
             });
-            Topology.MainInstance.Connect(new Source(flow), Input(true), hatching["flow"]);
+            Topology.MainInstance.Connect(new FrameSource(flow), Input(true), hatching["flow"]);
             var frames = Run("colour", "points", new[] { Colour(0), Colour(1) }, new[] { Points(0.6f, 0), Points(0.6f, 1) }, hatching.OutputPins["out"])[0].Frames;
             Func<Func<int, int, bool>, double> ink = area => Enumerable.Range(0, W * H).Where(i => area(i % W, i / W)).Average(i => 255 - Grey(frames[0], i % W, i / W));
             Assert.True(ink((x, y) => InBox(x, y)) > 2 * ink((x, y) => !InBox(x, y)), "more ink on the dark box");
@@ -192,8 +163,8 @@ namespace RGBZcamera.Tests
         {
             var matte = new BackgroundSubtraction { PlaneThreshold = 0.2f, MattingTechnique = MattingTechnique.BinaryMatte };
             var shown = new BackgroundSubtraction { PlaneThreshold = 0.2f, ShowMatte = true, MattingTechnique = MattingTechnique.BinaryMatte };
-            var colour = Topology.MainInstance.Connect(new Source(new[] { Colour() }), Input(false));
-            var points = Topology.MainInstance.Connect(new Source(new[] { Points(0.6f) }), Input(true));
+            var colour = Topology.MainInstance.Connect(new FrameSource(new[] { Colour() }), Input(false));
+            var points = Topology.MainInstance.Connect(new FrameSource(new[] { Points(0.6f) }), Input(true));
             foreach (var node in new[] { matte, shown }) { Topology.MainInstance.Connect(colour, node["colour"]); Topology.MainInstance.Connect(points, node["points"]); }
             var sinks = Run(null, null, null, null, matte.OutputPins["out"], shown.OutputPins["out"]);
             Assert.Equal(new[] { 0, 0, 0, 0 }, Px(sinks[0].Frames[0], 5, 5));

@@ -20,32 +20,6 @@ namespace RGBZcamera.Tests
 {
     public class VideoLibNodeTests
     {
-        /// <summary>Pushes the given frames, then the end of the stream.</summary>
-        class Source : Node
-        {
-            readonly Queue<Frame> frames;
-            public Source(params Frame[] frames) { this.frames = new Queue<Frame>(frames); AddOutputPin("out"); }
-            public override void Process()
-            {
-                if (frames.Count > 0) { PushFrame(frames.Dequeue()); return; }
-                PushFrame(new EndOfStreamFrame());
-                Status = NodeStatus.Finished;
-            }
-        }
-
-        /// <summary>Keeps the frames it gets until the end of the stream.</summary>
-        class Sink : Node
-        {
-            public List<BitmapFrame> Frames = new List<BitmapFrame>();
-            public Sink() { AddInputPin("in"); }
-            public override void Process()
-            {
-                var frame = GetInputFrame("in");
-                if (frame is EndOfStreamFrame) Status = NodeStatus.Finished;
-                else Frames.Add((BitmapFrame)frame);
-            }
-        }
-
         class StereoControl : IStereoVideoControl
         {
             public List<BitmapFrame> Left = new List<BitmapFrame>();
@@ -68,9 +42,9 @@ namespace RGBZcamera.Tests
             return frame;
         }
 
-        static Sink Pipe(Node filter, params Frame[] frames)
+        static FrameSink Pipe(Node filter, params Frame[] frames)
         {
-            return (Sink)Topology.MainInstance.Connect(new Source(frames), filter, new Sink());
+            return (FrameSink)Topology.MainInstance.Connect(new FrameSource(frames), filter, new FrameSink());
         }
 
         /// <summary>One worker: with more, two transports from one output can overtake each other (a scheduler race).</summary>
@@ -138,24 +112,24 @@ namespace RGBZcamera.Tests
             var topology = Topology.MainInstance;
             topology.Clear();
             var diff = new DiffFilter { Scale = 2, Offset = 0.2 };
-            topology.Connect(new Source(MakeFrame(4, 1, PixelFormat.Grey8, 0, 100)), diff["in0"]);
-            topology.Connect(new Source(MakeFrame(4, 1, PixelFormat.Grey8, 0, 90)), diff["in1"]);
-            var diffOut = (Sink)topology.Connect(diff, new Sink());
+            topology.Connect(new FrameSource(MakeFrame(4, 1, PixelFormat.Grey8, 0, 100)), diff["in0"]);
+            topology.Connect(new FrameSource(MakeFrame(4, 1, PixelFormat.Grey8, 0, 90)), diff["in1"]);
+            var diffOut = (FrameSink)topology.Connect(diff, new FrameSink());
 
             var sw = new SwitchFilter(2, "video") { SelectedOutput = 1 };
-            topology.Connect(new Source(MakeFrame(4, 1, PixelFormat.Grey8, 0), MakeFrame(4, 1, PixelFormat.Grey8, 1)), sw["videoIn"]);
-            var off = (Sink)topology.Connect(sw["videoOut0"], new Sink());
-            var on = (Sink)topology.Connect(sw["videoOut1"], new Sink());
+            topology.Connect(new FrameSource(MakeFrame(4, 1, PixelFormat.Grey8, 0), MakeFrame(4, 1, PixelFormat.Grey8, 1)), sw["videoIn"]);
+            var off = (FrameSink)topology.Connect(sw["videoOut0"], new FrameSink());
+            var on = (FrameSink)topology.Connect(sw["videoOut1"], new FrameSink());
 
             var sync = new SyncFilter(2);
             var anaglyph = new AnaglyphFilter(AnaglyphMethod.Colour);
             var left = MakeFrame(1, 1, PixelFormat.BGRA32, 0); left.Data[0] = 10; left.Data[1] = 20; left.Data[2] = 30; left.Data[3] = 0;
             var right = MakeFrame(1, 1, PixelFormat.BGRA32, 0); right.Data[0] = 40; right.Data[1] = 50; right.Data[2] = 60; right.Data[3] = 0;
-            topology.Connect(new Source(left), sync["in0"]);
-            topology.Connect(new Source(right), sync["in1"]);
+            topology.Connect(new FrameSource(left), sync["in0"]);
+            topology.Connect(new FrameSource(right), sync["in1"]);
             topology.Connect(sync["out0"], anaglyph["inL"]);
             topology.Connect(sync["out1"], anaglyph["inR"]);
-            var red = (Sink)topology.Connect(anaglyph, new Sink());
+            var red = (FrameSink)topology.Connect(anaglyph, new FrameSink());
             Run();
 
             // ((100 - 90) / 255 * 2 + 0.2) * 255 = 71
@@ -186,7 +160,7 @@ namespace RGBZcamera.Tests
             }
 
             Topology.MainInstance.Clear();
-            var sink = (Sink)Topology.MainInstance.Connect(new SingleImageSource(Path.Combine(dir, "in-1.png")) { FPS = 100 }, new Sink());
+            var sink = (FrameSink)Topology.MainInstance.Connect(new SingleImageSource(Path.Combine(dir, "in-1.png")) { FPS = 100 }, new FrameSink());
             var scheduler = new SimpleDequeScheduler(Topology.MainInstance);
             scheduler.Setup();
             scheduler.StartWorkers(1);
@@ -211,12 +185,12 @@ namespace RGBZcamera.Tests
                 var panel = new VideoPanel();
                 form.Controls.Add(panel);
                 form.Show();
-                topology.Connect(new Source(frame), new VideoDisplay(panel, "red"));
-                topology.Connect(new Source(MakeFrame(4, 1, PixelFormat.Grey8, 0)), new NullVideoDisplay(panel, "null"));
+                topology.Connect(new FrameSource(frame), new VideoDisplay(panel, "red"));
+                topology.Connect(new FrameSource(MakeFrame(4, 1, PixelFormat.Grey8, 0)), new NullVideoDisplay(panel, "null"));
                 var stereo = new StereoControl();
                 var stereoDisplay = new StereoVideoDisplay(stereo, "stereo");
-                topology.Connect(new Source(MakeFrame(4, 1, PixelFormat.Grey8, 3)), stereoDisplay["inL"]);
-                topology.Connect(new Source(MakeFrame(4, 1, PixelFormat.Grey8, 3)), stereoDisplay["inR"]);
+                topology.Connect(new FrameSource(MakeFrame(4, 1, PixelFormat.Grey8, 3)), stereoDisplay["inL"]);
+                topology.Connect(new FrameSource(MakeFrame(4, 1, PixelFormat.Grey8, 3)), stereoDisplay["inR"]);
                 var scheduler = new SimpleDequeScheduler(topology);
                 scheduler.Setup();
                 scheduler.StartWorkers(1);
