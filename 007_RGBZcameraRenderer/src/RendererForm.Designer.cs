@@ -127,7 +127,8 @@ namespace RGBZcamera.Renderer {
             // 
             this.videoControl2.BackColor = System.Drawing.Color.Black;
             this.videoControl2.Background = System.Drawing.SystemColors.Control;
-            this.videoControl2.Factor = 4F;
+            // Depth is Grey16 in mm (1.0 = 65.535 m): 4 x 6.5536 keeps the 0.6-3.1 m window meant for 1.0 = 10 m.
+            this.videoControl2.Factor = 26.2144F;
             this.videoControl2.Location = new System.Drawing.Point(185, 3);
             this.videoControl2.Name = "videoControl2";
             this.videoControl2.Offset = -0.25F;

@@ -40,6 +40,9 @@ namespace RGBZcamera.Renderer {
                 leftTableLayoutPanel.RowStyles[2] = new RowStyle( SizeType.Percent, 100 );
                 videoSourceTableLayoutPanel.RowStyles[0] = new RowStyle( SizeType.Absolute, 27 );
                 videoSourceTableLayoutPanel.RowStyles[1] = new RowStyle( SizeType.Absolute, 26 );
+                mainTableLayoutPanel.RowStyles[0] = new RowStyle( SizeType.Absolute, 201 );
+                mainTableLayoutPanel.RowStyles[1] = new RowStyle( SizeType.Absolute, 201 );
+                mainTableLayoutPanel.RowStyles[2] = new RowStyle( SizeType.Percent, 100 );
             }
         }
 
@@ -94,7 +97,8 @@ namespace RGBZcamera.Renderer {
         /// GetDirectories order.
         /// </summary>
         private void RecursivelyFindInputVideos( DirectoryInfo dataDir ) {
-            if( dataDir == null ) return;
+            // A data folder without input/ (e.g. one the recorder made) lists nothing.
+            if( dataDir == null || !dataDir.Exists ) return;
 
             FileInfo configFile = new FileInfo( Path.Combine( dataDir.FullName, "_config.ini" ) );
             
