@@ -322,6 +322,8 @@ namespace RGBZcamera.Library
 			GL.BindBuffer(BufferTarget.ElementArrayBuffer, IndexBufferID);
 			GL.DrawElements(BeginMode.Triangles, NumIndices, DrawElementsType.UnsignedInt, IntPtr.Zero);
 			GL.UseProgram(0);
+			// Back to unit 0, which the next nodes' fixed-function texturing and plain Bind() calls use.
+			GL.ActiveTexture(TextureUnit.Texture0);
 			PointCloudTexture.Unbind();
 			GL.PopClientAttrib();
 			return new TextureFrame[] { pointCloudTexture, colourTexture };
