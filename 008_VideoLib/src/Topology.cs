@@ -75,7 +75,6 @@ namespace VideoLib
             this.IncomingEdges = new Dictionary<InputPin, List<OutputPin>>();
             this.OutgoingEdges = new Dictionary<OutputPin, List<InputPin>>();
             this.runningNodes = 0;
-            this.finished.Reset();
         }
 
         public void Connect(OutputPin outputPin, InputPin inputPin)
@@ -186,10 +185,10 @@ namespace VideoLib
 
         public void Join()
         {
-            // The count follows AddNode and Clear, so nodes that finished before Join still count.
-            // Scheduler.Stop clears the topology (and resets the event) right after the last node
-            // finishes; on Mono that reset can swallow the signal, so a cleared count also ends the wait.
-            while (!this.Finished.WaitOne(100) && this.runningNodes > 0) { }
+            // The count follows AddNode, RemoveNode and Clear, so nodes that finished before Join
+            // still count, and Scheduler.Stop's Clear ends the wait; the event only wakes it early.
+            while (this.runningNodes > 0)
+                this.Finished.WaitOne(100);
         }
 
         public void NodeFinished()

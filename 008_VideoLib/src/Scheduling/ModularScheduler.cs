@@ -50,7 +50,7 @@ namespace VideoLib.Scheduling
         public override void StartWorkers(int numWorkers)
         {
             foreach (var q in queues)
-                workers.AddRange(q.StartWorkers().Except(workers).ToList());
+                workers.AddRange(q.StartWorkers());
         }
 
         protected override void RunWorker(object data)
