@@ -481,7 +481,8 @@ namespace RGBZcamera.Library
 				frame.Texture,
 				0);
 			GL.DrawBuffer(DrawBufferMode.ColorAttachment0);
-			GL.ClearColor(Color.Black);
+			// Pixels that no triangle covers stay all 0, the hole that every later stage tests for.
+			GL.ClearColor(0f, 0f, 0f, 0f);
 			GL.Viewport(0, 0, Crop.Width, Crop.Height);
 			GL.Clear(ClearBufferMask.ColorBufferBit | ClearBufferMask.DepthBufferBit);
 			

@@ -221,7 +221,7 @@ namespace RGBZcamera.Tests
                 for (int x = 0; x < points.Width; x++)
                 {
                     Vector4 p = At(points, x, y);
-                    if (p.Z == 0) continue;
+                    if (p.Z == 0) { Assert.Equal(Vector4.Zero, p); continue; }  // a hole is all 0, as the later stages take it
                     count++;
                     // the colour pixel's own coordinates in the full colour image
                     float u = colour.Data[y * colour.Stride + 3 * x] / 4f, v = colour.Data[y * colour.Stride + 3 * x + 1] / 4f;
@@ -261,13 +261,19 @@ namespace RGBZcamera.Tests
         [Fact]
         public void MultiResolutionFillInFillsAHoleFromTheSideOfTheSameColour()
         {
-            // red wall at 1 m left of x = 16, blue wall at 2 m right of it; a 4x4 hole at the edge of the red side
+            // red wall at 1 m left of x = 16, blue wall at 2 m right of it; a 4x4 hole at the edge of the red side;
+            // reprojected as the renderer does (one camera here), which leaves holes along the depth edge too
             Func<int, int, bool> hole = (x, y) => x >= 12 && x < 16 && y >= 10 && y < 14;
             var depth = Frames("depth", 32, 24, 1, PixelFormat.Grey16, (i, x, y) => new float[] { hole(x, y) ? 0 : x < 16 ? 1000 : 2000 });
             var video = Frames("video", 32, 24, 1, PixelFormat.RGB24, (i, x, y) => x < 16 ? new float[] { 255, 0, 0 } : new float[] { 0, 0, 255 });
+            var k = Intrinsics(30, 15.5f, 11.5f);
+            var reprojection = new ReprojectionNode { SourceExtrinsics = new ExtrinsicParameters(), SourceIntrinsics = k,
+                TargetExtrinsics = new ExtrinsicParameters(), TargetIntrinsics = k, CropView = false };
+            topology.Connect(Points(depth, k, DistanceImageToPointCloud.DistanceImageType.DepthMap), reprojection["pointsIn"]);
+            topology.Connect(video, new TextureInput(), reprojection["colourIn"]);
             var fillIn = new MultiResolutionFillIn();
-            topology.Connect(video, new TextureInput(), fillIn["colour"]);
-            topology.Connect(Points(depth, Intrinsics(30, 15.5f, 11.5f), DistanceImageToPointCloud.DistanceImageType.DepthMap), fillIn["points"]);
+            topology.Connect(reprojection.OutputPins["colourOut"], fillIn["colour"]);
+            topology.Connect(reprojection.OutputPins["pointsOut"], fillIn["points"]);
             Capture(fillIn, "out", PixelFormat.FloatRGBA);
             TestGraph.Run();
 
@@ -275,6 +281,9 @@ namespace RGBZcamera.Tests
             for (int y = 8; y < 16; y++)
                 for (int x = 10; x < 20; x++)
                     Assert.Equal(x < 16 ? 1.0 : 2.0, At(result, x, y).Z, 0.01);
+            for (int y = 0; y < 24; y++)
+                for (int x = 0; x < 32; x++)
+                    Assert.True(At(result, x, y).Z > 0, "a hole left at " + x + ", " + y);
         }
 
         [Fact]
