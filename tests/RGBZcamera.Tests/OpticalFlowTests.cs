@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using OpenTK.Graphics.OpenGL;
 using VideoLib;
 using VideoLib.Filters;
@@ -171,18 +172,31 @@ namespace RGBZcamera.Tests
         [Fact]
         public void TraceVisualiserDrawsTracesThatFollowTheMotion()
         {
+            // content moving by (2, 1) a frame, its flow from the GPU flow filter
             var topology = Topology.MainInstance;
             var visualiser = new TraceVisualiser { Width = W, Height = H, GridSize = 16, LineColor = Color.White };
-            topology.Connect(new FrameSource(Image(0, 0, 0), Image(0, 0, 1), Image(0, 0, 2)), visualiser["image"]);
-            topology.Connect(new FrameSource(Flow(2, 1, 0), Flow(2, 1, 1), Flow(2, 1, 2)), visualiser["flow"]);
+            var video = topology.Connect(new FrameSource(Image(0, 0, 0), Image(2, 1, 1), Image(4, 2, 2)), new TextureInput());
+            var flowFilter = new OpticalFlowFilter { CoarseLevel = 3, Iterations = 10 };
+            topology.Connect(video, new DelayFilter(1) { DuplicateFirst = true }, flowFilter["in0"]);
+            topology.Connect(video, flowFilter["in1"]);
+            topology.Connect(flowFilter, new TextureOutput(PixelFormat.FloatRGBA), visualiser["flow"]);
+            topology.Connect(video, new TextureOutput(PixelFormat.BGRA32), visualiser["image"]);
             var sink = new FrameSink();
             topology.Connect(visualiser, sink);
             TestGraph.Run();
 
             Assert.Equal(3, sink.Frames.Count);
-            // Centroid of the lit pixels around the first grid point (8, 8): each frame adds a segment of (2, 1) further on.
+            // every grid point's segment is drawn in full, then faded by FadeFactor, whatever GL state the flow filter left
+            Func<int, int, int, int> green = (f, x, y) => sink.Frames[f].Data[y * sink.Frames[f].Stride + 3 * x + 1];
+            for (int y = 8; y < H; y += 16)
+                for (int x = 8; x < W; x += 16)
+                {
+                    Assert.InRange(green(1, x, y), 150, 255);
+                    Assert.InRange(green(2, x, y), 0.85 * green(1, x, y), 0.95 * green(1, x, y));
+                }
+            // Centroid of the lit pixels around the first grid point (8, 8): the next frame adds a segment of (2, 1) further on.
             var centroids = new List<PointF>();
-            foreach (var frame in sink.Frames)
+            foreach (var frame in sink.Frames.Skip(1))
             {
                 double sx = 0, sy = 0, sw = 0;
                 for (int y = 0; y < 16; y++)
@@ -191,14 +205,10 @@ namespace RGBZcamera.Tests
                         double w = frame.Data[y * frame.Stride + 3 * x + 1];
                         sx += w * x; sy += w * y; sw += w;
                     }
-                Assert.True(sw > 0);
                 centroids.Add(new PointF((float)(sx / sw), (float)(sy / sw)));
             }
-            for (int i = 1; i < 3; i++)
-            {
-                Assert.InRange(centroids[i].X - centroids[i - 1].X, 0.5, 2.5);
-                Assert.InRange(centroids[i].Y - centroids[i - 1].Y, 0.25, 1.25);
-            }
+            Assert.InRange(centroids[1].X - centroids[0].X, 0.5, 2.5);
+            Assert.InRange(centroids[1].Y - centroids[0].Y, 0.25, 1.25);
         }
     }
 }

@@ -100,10 +100,15 @@ namespace RGBZcamera.Tests
             Topology.MainInstance.Clear();
             var delayed = Pipe(new DelayFilter(1), MakeFrame(4, 1, PixelFormat.Grey8, 0), MakeFrame(4, 1, PixelFormat.Grey8, 1), MakeFrame(4, 1, PixelFormat.Grey8, 2));
             var duplicated = Pipe(new DelayFilter(1) { DuplicateFirst = true }, MakeFrame(4, 1, PixelFormat.Grey8, 0), MakeFrame(4, 1, PixelFormat.Grey8, 1));
+            var renumbered = Pipe(new DelayFilter(2) { Renumber = true }, Enumerable.Range(0, 5).Select(i => MakeFrame(4, 1, PixelFormat.Grey8, i, i)).ToArray());
             Run();
 
             Assert.Equal(new[] { 0, 1, 2 }, delayed.Frames.Select(f => f.SequenceNumber));
             Assert.Equal(new[] { 0, 0, 1 }, duplicated.Frames.Select(f => f.SequenceNumber));
+            // frames 0..2 under the numbers of inputs 2..4; no number twice
+            Assert.Equal(new[] { 2, 3, 4 }, renumbered.Frames.Select(f => f.SequenceNumber));
+            Assert.Equal(new byte[] { 0, 1, 2 }, renumbered.Frames.Select(f => f.Data[0]));
+            Assert.True(renumbered.Ended);
         }
 
         [Fact]
@@ -235,6 +240,10 @@ namespace RGBZcamera.Tests
             using (var control = new ParameterControl())
             {
                 control.LinkWithVariable(settings);
+                Assert.All(control.Controls.Cast<Control>(), c => Assert.NotEqual(control.BackColor, c.ForeColor));   // readable names
+                var bar = control.Controls.OfType<HScrollBar>().Single();
+                // the bar shows the value and reaches the whole range 0..10
+                Assert.Equal(new[] { 3, 0, 10 }, new[] { bar.Value, bar.Minimum, bar.Maximum - bar.LargeChange + 1 });
                 control.Controls.OfType<CheckBox>().Single().Checked = true;
                 control.Controls.OfType<HScrollBar>().Single().Value = 7;
             }

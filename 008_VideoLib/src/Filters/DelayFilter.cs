@@ -81,7 +81,9 @@ namespace VideoLib.Filters
                 {
                     frameOut.SequenceNumber = frame.SequenceNumber;
                 }
-                PushFrame(frameOut);
+                // With Renumber the frames left at the end have no input frame's number to take: they are dropped.
+                if (!Renumber || !this.flushing)
+                    PushFrame(frameOut);
                 if (idesh)
                 {
                     var refCounted = frameOut as VideoLib.Frames.IRefCountedFrame;

@@ -80,7 +80,7 @@ namespace VideoLib.Parameters
 			this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 12F);
 			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
 			this.BackColor = System.Drawing.SystemColors.Control;
-			this.ForeColor = System.Drawing.SystemColors.Control;
+			this.ForeColor = System.Drawing.SystemColors.ControlText;
 			this.Name = "ParameterControl";
 			this.Size = new System.Drawing.Size(153, 153);
 			this.ResumeLayout(false);

@@ -93,6 +93,8 @@ namespace VideoLib.Parameters
 				HScrollBar scr = new HScrollBar();
 				scr.Minimum = MinVal;
 				scr.Maximum = MaxVal;
+				// A scroll bar reaches Maximum - LargeChange + 1, so a step of 1 lets it reach MaxVal.
+				scr.LargeChange = 1;
 				scr.Value = ParamValue;
 				scr.Size = new Size(Parent.Width - lbl.Width - X, lbl.Height);
 				scr.Location = new Point(X + lbl.Width, Y);

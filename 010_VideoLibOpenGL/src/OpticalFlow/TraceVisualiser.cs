@@ -121,7 +121,9 @@ namespace VideoLib.OpenGL.OpticalFlow
             GL.Enable(EnableCap.Blend);
             GL.BlendFunc(BlendingFactorSrc.SrcAlpha, BlendingFactorDest.OneMinusSrcAlpha);
 
-            GL.Enable(EnableCap.Texture2D);
+            // The fade and the lines are drawn untextured, whatever texture another node left bound.
+            GL.ActiveTexture(TextureUnit.Texture0);
+            GL.Disable(EnableCap.Texture2D);
             GL.Disable(EnableCap.DepthTest);
             GL.DepthMask(false);
 
@@ -137,6 +139,7 @@ namespace VideoLib.OpenGL.OpticalFlow
         {
             ImageTexture.Update(image);
             ImageTexture.Bind();
+            GL.Enable(EnableCap.Texture2D);
 
             GL.Begin(BeginMode.Quads);
             GL.TexCoord2(0, 0); GL.Vertex2(-1, -1);
@@ -145,6 +148,7 @@ namespace VideoLib.OpenGL.OpticalFlow
             GL.TexCoord2(0, 1); GL.Vertex2(-1, 1);
             GL.End();
 
+            GL.Disable(EnableCap.Texture2D);
             ImageTexture.Unbind();
         }
 
