@@ -4,7 +4,6 @@
 // isochronous bandwidth, delivers each frame at its frame rate in the mode's pixel format, and draws a pattern of
 // colour ramps that moves with every frame. Gain and Gamma set by hand change the pixel values.
 using System;
-using System.Collections;
 using System.Diagnostics;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -14,11 +13,6 @@ namespace FlyCapture2Managed
 {
 	public partial class ManagedImageStatistics
 	{
-		public unsafe ManagedImageStatistics()
-		{
-			m_pImageStats = (ImageStatistics*)Module1.@new((uint)sizeof(ImageStatistics));
-		}
-
 		public unsafe void GetRange(StatisticsChannel channel, ref uint rangeMin, ref uint rangeMax)
 		{
 			rangeMin = m_pImageStats->rangeMin[(int)channel];
@@ -139,45 +133,6 @@ namespace FlyCapture2Managed
 		internal static int Clamp(double value)
 		{
 			return (int)Math.Max(0, Math.Min(255, Math.Round(value)));
-		}
-
-		/// <summary>Fills in the statistics of every channel: grey (luma), red, green, blue, hue (0..359), saturation and lightness.</summary>
-		public unsafe void CalculateStatistics(ManagedImageStatistics statistics)
-		{
-			ImageStatistics* s = statistics.GetNativeImageStatistics();
-			*s = default(ImageStatistics);
-			using (var bgr = new ManagedImage())
-			{
-				Convert(PixelFormat.PixelFormatBgr, bgr);
-				for (uint y = 0; y < rows; y++)
-					for (uint x = 0; x < cols; x++)
-					{
-						byte* p = bgr.data + y * bgr.stride + 3 * x;
-						int b = p[0], g = p[1], r = p[2], max = Math.Max(r, Math.Max(g, b)), min = Math.Min(r, Math.Min(g, b));
-						int hue = max == min ? 0 : max == r ? (60 * (g - b) / (max - min) + 360) % 360 : max == g ? 60 * (b - r) / (max - min) + 120 : 60 * (r - g) / (max - min) + 240;
-						int saturation = max == min ? 0 : Clamp(255.0 * (max - min) / (255 - Math.Abs(max + min - 255)));
-						var values = new[] { Clamp(0.299 * r + 0.587 * g + 0.114 * b), r, g, b, hue, saturation, (max + min) / 2 };
-						for (int c = 0; c < ImageStatistics.Channels; c++)
-							s->histogram[c * ImageStatistics.Bins + values[c]]++;
-					}
-			}
-			for (int c = 0; c < ImageStatistics.Channels; c++)
-			{
-				s->rangeMax[c] = c == (int)StatisticsChannel.Hue ? 359u : 255u;
-				s->pixelValueMin[c] = uint.MaxValue;
-				double sum = 0;
-				for (uint v = 0; v <= s->rangeMax[c]; v++)
-				{
-					int count = s->histogram[c * ImageStatistics.Bins + v];
-					if (count == 0)
-						continue;
-					s->pixelValueMin[c] = Math.Min(s->pixelValueMin[c], v);
-					s->pixelValueMax[c] = v;
-					s->numPixelValues[c]++;
-					sum += (double)v * count;
-				}
-				s->mean[c] = (float)(sum / (rows * cols));
-			}
 		}
 
 		protected virtual unsafe void Dispose(bool disposing)
@@ -404,26 +359,6 @@ namespace FlyCapture2Managed
 			if (m_pNativeCam != null)
 				Module1.delete(m_pNativeCam);
 			m_pNativeCam = null;
-		}
-	}
-}
-
-namespace FlyCapture2Managed.Gui
-{
-	public partial class CameraControlDialog
-	{
-		public unsafe CameraControlDialog()
-		{
-			m_pCamControlGui = (CameraControlDlg*)Module1.@new((uint)sizeof(CameraControlDlg));
-		}
-	}
-
-	public partial class CameraSelectionDialog
-	{
-		public unsafe CameraSelectionDialog()
-		{
-			m_selectedGuids = new ArrayList();
-			m_pCamSelectionGui = (CameraSelectionDlg*)Module1.@new(1);
 		}
 	}
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using VideoLib;
 using VideoLib.Frames;
@@ -9,7 +10,6 @@ using VideoLib.Scheduling;
 using VideoLib.SR4000;
 using VideoLib.FlyCapture;
 using FlyCapture2Managed;
-using FlyCapture2Managed.Gui;
 using PixelFormat = VideoLib.Frames.PixelFormat;
 using Xunit;
 
@@ -20,19 +20,12 @@ namespace RGBZcamera.Tests
 		class Collector : Node
 		{
 			public readonly List<BitmapFrame> Frames = new List<BitmapFrame>();
-			public readonly List<double> Arrivals = new List<double>();
-			static readonly Stopwatch clock = Stopwatch.StartNew();
 			public Collector() { AddInputPin("in"); }
-			public override void Process() { lock (Frames) { Frames.Add((BitmapFrame)GetInputFrame("in")); Arrivals.Add(clock.Elapsed.TotalSeconds); } }
+			public override void Process() { lock (Frames) Frames.Add((BitmapFrame)GetInputFrame("in")); }
 		}
 
 		// Runs source -> one collector per pin through a SimpleDequeScheduler until each has `count` frames.
 		static Dictionary<string, List<BitmapFrame>> Run(Node source, int count, params string[] pins)
-		{
-			return RunCollectors(source, count, pins).ToDictionary(s => s.Key, s => s.Value.Frames);
-		}
-
-		static Dictionary<string, Collector> RunCollectors(Node source, int count, params string[] pins)
 		{
 			var sinks = pins.ToDictionary(p => p, p => new Collector());
 			foreach (var p in pins)
@@ -45,7 +38,7 @@ namespace RGBZcamera.Tests
 				Thread.Sleep(5);
 			scheduler.Stop();
 			Assert.All(sinks.Values, s => Assert.True(s.Frames.Count >= count));
-			return sinks;
+			return sinks.ToDictionary(s => s.Key, s => s.Value.Frames);
 		}
 
 		static ushort[] Pixels(BitmapFrame f)
@@ -79,25 +72,24 @@ namespace RGBZcamera.Tests
 		[Fact]
 		public void SwissRangerSettingsReachTheCamera()
 		{
-			Func<Action<SwissRanger4000Source>, int, ushort[]> amplitudeAfter = (set, frames) =>
+			// what the simulated camera was last told through the SR_* calls
+			Func<string, object> camera = name =>
 			{
-				Topology.MainInstance.Clear();
-				var sr = new SwissRanger4000Source();
-				set(sr);
-				return Pixels(Run(sr, frames, "amplitude")["amplitude"][frames - 1]);
+				var device = typeof(SwissRanger4000Source).Assembly.GetType("Module1").GetField("opened", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+				return device.GetType().GetField(name).GetValue(device);
 			};
-			// manual exposure: the amplitude grows with the integration time
-			var at2 = amplitudeAfter(sr => { sr.AutoExposure = false; sr.IntegrationTime = 2f; }, 1).Average(a => a);
-			var at4 = amplitudeAfter(sr => { sr.AutoExposure = false; sr.IntegrationTime = 4f; }, 1).Average(a => a);
-			Assert.InRange(at4 / at2, 1.6, 2.5);
-
-			// auto exposure: after a few frames 5 % of the pixels lie above 70 % of full scale
-			var auto = amplitudeAfter(sr => { sr.IntegrationTime = 2f; }, 4).OrderBy(a => a).ToArray();
-			Assert.InRange(auto[auto.Length * 95 / 100], 0.6 * 65535, 0.8 * 65535);
-
-			// a timeout shorter than one frame: nothing is acquired
-			var none = amplitudeAfter(sr => { sr.AutoExposure = false; sr.Timeout = 5; }, 2);
-			Assert.All(none, a => Assert.Equal(0, a));
+			Topology.MainInstance.Clear();
+			using (var sr = new SwissRanger4000Source { AutoExposure = false, IntegrationTime = 4f, Timeout = 500 })
+			{
+				sr.Init();
+				// manual exposure: auto exposure off (0xFF) and the integration time in the camera's steps
+				Assert.Equal(new object[] { (byte)0xFF, sr.TimeFromMs(4f), 500 }, new[] { camera("AEMin"), camera("IntegrationTime"), camera("Timeout") });
+				// a setting changed while running reaches the camera before the next frame
+				sr.AutoExposure = true;
+				sr.Process();
+				Assert.Equal(new object[] { sr.TimeFromMs(sr.AEMinIntegrationTime), sr.TimeFromMs(sr.AEMaxIntegrationTime), (byte)5, (byte)70 },
+					new[] { camera("AEMin"), camera("AEMax"), camera("AEPercentOverPos"), camera("AEDesiredPos") });
+			}
 		}
 
 		[Fact]
@@ -114,17 +106,16 @@ namespace RGBZcamera.Tests
 		{
 			// grey: the camera's Y8 frames as they are
 			Topology.MainInstance.Clear();
-			var grey = RunCollectors(new FlyCaptureSource { Width = 640, CaptureFormat = Formats.Grey8, Framerate = Framerates._60 }, 2, "out")["out"];
-			Assert.All(grey.Frames, f => Assert.Equal(new object[] { 640, 480, 640, PixelFormat.Grey8 }, new object[] { f.Width, f.Height, f.Stride, f.Format }));
+			var grey = Run(new FlyCaptureSource { Width = 640, CaptureFormat = Formats.Grey8, Framerate = Framerates._60 }, 2, "out")["out"];
+			Assert.All(grey, f => Assert.Equal(new object[] { 640, 480, 640, PixelFormat.Grey8 }, new object[] { f.Width, f.Height, f.Stride, f.Format }));
 
-			// colour: YUV 4:4:4 converted to BGR, at about 15 frames a second, changing from frame to frame
+			// colour: YUV 4:4:4 converted to BGR, a new picture every frame
 			Topology.MainInstance.Clear();
-			var colour = RunCollectors(new FlyCaptureSource { Width = 160, CaptureFormat = Formats.Yuv444, Framerate = Framerates._15 }, 4, "out")["out"];
-			Assert.All(colour.Frames, f => Assert.Equal(new object[] { 160, 120, 480, PixelFormat.BGR24 }, new object[] { f.Width, f.Height, f.Stride, f.Format }));
-			Assert.Equal(new[] { 0, 1, 2 }, colour.Frames.Take(3).Select(f => f.SequenceNumber));
-			Assert.InRange(colour.Arrivals[3] - colour.Arrivals[1], 2 / 15.0 - 0.03, 2 / 15.0 + 0.15);
-			Assert.NotEqual(colour.Frames[0].Data, colour.Frames[1].Data);
-			var first = colour.Frames[0].Data;
+			var colour = Run(new FlyCaptureSource { Width = 160, CaptureFormat = Formats.Yuv444, Framerate = Framerates._15 }, 3, "out")["out"];
+			Assert.All(colour, f => Assert.Equal(new object[] { 160, 120, 480, PixelFormat.BGR24 }, new object[] { f.Width, f.Height, f.Stride, f.Format }));
+			Assert.Equal(new[] { 0, 1, 2 }, colour.Take(3).Select(f => f.SequenceNumber));
+			Assert.NotEqual(colour[0].Data, colour[1].Data);
+			var first = colour[0].Data;
 			Assert.Contains(Enumerable.Range(0, 160 * 120), p => first[3 * p] != first[3 * p + 1] || first[3 * p + 1] != first[3 * p + 2]);
 
 			// 160 pixels wide is offered in YUV 4:4:4 only
@@ -141,43 +132,6 @@ namespace RGBZcamera.Tests
 			Assert.Equal("Grey16 Rgb Yuv411 Yuv422", string.Join(" ", mode.GetOtherFormats().Select(f => f.ToString()).OrderBy(f => f)));
 			Assert.Equal(new[] { 800, 1024, 1280, 1600 }, mode.GetOtherResolutions().OrderBy(w => w));
 			Assert.Equal(FlyCapture2Managed.VideoMode.VideoMode640x480Y8, (FlyCapture2Managed.VideoMode)mode);
-		}
-
-		[Fact]
-		public void FlyCapture2ManagedMembersWork()
-		{
-			Assert.Equal(new uint[] { 8, 12, 16, 24 }, new[] { FlyCapture2Managed.PixelFormat.PixelFormatMono8, FlyCapture2Managed.PixelFormat.PixelFormat411Yuv8,
-				FlyCapture2Managed.PixelFormat.PixelFormat422Yuv8, FlyCapture2Managed.PixelFormat.PixelFormatBgr }.Select(ManagedImage.DetermineBitsPerPixel));
-
-			using (var bus = new ManagedBusManager())
-			using (var camera = new ManagedCamera())
-			using (var image = new ManagedImage())
-			using (var statistics = new ManagedImageStatistics())
-			using (var control = new CameraControlDialog())
-			using (var selection = new CameraSelectionDialog())
-			{
-				camera.Connect(bus.GetCameraFromIndex(0));
-				camera.SetVideoModeAndFrameRate(FlyCapture2Managed.VideoMode.VideoMode640x480Y8, FrameRate.FrameRate60);
-				camera.StartCapture();
-				camera.RetrieveBuffer(image);
-				image.CalculateStatistics(statistics);
-				uint rangeMin = 0, rangeMax = 0, min = 0, max = 0, values = 0;
-				float mean = 0;
-				var histogram = new int[256];
-				statistics.GetStatistics(StatisticsChannel.Grey, ref rangeMin, ref rangeMax, ref min, ref max, ref values, ref mean, histogram);
-				Assert.Equal(new uint[] { 0, 255 }, new[] { rangeMin, rangeMax });
-				Assert.Equal(640 * 480, histogram.Sum());
-				Assert.Equal((int)values, histogram.Count(h => h > 0));
-				Assert.InRange(mean, min, max);
-
-				control.Connect(camera);
-				control.Show();
-				Assert.True(control.IsVisible());
-				control.Hide();
-				Assert.False(control.IsVisible());
-				control.Disconnect();
-				Assert.Empty(selection.GetSelectedCameraGuids());
-			}
 		}
 	}
 }

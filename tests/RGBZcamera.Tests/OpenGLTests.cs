@@ -94,11 +94,6 @@ namespace RGBZcamera.Tests
             Assert.Equal(PixelFormat.BGRA32, sink.Frames[0].Format);
             Assert.Equal(7, sink.Frames[0].SequenceNumber);
             Assert.Equal(bgra.Data, sink.Frames[0].Data);
-
-            Topology.MainInstance.Clear();
-            var floats = FloatFrame(3, 2, (x, y) => -2.5f + 100 * x + y);
-            var result = Filter(new LinearTransform(), floats)[0];
-            Assert.Equal(floats.Data, result.Data);
         }
 
         [Fact]

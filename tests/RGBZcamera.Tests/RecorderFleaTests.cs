@@ -4,7 +4,6 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using System.Windows.Forms;
 using RGBZcamera.Recorder;
 using VideoLib;
 using VideoLib.Frames;
@@ -21,10 +20,7 @@ namespace RGBZcamera.Tests
         public void Dispose()
         {
             if (form != null)
-            {
-                form.Invoke((Action)form.Close);
-                ui.Join();
-            }
+                TestGraph.CloseWindow(form, ui);
             Topology.MainInstance.Clear();
             if (Directory.Exists(dir)) Directory.Delete(dir, true);
         }
@@ -45,12 +41,7 @@ namespace RGBZcamera.Tests
         [Fact]
         public void PreviewShowsTheFleaVideoAndTheThreeSR4000Images()
         {
-            OpenTK.Toolkit.Init(new OpenTK.ToolkitOptions { Backend = OpenTK.PlatformBackend.PreferNative });
-            var shown = new ManualResetEvent(false);
-            ui = new Thread(() => { form = new RecorderForm(); form.Shown += (s, e) => shown.Set(); Application.Run(form); });
-            ui.SetApartmentState(ApartmentState.STA);
-            ui.Start();
-            Assert.True(shown.WaitOne(20000), "the window did not open");
+            form = TestGraph.OpenWindow(() => new RecorderForm(), out ui);
             var settings = FleaSettings(ImageFormat.RAW);
             settings.CaptureDisplay = true;
             Run(settings, false, 2000);

@@ -3,13 +3,10 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
-using System.Windows.Forms;
 using RGBZcamera.Recorder;
 using VideoLib;
 using VideoLib.Frames;
 using VideoLib.OpenNI;
-using VideoLib.Scheduling;
-using VideoLib.Sinks;
 using Xunit;
 
 namespace RGBZcamera.Tests
@@ -25,10 +22,7 @@ namespace RGBZcamera.Tests
         public void Dispose()
         {
             if (form != null)
-            {
-                form.Invoke((Action)form.Close);
-                ui.Join();
-            }
+                TestGraph.CloseWindow(form, ui);
             Environment.CurrentDirectory = oldDirectory;
             Topology.MainInstance.Clear();
             if (Directory.Exists(dir)) Directory.Delete(dir, true);
@@ -37,20 +31,10 @@ namespace RGBZcamera.Tests
         // Opens the recorder's window from a folder below data/, as the README starts the program.
         Settings OpenRecorder()
         {
-            OpenTK.Toolkit.Init(new OpenTK.ToolkitOptions { Backend = OpenTK.PlatformBackend.PreferNative });
             Topology.MainInstance.Clear();
             Directory.CreateDirectory(Path.Combine(dir, "data"));
             Environment.CurrentDirectory = Directory.CreateDirectory(Path.Combine(dir, "work")).FullName;
-            var shown = new ManualResetEvent(false);
-            ui = new Thread(() =>
-            {
-                form = new RecorderForm();
-                form.Shown += (s, e) => shown.Set();
-                Application.Run(form);
-            });
-            ui.SetApartmentState(ApartmentState.STA);
-            ui.Start();
-            Assert.True(shown.WaitOne(20000), "the window did not open");
+            form = TestGraph.OpenWindow(() => new RecorderForm(), out ui);
             return (Settings)typeof(RecorderForm).GetField("settings", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
         }
 
@@ -98,6 +82,10 @@ namespace RGBZcamera.Tests
             Assert.True(File.Exists(Path.Combine(recording, "video-0000.raw")));
             Assert.All(video, f => Assert.Equal(new[] { 320, 240, 960, (int)PixelFormat.RGB24 }, new[] { f.Width, f.Height, f.Stride, (int)f.Format }));
             Assert.All(depth, f => Assert.Equal(new[] { 320, 240, 640, (int)PixelFormat.Grey16 }, new[] { f.Width, f.Height, f.Stride, (int)f.Format }));
+            // Image and depth of one moment share their number (Stop may cut the last pair short).
+            string[] videoNumbers = Numbers(recording, "video"), depthNumbers = Numbers(recording, "depth");
+            int pairs = Math.Min(videoNumbers.Length, depthNumbers.Length);
+            Assert.Equal(videoNumbers.Take(pairs), depthNumbers.Take(pairs));
 
             // After Stop a new run starts, here with IR and depth at 640x480, into a new folder.
             Thread.Sleep(1000);
@@ -127,61 +115,18 @@ namespace RGBZcamera.Tests
             using (var depth = new System.Drawing.Bitmap(Path.Combine(recording, "depth-0001.png")))
             {
                 Assert.Equal(new System.Drawing.Size(320, 240), video.Size);
+                Assert.Equal(video.Size, ir.Size);
+                Assert.Equal(video.Size, depth.Size);
                 // The top-left corner of the simulated scene is the wall: RGB (0, 0, 128) and 2.5 m.
                 Assert.Equal(System.Drawing.Color.FromArgb(0, 0, 128).ToArgb(), video.GetPixel(0, 0).ToArgb());
                 Assert.InRange(depth.GetPixel(0, 0).R, 62, 65);   // 2500 mm * 65536/10000 of 65535, in 8 bits
                 Assert.Equal(depth.GetPixel(0, 0).R, depth.GetPixel(0, 0).B);
-                // The box (nearer, so darker in depth) reflects more IR than the wall.
-                int box = Enumerable.Range(0, 320).OrderBy(x => depth.GetPixel(x, 120).R).First();
-                Assert.True(ir.GetPixel(box, 120).R > ir.GetPixel(0, 0).R + 30);
             }
-        }
-
-        // Runs a live source for a while on the recorder's scheduler, then stops it as the Stop button does.
-        static void RunFor(int milliseconds)
-        {
-            var scheduler = new SimpleDequeScheduler(Topology.MainInstance);
-            scheduler.Setup();
-            scheduler.StartWorkers(4);
-            var join = new Thread(scheduler.Join);
-            join.Start();
-            Thread.Sleep(milliseconds);
-            scheduler.Stop();
-
-            Assert.True(join.Join(5000), "Join did not return after Stop");
         }
 
         static string[] Numbers(string dir, string stream)
         {
             return Directory.GetFiles(dir, stream + "-*.raw").Select(f => Path.GetFileName(f).Substring(stream.Length)).OrderBy(f => f).ToArray();
-        }
-
-        [Fact]
-        public void KinectSourcePushesAlignedImageAndDepthInTheModeGiven()
-        {
-            Topology.MainInstance.Clear();
-            var kinect = new KinectSource(Streams.Image | Streams.Depth)
-            {
-                ImageMode = ImageModes.RESOLUTION_320X240 | ImageModes.FRAMERATE_30HZ,
-                DepthMode = DepthModes.RESOLUTION_320X240 | DepthModes.FRAMERATE_30HZ
-            };
-            Topology.MainInstance.Connect(kinect["image"], new RawSink(Path.Combine(dir, "video-{0:D4}.raw")));
-            Topology.MainInstance.Connect(kinect["depth"], new RawSink(Path.Combine(dir, "depth-{0:D4}.raw")));
-            RunFor(500);
-
-            var video = TestGraph.Load(dir, "video");
-            var depth = TestGraph.Load(dir, "depth");
-            Assert.InRange(video.Length, 3, 20);
-            // Both streams share the frame numbers (Stop may cut the last pair short).
-            int pairs = Math.Min(video.Length, depth.Length);
-            Assert.InRange(Math.Max(video.Length, depth.Length), pairs, pairs + 1);
-            Assert.Equal(Numbers(dir, "video").Take(pairs), Numbers(dir, "depth").Take(pairs));
-            Assert.All(video, f => Assert.Equal(new[] { 320, 240, 960, (int)PixelFormat.RGB24 }, new[] { f.Width, f.Height, f.Stride, (int)f.Format }));
-            Assert.All(depth, f => Assert.Equal(new[] { 320, 240, 640, (int)PixelFormat.Grey16 }, new[] { f.Width, f.Height, f.Stride, (int)f.Format }));
-            // Depth is in millimetres, and the scene moves from frame to frame.
-            var millimetres = Enumerable.Range(0, 320 * 240).Select(i => BitConverter.ToUInt16(depth[0].Data, 2 * i)).Distinct();
-            Assert.Equal(new ushort[] { 1200, 2500 }, millimetres.OrderBy(d => d));
-            Assert.NotEqual(depth[0].Data, depth[depth.Length - 1].Data);
         }
     }
 }

@@ -63,26 +63,15 @@ namespace RGBZcamera.Tests
         // Opens the renderer's window from the folder holding data/, as the README starts the program.
         void OpenForm()
         {
-            OpenTK.Toolkit.Init(new OpenTK.ToolkitOptions { Backend = OpenTK.PlatformBackend.PreferNative });
             Topology.MainInstance.Clear();
             Environment.CurrentDirectory = Directory.CreateDirectory(Path.Combine(dir, "data")).Parent.FullName;
-            var shown = new ManualResetEvent(false);
-            ui = new Thread(() =>
-            {
-                form = new RendererForm();
-                form.Shown += (s, e) => shown.Set();
-                Application.Run(form);
-            });
-            ui.SetApartmentState(ApartmentState.STA);
-            ui.Start();
-            Assert.True(shown.WaitOne(20000), "the window did not open");
+            form = TestGraph.OpenWindow(() => new RendererForm(), out ui);
         }
 
         void CloseForm()
         {
             if (form == null) return;
-            form.Invoke((Action)form.Close);
-            ui.Join();
+            TestGraph.CloseWindow(form, ui);
             form = null;
         }
 

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Windows.Forms;
 using RGBZcamera.Recorder;
 using VideoLib;
 using VideoLib.Frames;
@@ -65,6 +66,31 @@ namespace RGBZcamera.Tests
         internal static List<FrameSink> ReadBack(IEnumerable<OutputPin> outputs)
         {
             return outputs.Select(o => { var s = new FrameSink(); Topology.MainInstance.Connect(o, new TextureOutput(), s); return s; }).ToList();
+        }
+
+        /// <summary>Opens a program's window on an STA thread of its own, as its Main does, and returns it once it is shown.</summary>
+        internal static T OpenWindow<T>(Func<T> create, out Thread ui) where T : Form
+        {
+            OpenTK.Toolkit.Init(new OpenTK.ToolkitOptions { Backend = OpenTK.PlatformBackend.PreferNative });
+            T form = null;
+            var shown = new ManualResetEvent(false);
+            ui = new Thread(() =>
+            {
+                form = create();
+                form.Shown += (s, e) => shown.Set();
+                Application.Run(form);
+            });
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.Start();
+            Assert.True(shown.WaitOne(20000), "the window did not open");
+            return form;
+        }
+
+        /// <summary>Closes a window that OpenWindow opened, as its close box does, and waits for its thread.</summary>
+        internal static void CloseWindow(Form form, Thread ui)
+        {
+            form.Invoke((Action)form.Close);
+            ui.Join();
         }
 
         /// <summary>Runs RecorderProgram.Start on its own thread as the Preview and Record buttons do, then Stop as the Stop button does.</summary>

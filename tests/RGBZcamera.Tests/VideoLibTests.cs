@@ -69,6 +69,9 @@ namespace RGBZcamera.Tests
                 RunToEnd(scheduler, 3);
 
                 Assert.Equal(8, Directory.GetFiles(dir, "out-*.raw").Length);
+                var last = RawSource.LoadFrameFromFile(Path.Combine(dir, "out-0007.raw"));
+                Assert.Equal(PixelFormat.Grey16, last.Format);
+                Assert.Equal((10 * 7 + 7) * 257, BitConverter.ToUInt16(last.Data, last.Stride + 6));   // Grey8 scaled to 16 bits
             }
         }
 
@@ -90,25 +93,6 @@ namespace RGBZcamera.Tests
             scheduler.Stop();
             Assert.True(join.Wait(TimeSpan.FromSeconds(10)), "Join did not return after Stop");
             Assert.Equal(SchedulerStatus.Stopped, scheduler.Status);
-        }
-
-        [Fact]
-        public void RawSourceConvertRawSinkGraphRunsToTheEnd()
-        {
-            string dir = MakeRawInput(3);
-            Topology.MainInstance.Clear();
-            var topology = Topology.MainInstance;
-            var source = new RawSource(Path.Combine(dir, "in-{0:0000}.raw")) { FPS = 200, LastNumber = 2 };
-            topology.Connect(source, new ConvertFilter(PixelFormat.Grey16), new RawSink(Path.Combine(dir, "out-{0:0000}.raw")));
-
-            RunToEnd(new SimpleDequeScheduler(topology) { Profiling = true });
-
-            for (int i = 0; i < 3; i++)
-            {
-                var frame = RawSource.LoadFrameFromFile(Path.Combine(dir, string.Format("out-{0:0000}.raw", i)));
-                Assert.Equal(PixelFormat.Grey16, frame.Format);
-                Assert.Equal((10 * i + 7) * 257, BitConverter.ToUInt16(frame.Data, frame.Stride + 6));
-            }
         }
 
         [Theory]

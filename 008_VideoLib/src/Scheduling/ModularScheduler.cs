@@ -18,10 +18,10 @@ namespace VideoLib.Scheduling
             : base(topology)
         {
             this.queues = queues;
-            foreach (var q in queues)
+            foreach (var queue in queues)
             {
-                q.Scheduler = this;
-                q.Topology = topology;
+                queue.Scheduler = this;
+                queue.Topology = topology;
             }
         }
 
@@ -30,27 +30,27 @@ namespace VideoLib.Scheduling
             base.Setup();
             Status = SchedulerStatus.Starting;
 
-            foreach (var c in Topology.OutgoingEdges)
+            foreach (var edge in Topology.OutgoingEdges)
             {
-                c.Key.NewFrame += NewFrameListener;
-                c.Key.StatusChanged += PinStatusChangedListener;
+                edge.Key.NewFrame += NewFrameListener;
+                edge.Key.StatusChanged += PinStatusChangedListener;
             }
-            foreach (var c in Topology.IncomingEdges)
-                c.Key.StatusChanged += PinStatusChangedListener;
-            foreach (var n in Topology.Nodes)
-                n.StatusChanged += NodeStatusChangedListener;
+            foreach (var edge in Topology.IncomingEdges)
+                edge.Key.StatusChanged += PinStatusChangedListener;
+            foreach (var node in Topology.Nodes)
+                node.StatusChanged += NodeStatusChangedListener;
 
             // Init goes through the queues, so OpenGL nodes initialise on the thread that owns the context.
-            foreach (INode n in Topology.Nodes)
-                Dispatch(q => q.HandleNodeInitEvent(n), "init of " + n);
+            foreach (INode node in Topology.Nodes)
+                Dispatch(q => q.HandleNodeInitEvent(node), "init of " + node);
 
             Status = SchedulerStatus.Running;
         }
 
         public override void StartWorkers(int numWorkers)
         {
-            foreach (var q in queues)
-                workers.AddRange(q.StartWorkers());
+            foreach (var queue in queues)
+                workers.AddRange(queue.StartWorkers());
         }
 
         protected override void RunWorker(object data)
