@@ -55,12 +55,17 @@ namespace VideoLib
 
         public void RemoveNode(INode node)
         {
+            // The edges go from both ends, so no other node keeps a pin of the removed one.
             foreach (OutputPin pin in node.OutputPins.Values)
             {
+                if (this.OutgoingEdges.ContainsKey(pin))
+                    this.OutgoingEdges[pin].ForEach(inputPin => this.IncomingEdges[inputPin].Remove(pin));
                 this.OutgoingEdges.Remove(pin);
             }
             foreach (InputPin pin in node.InputPins.Values)
             {
+                if (this.IncomingEdges.ContainsKey(pin))
+                    this.IncomingEdges[pin].ForEach(outputPin => this.OutgoingEdges[outputPin].Remove(pin));
                 this.IncomingEdges.Remove(pin);
             }
 

@@ -110,13 +110,16 @@ namespace VideoLib.Scheduling
         /// </summary>
         public virtual void Stop(){
             // If the Topology is finished, workers have already been deactivated and
-            // nodes deactivated / deallocated / etc.
-            if (Status == SchedulerStatus.Stopping || Status == SchedulerStatus.Stopped)
-                return;
+            // nodes deactivated / deallocated / etc. Checked and set under the lock, so of two
+            // threads stopping at once only one goes on.
+            lock (workers){
+                if (Status == SchedulerStatus.Stopping || Status == SchedulerStatus.Stopped)
+                    return;
 
-            // Workers poll Status, so changing it here is what ends their loops and lets the joins
-            // below return.
-            Status = SchedulerStatus.Stopping;
+                // Workers poll Status, so changing it here is what ends their loops and lets the joins
+                // below return.
+                Status = SchedulerStatus.Stopping;
+            }
 
             // Join all threads except the current one.
             foreach (Thread t in workers){
@@ -164,11 +167,13 @@ namespace VideoLib.Scheduling
 
             // If the Topology is finished, workers have already been deactivated and
             // nodes deactivated / deallocated / etc.
-            if (Status == SchedulerStatus.Stopping || Status == SchedulerStatus.Stopped)
-                return;
+            lock (workers){
+                if (Status == SchedulerStatus.Stopping || Status == SchedulerStatus.Stopped)
+                    return;
 
-            // Deactivate all workers
-            Status = SchedulerStatus.Stopping;
+                // Deactivate all workers
+                Status = SchedulerStatus.Stopping;
+            }
             foreach (Thread t in workers){
                 t.Join();
             }
