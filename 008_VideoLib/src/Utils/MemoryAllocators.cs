@@ -68,11 +68,14 @@ namespace VideoLib.Utils
 
         public void FreeAll()
         {
-            foreach (var lst in pool)
+            lock (lockobj)
             {
-                lst.Value.Clear();
+                foreach (var lst in pool)
+                {
+                    lst.Value.Clear();
+                }
+                pool.Clear();
             }
-            pool.Clear();
         }
 
         ~MemoryPoolAllocator()
@@ -128,7 +131,8 @@ namespace VideoLib.Utils
 
             public void FreeAll()
             {
-                pool.Clear();
+                lock (mutex)
+                    pool.Clear();
             }
 
             ~SingleSizePool()
@@ -139,27 +143,38 @@ namespace VideoLib.Utils
 
         public byte[] AllocArray(int size)
         {
-            if (!pools.ContainsKey(size))
-                lock (mutex)
+            SingleSizePool pool;
+            lock (mutex)
+            {
+                if (!pools.ContainsKey(size))
                     pools[size] = new SingleSizePool(size);
-			return pools[size].AllocArray();
+                pool = pools[size];
+            }
+			return pool.AllocArray();
         }
 
         public void FreeArray(byte[] array)
         {
-            if (!pools.ContainsKey(array.Length))
-				lock (mutex)
+            SingleSizePool pool;
+            lock (mutex)
+            {
+                if (!pools.ContainsKey(array.Length))
 	                pools[array.Length] = new SingleSizePool(array.Length);
-            pools[array.Length].FreeArray(array);
+                pool = pools[array.Length];
+            }
+            pool.FreeArray(array);
         }
 
         public void FreeAll()
         {
-            foreach (var pool in pools)
+            lock (mutex)
             {
-                pool.Value.FreeAll();
+                foreach (var pool in pools)
+                {
+                    pool.Value.FreeAll();
+                }
+                pools.Clear();
             }
-            pools.Clear();
         }
 
         ~MultiMemoryPoolAllocator()
