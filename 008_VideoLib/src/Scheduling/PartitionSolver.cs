@@ -41,9 +41,9 @@ namespace VideoLib.Scheduling
             // strictly lower to replace it.
             foreach (object key in Costs.Keys) unassignedNodes.AddFirst(key);
 
-            // Partitions run from 0 to NumPartitions-1. An assignment is kept only if its makespan
-            // is below the starting bound of 1000000; if none is, bestAssignment comes back empty.
-            EnumerateAffinityAssignment(NumPartitions - 1, Costs, FixedItems, unassignedNodes, new Dictionary<object,int>(), bestAssignment, 1000000);
+            // Partitions run from 0 to NumPartitions-1. The starting bound is infinite, so the first
+            // assignment scored is always kept, however large the costs.
+            EnumerateAffinityAssignment(NumPartitions - 1, Costs, FixedItems, unassignedNodes, new Dictionary<object,int>(), bestAssignment, double.PositiveInfinity);
             return bestAssignment;
         }
 
@@ -212,6 +212,7 @@ namespace VideoLib.Scheduling
             this.Costs = costArr;
             this.IsFixed = fixedArr;
             this.SumAllNumbers = sumOfAllNumbers;
+            this.Test1 = new double[NumPartitions];
 
             // Start searching...
 
@@ -329,7 +330,7 @@ namespace VideoLib.Scheduling
             else
             {
 
-                double min = 1000000;
+                double min = double.MaxValue;
                 double max = 0;
 
                 // At a leaf, the score is the gap between the heaviest and lightest partition.

@@ -129,10 +129,9 @@ namespace VideoLib.Scheduling
                 throw new InvalidOperationException("Invalid affinity for node " + node.ToString());
             }
 
-            lock (this.NodeAffinity)
-            {
-                this.NodeAffinity[node] = Affinity;
-            }
+            this.NodeAffinityLock.EnterWriteLock();
+            this.NodeAffinity[node] = Affinity;
+            this.NodeAffinityLock.ExitWriteLock();
         }
 
         protected void RunWorkerThread(object data)

@@ -160,15 +160,18 @@ namespace VideoLib.Scheduling
 
                         foreach (Node candidate in ownReadyQueue)
                         {
+                            // A node that never ran counts as the oldest.
+                            long last = lastExec.ContainsKey(candidate) ? lastExec[candidate] : long.MinValue;
                             if (node == null)
                             {
                                 node = candidate;
+                                best = last;
                             }
                             else
                             {
-                                if (lastExec.ContainsKey(candidate) && lastExec[candidate] < best)
+                                if (last < best)
                                 {
-                                    best = lastExec[candidate];
+                                    best = last;
                                     node = candidate;
                                 }
                             }
