@@ -7,6 +7,7 @@ using VideoLib.Frames;
 using VideoLib.Scheduling;
 using VideoLib.Sinks;
 using VideoLib.Sources;
+using VideoLib.Utils;
 using Xunit;
 
 namespace RGBZcamera.Tests
@@ -73,6 +74,51 @@ namespace RGBZcamera.Tests
                 Assert.Equal(PixelFormat.Grey16, last.Format);
                 Assert.Equal((10 * 7 + 7) * 257, BitConverter.ToUInt16(last.Data, last.Stride + 6));   // Grey8 scaled to 16 bits
             }
+
+            // A source slower than the workers' 100 ms waits leaves them idle between frames.
+            string slow = MakeRawInput(2);
+            Topology.MainInstance.Clear();
+            Topology.MainInstance.Connect(new RawSource(Path.Combine(slow, "in-{0:0000}.raw")) { FPS = 4, LastNumber = 1 },
+                new RawSink(Path.Combine(slow, "out-{0:0000}.raw")));
+            RunToEnd(CreateScheduler(name, Topology.MainInstance), 3);
+            Assert.Equal(2, Directory.GetFiles(slow, "out-*.raw").Length);
+        }
+
+        [Fact]
+        public void ARemovedNodeLeavesNoEdgesBehind()
+        {
+            string dir = MakeRawInput(4);
+            Topology.MainInstance.Clear();
+            var topology = Topology.MainInstance;
+            var source = new RawSource(Path.Combine(dir, "in-{0:0000}.raw")) { FPS = 200, LastNumber = 3 };
+            var convert = new ConvertFilter(PixelFormat.Grey16);
+            topology.Connect(source, convert);
+            convert.Topology = null;   // taken out again; its input would fill and block the source
+            topology.Connect(source, new RawSink(Path.Combine(dir, "out-{0:0000}.raw")));
+
+            RunToEnd(new SimpleDequeScheduler(topology));
+            Assert.Equal(4, Directory.GetFiles(dir, "out-*.raw").Length);
+        }
+
+        [Fact]
+        public void AllocatorsTakeArraysBackAfterFreeAll()
+        {
+            foreach (var allocator in new MemoryAllocator[] { new MemoryPoolAllocator(), new MultiMemoryPoolAllocator() })
+            {
+                byte[] array = allocator.AllocArray(16);
+                allocator.FreeAll();
+                allocator.FreeArray(array);
+                Assert.Same(array, allocator.AllocArray(16));
+            }
+        }
+
+        [Fact]
+        public void BruteForceSolverAssignsLargeCosts()
+        {
+            var costs = new System.Collections.Generic.Dictionary<object, double> { { "a", 3e6 }, { "b", 2e6 }, { "c", 1e6 } };
+            var map = new BruteForcePartitionSolver().FindOptimalAffinity(2, costs, new System.Collections.Generic.HashSet<object>());
+            Assert.Equal(3, map.Count);
+            Assert.True(map["a"] != map["b"] && map["b"] == map["c"]);
         }
 
         [Fact]
