@@ -84,6 +84,21 @@ namespace RGBZcamera.Tests
             Assert.Equal(2, Directory.GetFiles(slow, "out-*.raw").Length);
         }
 
+        [Theory]
+        [InlineData("Static")] [InlineData("Static2")]
+        public void StaticSchedulersRebalanceASingleWorker(string name)
+        {
+            // The affinity daemon rebalances the profiled nodes after 7 s; the source runs 8 s.
+            string dir = MakeRawInput(4);
+            Topology.MainInstance.Clear();
+            Topology.MainInstance.Connect(new RawSource(Path.Combine(dir, "in-{0:0000}.raw")) { FPS = 0.5f, LastNumber = 3 },
+                new RawSink(Path.Combine(dir, "out-{0:0000}.raw")));
+            var scheduler = CreateScheduler(name, Topology.MainInstance);
+            scheduler.Profiling = true;
+            RunToEnd(scheduler, 1);
+            Assert.Equal(4, Directory.GetFiles(dir, "out-*.raw").Length);
+        }
+
         [Fact]
         public void ARemovedNodeLeavesNoEdgesBehind()
         {

@@ -318,7 +318,7 @@ namespace VideoLib.Scheduling
             this.NodeAffinityLock.EnterWriteLock();
             foreach (KeyValuePair<Object, int> nodeAffinityPair in NewAffinity)
             {
-                this.NodeAffinity[(Node)nodeAffinityPair.Key] = nodeAffinityPair.Value + 1;
+                this.NodeAffinity[(Node)nodeAffinityPair.Key] = numWorkers > 0 ? nodeAffinityPair.Value + 1 : 0; // a single worker keeps every node
             }
             this.NodeAffinityLock.ExitWriteLock();
 

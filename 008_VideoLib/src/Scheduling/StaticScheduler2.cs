@@ -332,7 +332,7 @@ namespace VideoLib.Scheduling
             {
                 foreach (var result in newAffinity)
                 {
-                    NodeAffinity[(Node)result.Key] = result.Value + 1;
+                    NodeAffinity[(Node)result.Key] = workerMax > 0 ? result.Value + 1 : 0; // a single worker keeps every node
                 }
             }
 
