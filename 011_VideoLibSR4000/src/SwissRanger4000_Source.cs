@@ -19,6 +19,10 @@ namespace VideoLib.SR4000
         private float _integrationTime;
         private int _timeout;
         private bool _autoExposure;
+        private float _aeMinIntegrationTime;
+        private float _aeMaxIntegrationTime;
+        private byte _aePercentOverPos;
+        private byte _aeDesiredPos;
 
         #endregion Fields
 
@@ -141,6 +145,8 @@ namespace VideoLib.SR4000
             if (_srcam != null)
             {
                 var result = Module1.SR_Close(*_srcam);
+                Module1.delete((void*)_srcam);
+                _srcam = null;
                 switch (result)
                 {
                     case 0:
@@ -154,8 +160,6 @@ namespace VideoLib.SR4000
                     default:
                         throw new Exception("Unknown error when closing device.");
                 }
-                Module1.delete((void*)_srcam);
-                _srcam = null;
             }
         }
 
@@ -165,8 +169,12 @@ namespace VideoLib.SR4000
             _srcam = (CMesaDevice**)Module1.@new((uint)IntPtr.Size);
 
             if (0 == Module1.SR_OpenDlg(_srcam, mode, parent))
+            {
+                Module1.delete((void*)_srcam);
+                _srcam = null;
                 throw new Exception(
                     "Could not connect to any SwissRanger SR4000 camera using the dialog.");
+            }
         }
 
         protected void OpenUSB()
@@ -180,8 +188,12 @@ namespace VideoLib.SR4000
             _srcam = (CMesaDevice**)Module1.@new((uint)IntPtr.Size);
 
             if (0 == Module1.SR_OpenUSB(_srcam, serialNumber))
+            {
+                Module1.delete((void*)_srcam);
+                _srcam = null;
                 throw new Exception(
                     "Could not connect to any SwissRanger SR4000 camera via USB.");
+            }
         }
 
         protected void ApplySettings()
@@ -380,13 +392,45 @@ namespace VideoLib.SR4000
             }
         }
 
-        public float AEMinIntegrationTime { get; set; }
+        public float AEMinIntegrationTime
+        {
+            get { return _aeMinIntegrationTime; }
+            set
+            {
+                _aeMinIntegrationTime = value;
+                _dirty = true;
+            }
+        }
 
-        public float AEMaxIntegrationTime { get; set; }
+        public float AEMaxIntegrationTime
+        {
+            get { return _aeMaxIntegrationTime; }
+            set
+            {
+                _aeMaxIntegrationTime = value;
+                _dirty = true;
+            }
+        }
 
-        public byte AEPercentOverPos { get; set; }
+        public byte AEPercentOverPos
+        {
+            get { return _aePercentOverPos; }
+            set
+            {
+                _aePercentOverPos = value;
+                _dirty = true;
+            }
+        }
 
-        public byte AEDesiredPos { get; set; }
+        public byte AEDesiredPos
+        {
+            get { return _aeDesiredPos; }
+            set
+            {
+                _aeDesiredPos = value;
+                _dirty = true;
+            }
+        }
 
         public bool ConfidenceMap
         {

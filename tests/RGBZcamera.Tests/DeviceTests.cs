@@ -89,6 +89,27 @@ namespace RGBZcamera.Tests
 				sr.Process();
 				Assert.Equal(new object[] { sr.TimeFromMs(sr.AEMinIntegrationTime), sr.TimeFromMs(sr.AEMaxIntegrationTime), (byte)5, (byte)70 },
 					new[] { camera("AEMin"), camera("AEMax"), camera("AEPercentOverPos"), camera("AEDesiredPos") });
+				// so do new auto exposure limits and target
+				sr.AEMaxIntegrationTime = 10f;
+				sr.AEDesiredPos = 50;
+				sr.Process();
+				Assert.Equal(new object[] { sr.TimeFromMs(10f), (byte)50 }, new[] { camera("AEMax"), camera("AEDesiredPos") });
+			}
+		}
+
+		[Fact]
+		public void SwissRangerThatCannotOpenKeepsNoCamera()
+		{
+			Topology.MainInstance.Clear();
+			using (var sr = new SwissRanger4000Source())
+			using (var other = new SwissRanger4000Source())
+			{
+				sr.Init();
+				// the one camera is taken: opening fails, and the source is left without a camera
+				Assert.Throws<Exception>(() => other.Init());
+				Assert.Equal(-1, other.Width);
+				other.Dispose();
+				Assert.Equal(176, sr.Width);
 			}
 		}
 
