@@ -255,6 +255,7 @@ namespace FlyCapture2Managed.Gui
 				{
 					Module1._DtorCameraControlDlg(pCamControlGui);
 					Module1.delete(pCamControlGui);
+					m_pCamControlGui = null;
 				}
 			}
 		}
@@ -298,6 +299,7 @@ namespace FlyCapture2Managed.Gui
 				{
 					Module1._DtorCameraSelectionDlg(pCamSelectionGui);
 					Module1.delete(pCamSelectionGui);
+					m_pCamSelectionGui = null;
 				}
 			}
 		}

@@ -685,10 +685,12 @@ namespace FlyCapture2Managed
 		unsafe internal static void ToNative( FC2Config mgd, FC2.FC2Config* pNative )
 		{
 			*(int*)((byte*)pNative + 0) = (int)(mgd.numBuffers);
+			*(int*)((byte*)pNative + 4) = (int)(mgd.numImageNotifications);
 			*(int*)((byte*)pNative + 8) = mgd.grabTimeout;
 			*(int*)((byte*)pNative + 12) = (int)(mgd.grabMode);
 			*(int*)((byte*)pNative + 16) = (int)(mgd.isochBusSpeed);
 			*(int*)((byte*)pNative + 20) = (int)(mgd.asyncBusSpeed);
+			*(int*)((byte*)pNative + 24) = (int)(mgd.bandwidthAllocation);
 		}
 
 		private const int UnitsLength = 512;
