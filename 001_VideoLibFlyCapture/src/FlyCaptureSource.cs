@@ -111,9 +111,8 @@ namespace VideoLib.FlyCapture
 				// raw frame it gives us is already in Y8 format, but sometimes it does not convert on its own
 				if (rawImage.pixelFormat == FlyCapture2Managed.PixelFormat.PixelFormatMono8)
 				{
-					// since it's already in MONO8 we don't need to copy the data, we can just reference it
-					// I might be introducing some race conditions here by copying the pointer
-					// we'll see if this causes problems
+					// since it's already in MONO8 we don't need to convert it; the frame copies the data
+					// before the image is disposed
 					outFrame = new BitmapFrame(new IntPtr(rawImage.data), (int)rawImage.cols, (int)rawImage.stride, (int)rawImage.rows, VideoLib.Frames.PixelFormat.Grey8);
 					outFrame.SequenceNumber = SequenceNumber;
 					rawImage.Dispose();
