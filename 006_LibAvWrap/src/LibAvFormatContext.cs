@@ -166,10 +166,10 @@ namespace LibAvWrap
         /// Write the header after all streams exist and before any WriteFrame. The trailer goes
         /// after the last frame.
         /// </summary>
-        public unsafe void WriteHeader()
+        public unsafe int WriteHeader()
         {
             CopyCodecParameters();
-            Module1.av_write_header(pointer);
+            return Module1.av_write_header(pointer);
         }
 
         public unsafe void WriteTrailer()

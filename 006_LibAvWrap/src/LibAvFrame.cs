@@ -2,7 +2,7 @@
  * Wraps a native AVFrame from avcodec_alloc_frame. Callers can attach a buffer of their own as its
  * pixel planes, read each plane's data pointer and line size, and convert or resize pictures
  * between pixel formats with libswscale. The constructor makes this object own the frame struct,
- * FillPicStruct points the planes at an outside buffer and gives up that ownership, and both
+ * FillPicStruct points the planes at an outside buffer that stays the caller's, and both
  * dispose paths free only what the object still owns. Each Scale overload builds a one-time
  * SwsContext from the sizes and formats, runs sws_scale from the source frame's planes into the
  * destination's, and then frees the context. ConvertTo and Convert are same-size calls into Scale
@@ -25,8 +25,8 @@ namespace LibAvWrap
         PixelFormat pixelFormat;
 
         /// <summary>
-        /// True while this object owns the AVFrame struct. The constructor sets it and
-        /// FillPicStruct clears it, and disposal checks it to decide whether to av_free the struct.
+        /// True while this object owns the AVFrame struct. The constructor sets it, and disposal
+        /// checks it to decide whether to av_free the struct.
         /// </summary>
         bool needToFree;
 
@@ -240,15 +240,15 @@ namespace LibAvWrap
         /// Uses avpicture_fill to set the frame's data and linesize fields for a w by h picture in
         /// fmt inside bufPtr, treating the frame as an AVPicture. The caller still owns the buffer
         /// and must keep it alive while the frame is in use. The cached width, height and
-        /// pixelFormat are not changed here. needToFree is cleared, so Dispose will no longer free
-        /// the frame struct.
+        /// pixelFormat are not changed here. needToFreeData is cleared, so Dispose frees the frame
+        /// struct but not the buffer.
         /// </summary>
         public unsafe void FillPicStruct(IntPtr bufPtr, PixelFormat fmt, int w, int h)
         {
             // ptr: &struct_AVFrame
             byte* buf = (byte*)bufPtr;
             Module1.avpicture_fill((AVPicture*)pointer, buf, (global::PixelFormat)fmt, w, h);
-            needToFree = false;
+            needToFreeData = false;
         }
 
         /// <summary>

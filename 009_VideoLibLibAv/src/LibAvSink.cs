@@ -96,7 +96,7 @@ namespace VideoLib.LibAv {
                 LibAvUtils.ThrowIfError (LibAvUtils.UrlFOpen (formatContext, Filename, Av.UrlWriteOnly));
             }
 
-            formatContext.WriteHeader ();
+            LibAvUtils.ThrowIfError (formatContext.WriteHeader ());
 
             open = true;
         }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Runtime.InteropServices;
 using LibAvWrap;
 using VideoLib;
 using VideoLib.Frames;
@@ -138,7 +139,7 @@ namespace RGBZcamera.Tests
 
         /// <summary>
         /// Writes three BGRA32 frames with LibAvSink (MPEG-2 with B-frames), then LibAvSource decodes them
-        /// all, colours kept, and ends the stream.
+        /// all, colours kept, ends the stream and stays finished.
         /// </summary>
         [Fact]
         public void SourceDecodesEveryFrameThenEnds()
@@ -149,9 +150,12 @@ namespace RGBZcamera.Tests
             Run(new FrameSource(frames), new LibAvSink(file));
 
             var sink = new FrameSink();
-            Run(new LibAvSource(file) { FPS = 100 }, sink);
+            var source = new LibAvSource(file) { FPS = 100 };
+            Run(source, sink);
 
             Assert.True(sink.Ended);
+            source.UpdateStatus();
+            Assert.Equal(NodeStatus.Finished, source.Status);
             Assert.Equal(new[] { 0, 1, 2 }, sink.Frames.ConvertAll(f => f.SequenceNumber));
             foreach (var f in sink.Frames)
             {
@@ -159,6 +163,37 @@ namespace RGBZcamera.Tests
                 AssertNear(Orange, PixelOf(f, 8, 24), 12);
                 AssertNear(Blue, PixelOf(f, 56, 24), 12);
             }
+        }
+
+        /// <summary>MXF takes no 10 fps video: WriteHeader returns the muxer's error.</summary>
+        [Fact]
+        public void WriteHeaderReturnsItsError()
+        {
+            string file = Path.Combine(dir, "out.mxf");
+            using (var ctx = new LibAvFormatContext { Filename = file, OutputFormat = LibAvUtils.GuessType("", file, "") })
+            {
+                var codec = ctx.CreateNewStream(0).Codec;
+                codec.CodecId = CodecID.MPEG2VIDEO;
+                codec.MediaType = MediaType.Video;
+                codec.Width = 64;
+                codec.Height = 48;
+                codec.PixFmt = LibAvWrap.PixelFormat.Yuv420P;
+                codec.SetTimeBase(1, 10);
+                Assert.True(ctx.WriteHeader() < 0);
+            }
+        }
+
+        /// <summary>A frame over a buffer of the caller's (FillPicStruct) frees its own struct when disposed.</summary>
+        [Fact]
+        public void FrameOverOutsideBufferFreesItsStruct()
+        {
+            IntPtr buf = Marshal.AllocHGlobal(64 * 48 * 3);
+            var frame = new LibAvFrame();
+            frame.FillPicStruct(buf, LibAvWrap.PixelFormat.Bgr24, 64, 48);
+            Assert.Equal(buf, frame.Scan0);
+            frame.Dispose();
+            Assert.Equal(IntPtr.Zero, frame.IntPointer);
+            Marshal.FreeHGlobal(buf);
         }
     }
 }
