@@ -125,6 +125,9 @@ namespace VideoLib.LibAv {
             // close each codec
             videoStream.Codec.Close ();
             picture.Dispose ();
+            if (tmp_picture != null) {
+                tmp_picture.Dispose ();
+            }
             if (videoBuffer != IntPtr.Zero) {
                 Marshal.FreeHGlobal (videoBuffer);
                 videoBuffer = IntPtr.Zero;
