@@ -115,6 +115,42 @@ namespace RGBZcamera.Tests
         }
 
         [Fact]
+        public void RenderAfterComputeUsesItsOwnFlowAndTheNewAlpha()
+        {
+            using (var window = new OpenTK.NativeWindow())
+            using (var context = new OpenTK.Graphics.GraphicsContext(OpenTK.Graphics.GraphicsMode.Default, window.WindowInfo))
+            {
+                context.MakeCurrent(window.WindowInfo);
+                context.LoadAll();
+                var flow = new OpticalFlow { CoarseLevel = 3, Iterations = 10 };
+                flow.Init(W, H);
+                var images = new[] { Image(0, 0, 0), Image(2, 1, 1), Image(-2, 0, 2) }.Select(f => new Texture(f).Create(f)).ToArray();
+                var result = new Texture(W, H) { InternalFormat = PixelInternalFormat.Rgba32f };
+                result.Alloc();
+                Func<int, float> meanU = id =>
+                {
+                    var frame = new Texture(id).ReadFrame(PixelFormat.FloatRGBA);
+                    float sum = 0; int n = 0;
+                    for (int y = 12; y < H - 12; y++)
+                        for (int x = 12; x < W - 12; x++, n++)
+                            sum += Float(frame, x, y, 0);
+                    return sum / n;
+                };
+
+                flow.Compute(images[0], images[1], result);
+                flow.Render(0.5f, new[] { images[0], images[2] });
+                // the caller's flow stays; Render's flow is the one GetFlowTexture gives
+                Assert.InRange(meanU(result), 1.75, 2.25);
+                Assert.InRange(meanU(flow.GetFlowTexture(0)), -2.25, -1.75);
+
+                // a very stiff smoothness term barely moves the flow from 0 in 10 iterations
+                flow.Alpha = 1e5f;
+                flow.Render(0.5f, new[] { images[0], images[2] });
+                Assert.InRange(meanU(flow.GetFlowTexture(0)), -0.5, 0.5);
+            }
+        }
+
+        [Fact]
         public void FlowWarperWarpsTheSecondImageBackOntoTheFirst()
         {
             var topology = Topology.MainInstance;

@@ -675,6 +675,8 @@ using System.Diagnostics;
             GL.ClearColor(mClearColor);
             GL.UseProgram(0);
             mResultUVTexID[0] = tmp;
+            GL.BindFramebuffer(FramebufferTarget.Framebuffer, mScaleToResultFBO);
+            GL.FramebufferTexture2D(FramebufferTarget.Framebuffer, FramebufferAttachment.ColorAttachment0, TextureTarget.Texture2D, tmp, 0);
 
             return result;
         }
@@ -685,6 +687,7 @@ using System.Diagnostics;
             GL.Enable(EnableCap.Texture2D);
             GL.Disable(EnableCap.DepthTest);
             GL.ClearColor(mClearColor);
+            if (mNeedToUpdateUniforms) UpdateUniforms();
           
             // turn image into grayscale image
             // perform smoothing step
@@ -705,6 +708,7 @@ using System.Diagnostics;
             GL.Enable(EnableCap.Texture2D);
             GL.Disable(EnableCap.DepthTest);
             GL.ClearColor(0f, 0f, 0f, 0f);
+            if (mNeedToUpdateUniforms) UpdateUniforms();
 
             // compute smooth motions
             mResultDrawBuffer = DrawBufferMode.ColorAttachment0;
@@ -733,6 +737,7 @@ using System.Diagnostics;
 
             GL.Disable(EnableCap.DepthTest);
             GL.ClearColor(0f, 0f, 0f, 0f);
+            if (mNeedToUpdateUniforms) UpdateUniforms();
 
             // compute smooth motions
             mResultDrawBuffer = DrawBufferMode.ColorAttachment0;
