@@ -233,6 +233,10 @@ namespace VideoLib.OpenGL {
         {
             if (disposing && components != null)
                 components.Dispose();
+            if (disposing && textureIdLeft != 0 && IsHandleCreated) {
+                MakeCurrent();
+                FreeTextures();
+            }
             base.Dispose(disposing);
         }
 

@@ -48,7 +48,7 @@ namespace VideoLib.OpenGL
 				return;
 			}
 
-			if (lastValue != null && lastValue.Equals(value))
+			if (lastValue != null && !t.IsArray && lastValue.Equals(value))
 			{
 				return;
 			}

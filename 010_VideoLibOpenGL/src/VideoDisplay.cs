@@ -54,7 +54,7 @@ namespace VideoLib.OpenGL
         [Description("Indicates whether the aspect ratio of the input is preserved.")]
         public bool PreserveAspectRatio
         {
-            get { return VideoControl.PreserveAspectRatio; }
+            get { return VideoControl?.PreserveAspectRatio ?? true; }
             set
             {
                 if (this.VideoControl != null)
@@ -68,7 +68,7 @@ namespace VideoLib.OpenGL
         [Description("The zoom level applied to the display.")]
         public float Zoom
         {
-            get { return VideoControl.Zoom; }
+            get { return VideoControl?.Zoom ?? 1.0f; }
             set
             {
                 if (this.VideoControl != null)
@@ -81,7 +81,7 @@ namespace VideoLib.OpenGL
         [Description("The background colour behind and surrounding the video.")]
         public Color Background
         {
-            get { return VideoControl.Background; }
+            get { return VideoControl?.Background ?? Color.FromKnownColor(KnownColor.Control); }
             set
             {
                 if (this.VideoControl != null)
@@ -95,7 +95,7 @@ namespace VideoLib.OpenGL
         [Description("Indicates whether to show the caption and a framerate counter.")]
         public bool ShowCaption
         {
-            get { return VideoControl.ShowCaption; }
+            get { return VideoControl?.ShowCaption ?? false; }
             set
             {
                 if (this.VideoControl != null)
@@ -111,7 +111,7 @@ namespace VideoLib.OpenGL
         {
             get
             {
-                return VideoControl.LinearInterpolation;
+                return VideoControl?.LinearInterpolation ?? true;
             }
             set
             {
@@ -128,7 +128,7 @@ namespace VideoLib.OpenGL
         {
             get
             {
-                return VideoControl.Display;
+                return VideoControl?.Display ?? DisplayOptions.RGBA;
             }
             set
             {
@@ -145,7 +145,7 @@ namespace VideoLib.OpenGL
         {
             get
             {
-                return VideoControl.Factor;
+                return VideoControl?.Factor ?? 1.0f;
             }
             set
             {
@@ -162,7 +162,7 @@ namespace VideoLib.OpenGL
         {
             get
             {
-                return VideoControl.Offset;
+                return VideoControl?.Offset ?? 0.0f;
             }
             set
             {
