@@ -272,9 +272,14 @@ namespace RGBZcamera.Tests
             topology.Connect(Points(depth, k, DistanceImageToPointCloud.DistanceImageType.DepthMap), reprojection["pointsIn"]);
             topology.Connect(video, new TextureInput(), reprojection["colourIn"]);
             var fillIn = new MultiResolutionFillIn();
-            topology.Connect(reprojection.OutputPins["colourOut"], fillIn["colour"]);
-            topology.Connect(reprojection.OutputPins["pointsOut"], fillIn["points"]);
+            var fullResolution = new MultiResolutionFillIn { Levels = 0 };
+            foreach (var node in new[] { fillIn, fullResolution })
+            {
+                topology.Connect(reprojection.OutputPins["colourOut"], node["colour"]);
+                topology.Connect(reprojection.OutputPins["pointsOut"], node["points"]);
+            }
             Capture(fillIn, "out", PixelFormat.FloatRGBA);
+            Capture(fullResolution, "full", PixelFormat.FloatRGBA);
             TestGraph.Run();
 
             var result = Result("out", 0);
@@ -284,6 +289,8 @@ namespace RGBZcamera.Tests
             for (int y = 0; y < 24; y++)
                 for (int x = 0; x < 32; x++)
                     Assert.True(At(result, x, y).Z > 0, "a hole left at " + x + ", " + y);
+            // Levels 0 fills at full resolution alone
+            Assert.Equal(1.0, At(Result("full", 0), 13, 11).Z, 0.01);
         }
 
         [Fact]

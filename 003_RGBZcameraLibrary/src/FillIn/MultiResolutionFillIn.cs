@@ -72,7 +72,7 @@ namespace RGBZcamera.Library.FillIn
             // way back up.
             Factor = 2;
             // With Levels 3 and Factor 2, filling runs at full, half and quarter resolution; a
-            // value of 1 or less never reaches the bottom test in RunLevel.
+            // value of 1 or less fills at full resolution only.
             Levels = 3;
             SpatialSigma = 10f;
             RangeSigma = 0.05f;
@@ -138,7 +138,7 @@ namespace RGBZcamera.Library.FillIn
         private TextureFrame RunLevel(TextureFrame colour, TextureFrame points, int level)
         {
             // If we're at the bottom level, just run the regular fill-in procedure.
-            if (level == Levels - 1)
+            if (level >= Levels - 1)
             {
                 // The same frame is passed as both points and originalPoints and FillIn releases
                 // both, so one extra reference is taken first.
