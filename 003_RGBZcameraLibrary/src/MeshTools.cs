@@ -87,8 +87,7 @@ namespace RGBZcamera.Library
                             wX++;
                         }
 
-                        // This face needs PX4 and PX3 for the cross product but tests PX4 and PX2.
-                        if (PX4 != Vector3.Zero && PX2 != Vector3.Zero)
+                        if (PX4 != Vector3.Zero && PX3 != Vector3.Zero)
                         {
                             Vector3 vCross;
                             Vector3.Cross(ref V04, ref V03, out vCross);
@@ -97,7 +96,7 @@ namespace RGBZcamera.Library
                             wX++;
                         }
 
-                        if (PX4 != Vector3.Zero && PX3 != Vector3.Zero)
+                        if (PX4 != Vector3.Zero && PX2 != Vector3.Zero)
                         {
                             Vector3 vCross;
                             Vector3.Cross(ref V02, ref V04, out vCross);
@@ -106,10 +105,12 @@ namespace RGBZcamera.Library
                             wX++;
                         }
 
-                        // When no face is valid wX is 0, and the division yields non-finite
-                        // components rather than an exception.
-                        Vector3.Divide(ref nX, wX, out nX);
-                        nX.NormalizeFast();
+                        // When no face is valid wX is 0 and the normal stays zero.
+                        if (wX > 0)
+                        {
+                            Vector3.Divide(ref nX, wX, out nX);
+                            nX.NormalizeFast();
+                        }
 
                         normMemory[yRow * bitmap.Width + xCol] = nX;
                     }

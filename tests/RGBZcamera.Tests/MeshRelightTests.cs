@@ -67,6 +67,24 @@ namespace RGBZcamera.Tests
         }
 
         [Fact]
+        public void MeshToolsNormalsOfAFlatGridFaceTheCameraUpToItsEdges()
+        {
+            // a plane at z = 1, 3x3 points 0.1 m apart: every face of it has the normal (0, 0, -1)
+            var grid = new BitmapFrame(3, 3, PixelFormat.FloatRGB);
+            for (int i = 0; i < 9; i++) Buffer.BlockCopy(new[] { 0.1f * (i % 3), 0.1f * (i / 3), 1f }, 0, grid.Data, 12 * i, 12);
+            var normals = new Vector3[9];
+            using (new GameWindow(8, 8))
+            {
+                int buffer;
+                GL.GenBuffers(1, out buffer);
+                MeshTools.UpdateNormalBuffer(grid, buffer);
+                GL.BindBuffer(BufferTarget.ArrayBuffer, buffer);
+                GL.GetBufferSubData(BufferTarget.ArrayBuffer, IntPtr.Zero, (IntPtr)(9 * Vector3.SizeInBytes), normals);
+            }
+            Assert.All(normals, n => Assert.True((n + Vector3.UnitZ).Length < 0.01f, n.ToString()));
+        }
+
+        [Fact]
         public void RelighterLightsByTheEnvironmentMapAndOutputsTheMatte()
         {
             string ini = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "rgbz-relight-" + Guid.NewGuid().ToString("N"))).FullName, "_config.ini");
