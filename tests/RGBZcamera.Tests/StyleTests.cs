@@ -117,15 +117,46 @@ namespace RGBZcamera.Tests
         {
             var xtoon = new XToonShader { LightDirection = new Vector3(1, 0, -1) };
             var flagged = new XToonShader { AttributeMap = AttributeMapType.Highlights, Look = Look.YellowHighlight | Look.SilhouetteSmoothingOn };
+            var custom = new XToonShader { ToonTexture = Solid(System.Drawing.Color.Red) };
             var points = Topology.MainInstance.Connect(new FrameSource(new[] { Points(0.6f) }), Input(true));
             Topology.MainInstance.Connect(points, xtoon);
             Topology.MainInstance.Connect(points, flagged);
-            var sinks = Run(null, null, null, null, xtoon.OutputPins["out"], flagged.OutputPins["out"]);
+            var late = new LateSource { Frames = new[] { Points(0.6f, 0), Points(0.6f, 1) }, Toon = custom, Late = Solid(System.Drawing.Color.Lime) };
+            Topology.MainInstance.Connect(late, Input(true), custom);
+            var sinks = TestGraph.ReadBack(new[] { xtoon.OutputPins["out"], flagged.OutputPins["out"], custom.OutputPins["out"] });
+            late.Sink = sinks[2];
+            TestGraph.Run();
             var depth = sinks[0].Frames[0];
             Assert.NotEqual(Px(depth, 32, 24), Px(depth, 5, 24));
             Assert.True(Grey(depth, 32, 24) < Grey(depth, 5, 24), "the near box takes the crisp tone, the far wall the faded one");
             var yellow = Px(sinks[1].Frames[0], 32, 24);
             Assert.True(yellow[0] > yellow[2] + 50 && yellow[1] > yellow[2] + 50, "xtoon-22 is yellow");
+            Assert.Equal(new[] { 255, 0, 0, 255, 0, 255, 0, 255 }, Px(sinks[2].Frames[0], 32, 24).Concat(Px(sinks[2].Frames[1], 32, 24)));
+        }
+
+        static System.Drawing.Bitmap Solid(System.Drawing.Color colour)
+        {
+            var bitmap = new System.Drawing.Bitmap(1, 1);
+            bitmap.SetPixel(0, 0, colour);
+            return bitmap;
+        }
+
+        /// <summary>Pushes its frames; once the sink has the first, gives the toon node the Late bitmap, as a user does while it runs.</summary>
+        class LateSource : Node
+        {
+            public Frame[] Frames;
+            public XToonShader Toon;
+            public System.Drawing.Bitmap Late;
+            public FrameSink Sink;
+            int next;
+            public LateSource() { AddOutputPin("out"); }
+            public override void Process()
+            {
+                if (next == 1) { while (Sink.Frames.Count == 0) System.Threading.Thread.Sleep(1); Toon.ToonTexture = Late; }
+                if (next < Frames.Length) { PushFrame(Frames[next++]); return; }
+                PushFrame(new EndOfStreamFrame());
+                Status = NodeStatus.Finished;
+            }
         }
 
         [Fact]
@@ -145,6 +176,14 @@ namespace RGBZcamera.Tests
             Func<int, double> diff = shift => Enumerable.Range(0, W * H).Where(i => i % W >= 10 && i % W < W - 10)
                 .Average(i => Math.Abs(Grey(frames[1], i % W, i / W) - Grey(frames[0], i % W - shift, i / W)));
             Assert.True(diff(3) < diff(0) / 2, "the strokes moved with the flow");
+
+            // 260x256 pixels, one sprite each after the first frame: the coverage pass must draw all of them
+            Topology.MainInstance.Clear();
+            var dense = new HatchingFilter { TargetCoverage = 4, CoverageSize = 2, SpriteSize = 1 };
+            Func<PixelFormat, Frame[]> blank = format => Enumerable.Range(0, 2).Select(i => (Frame)new BitmapFrame(260, 256, format) { SequenceNumber = i }).ToArray();
+            Topology.MainInstance.Connect(new FrameSource(blank(PixelFormat.FloatRGBA)), Input(true), dense["flow"]);
+            Run("colour", "points", blank(PixelFormat.BGRA32), blank(PixelFormat.FloatRGBA), dense.OutputPins["out"]);
+            Assert.InRange(((System.Collections.ICollection)TestGraph.Field(dense, "sprites")).Count, 260 * 256, 260 * 256 + 260 + 256);
         }
 
         [Fact]

@@ -181,10 +181,9 @@ namespace RGBZcamera.Library.Hatching {
             // cap enforced in UpdateSprites.
             GL.GenBuffers(1, out coverageIBO);
             GL.BindBuffer(BufferTarget.ElementArrayBuffer, coverageIBO);
-            // Indices are ushort, which only reaches 65535, so values above that wrap to 0 again;
-            // sprite counts past 65536 therefore reuse earlier vertices in the coverage pass.
-            var indices = Enumerable.Range(0, 128 * 1024).Select(x => (ushort)x).ToArray();
-            GL.BufferData(BufferTarget.ElementArrayBuffer, new IntPtr(sizeof(ushort) * 128 * 1024),
+            // Indices are uint, since ushort only reaches 65535 and the cap is above it.
+            var indices = Enumerable.Range(0, 128 * 1024).Select(x => (uint)x).ToArray();
+            GL.BufferData(BufferTarget.ElementArrayBuffer, new IntPtr(sizeof(uint) * 128 * 1024),
                 indices, BufferUsageHint.StaticDraw);
             GL.BindBuffer(BufferTarget.ElementArrayBuffer, 0);
 
@@ -414,7 +413,7 @@ namespace RGBZcamera.Library.Hatching {
             // CoverageSize sets the footprint used for density, independently of the drawn
             // SpriteSize.
             GL.PointSize(CoverageSize);
-            GL.DrawElements(BeginMode.Points, this.sprites.Count, DrawElementsType.UnsignedShort, IntPtr.Zero);
+            GL.DrawElements(BeginMode.Points, this.sprites.Count, DrawElementsType.UnsignedInt, IntPtr.Zero);
             GL.PopClientAttrib();
 
             GL.BindBuffer(BufferTarget.ArrayBuffer, 0);

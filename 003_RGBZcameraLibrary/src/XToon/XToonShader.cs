@@ -54,8 +54,7 @@ namespace RGBZcamera.Library.XToon
         private Bitmap toonTexture;
 
         /// <summary>
-        /// Assigning a bitmap switches Look to Custom but does not set the update flag, so an
-        /// already created GPU texture keeps its old image until Look is assigned again.
+        /// Assigning a bitmap switches Look to Custom and marks it for upload on the next Draw.
         /// </summary>
         [DisplayName("Toon texture")]
         [ReadOnly(true)]
@@ -66,10 +65,9 @@ namespace RGBZcamera.Library.XToon
             get { return toonTexture; }
             set
             {
-                // The backing field is written directly, so this assignment does not raise the
-                // update flag the Look setter would.
                 look = Look.Custom;
                 toonTexture = value;
+                updateToonTexture = true;
             }
         }
 
