@@ -278,7 +278,7 @@ namespace RGBZcamera.Library
 				throw new InvalidOperationException("Intrinsic parameters of target camera not provided.");
 			// Sideways pixel shift that puts points at ScreenDistance at zero disparity, rounded
 			// to the nearest pixel: Fx 500, deltaX 0.0325 and 1 m give 16.
-			var deltaN = (int)(TargetIntrinsics.Fx * deltaX / ScreenDistance + 0.5f);
+			var deltaN = (int)Math.Round(TargetIntrinsics.Fx * deltaX / ScreenDistance, MidpointRounding.AwayFromZero);
 			// The crop window is moved by the same shift, so objects at the screen distance land
 			// on the same pixels in both eyes.
 			var projection = Utils.CreateCalibratedProjectionMatrix(VideoSize.Width, VideoSize.Height, Crop.X + deltaN, Crop.Y, Crop.X + Crop.Width + deltaN, Crop.Y + Crop.Height, TargetIntrinsics.Fx, TargetIntrinsics.Fy, TargetIntrinsics.Cx, TargetIntrinsics.Cy, 0.1f, 10);
