@@ -40,7 +40,8 @@ namespace VideoLib.Filters
             }
             else if (this.BottomRight != Point.Empty)
             {
-                Size size = new Size(frameWidth, frameHeight) - (Size)TopLeft - (Size)BottomRight;
+                // Right and Bottom are coordinates; 0 stands for the image's edge, and RelRect's margins are kept as negative ones.
+                Size size = new Size(Right > 0 ? Right : frameWidth + Right, Bottom > 0 ? Bottom : frameHeight + Bottom) - (Size)TopLeft;
                 result = new Rectangle(TopLeft, size);
             }
             else
@@ -161,14 +162,14 @@ namespace VideoLib.Filters
         }
 
         /// <summary>
-        /// Sets the cropping region by the following equation: Image.Width - value.Right = Right, Image.Width - value.Width = Width.
+        /// Sets the cropping region by the following equation: Image.Width - value.Width = Right, Image.Height - value.Height = Bottom.
         /// </summary>
         public Rectangle RelRect
         {
             set
             {
                 TopLeft = value.Location;
-                BottomRight = (Point)value.Size;
+                BottomRight = new Point(-value.Width, -value.Height);
             }
         } 
         #endregion
