@@ -90,10 +90,14 @@ namespace VideoLib{
 
         public Frame GetFrame() {
             Frame retval = null;
+            bool announce;
             lock (buffer) {
                 // Dequeue throws InvalidOperationException on an empty buffer, so callers have to
                 // check DataAvailable first.
                 retval = buffer.Dequeue();
+                // Decided with the dequeue: a frame that arrives after it lands in an empty
+                // buffer, and NewFrameListener announces it.
+                announce = buffer.Count > 0;
             }
 
             // Update node status
@@ -102,7 +106,7 @@ namespace VideoLib{
             // Check if next frame is available, and call the listener
             // for the new frame if it is.
             lock (buffer){
-                if (buffer.Count > 0){
+                if (announce && buffer.Count > 0){   // ClearBuffer may have emptied it since
 
                     // Announces the new head frame: with F1 and F2 queued, taking F1 raises
                     // NewFrame for F2. The handlers run while the buffer is still locked.
@@ -162,7 +166,8 @@ namespace VideoLib{
         public void ClearBuffer() {
 
             // Drain and rundown the buffer -- simply clear the entire buffer!
-            buffer.Clear();
+            lock (buffer)
+                buffer.Clear();
 
         }
     }
