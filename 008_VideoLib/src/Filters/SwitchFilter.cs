@@ -47,11 +47,17 @@ namespace VideoLib.Filters
             foreach (var pinName in PinNames)
             {
                 // Note that no copy is needed, since the frame will only be pushed to ONE
-                // output pin. If the MultipleOutput option is used, this no longer holds true.
+                // output pin. If the MultipleOutput option is used, each output gets a copy of its own,
+                // whose reference passes to that output.
                 var frame = frames[pinName + "In"];
 
                 foreach (int output in EnumerateOutputs(SelectedOutput))
-                    PushFrame(String.Format("{0}Out{1}", pinName, output), frame);                
+                {
+                    var outFrame = MultipleOutputs ? (Frame)frame.Clone() : frame;
+                    PushFrame(String.Format("{0}Out{1}", pinName, output), outFrame);
+                    if (MultipleOutputs && outFrame is IRefCountedFrame)
+                        ((IRefCountedFrame)outFrame).RefDec();
+                }
 
                 // Release our reference on this frame.
                 //
