@@ -323,15 +323,17 @@ namespace VideoLib.Frames
                 newFrame = new BitmapFrame(Width, Stride, Height, Format);
             }
 
-            if ((newFrame.GetType() != GetType()) ||
-                ((BitmapFrame)newFrame).Format != Format)
+            // The copy is a BitmapFrame of the same format and size; its stride may differ.
+            BitmapFrame target = newFrame as BitmapFrame;
+            if (target == null || target.Format != Format || target.Width != Width || target.Height != Height)
             {
                 throw new ArgumentException(
-                    "Cannot duplicate to a frame of a different type.");
+                    "Cannot duplicate to a frame of a different type, format or size.");
             }
 
-            // Copy image data:
-            Array.Copy(Data, ((BitmapFrame)newFrame).Data, Data.Length);
+            // Copy image data row by row:
+            for (int row = 0; row < Height; row++)
+                Array.Copy(Data, row * Stride, target.Data, row * target.Stride, Math.Min(Stride, target.Stride));
             newFrame.SequenceNumber = SequenceNumber;
         }
     }
