@@ -38,7 +38,9 @@ namespace VideoLib.Sinks
 
         public override void Process()
         {
-            if (this.StereoVideoPanel == null)
+            // Read once: the control's Disposed handler may clear the property on the UI thread meanwhile.
+            var panel = this.StereoVideoPanel;
+            if (panel == null)
                 return;
 
             this.fps.NewFrame();
@@ -59,7 +61,7 @@ namespace VideoLib.Sinks
                 text = this.Title + "\n" + text;
 
             // display
-            this.StereoVideoPanel.Draw(bitmapSet["inL"], bitmapSet["inR"], text);
+            panel.Draw(bitmapSet["inL"], bitmapSet["inR"], text);
         }
     }
 }

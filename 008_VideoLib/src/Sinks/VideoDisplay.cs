@@ -41,7 +41,9 @@ namespace VideoLib.Sinks
 
         public override void Process()
         {
-            if (VideoPanel == null)
+            // Read once: the panel's Disposed handler may clear the property on the UI thread meanwhile.
+            var panel = VideoPanel;
+            if (panel == null)
             {
                 return;
             }
@@ -58,7 +60,7 @@ namespace VideoLib.Sinks
             {
                 string viewTitle = string.Format("{0}\nFrame: {1}\nFPS: {2:0.0}", Title, frame.SequenceNumber, fps.FPS);
 
-                VideoPanel.Draw(frame, viewTitle);
+                panel.Draw(frame, viewTitle);
                 if (LimitDisplayRate)
                 {
                     nextFrame = Stopwatch.GetTimestamp() + (Stopwatch.Frequency / 25);
