@@ -23,6 +23,8 @@ namespace VideoLib.Sinks
 		/// Holds the latest frame plus its caption; it is replaced when the frame size changes.
 		/// </summary>
 		private Bitmap backBuffer;
+		// Locked while the buffer is drawn or replaced; the buffer itself can't be, as it is swapped.
+		private readonly object bufferLock = new object();
 		private bool gotImage = false;
 		//the actual size of the image
 		private Size videoSize;
@@ -96,13 +98,14 @@ namespace VideoLib.Sinks
 		public void Draw(Bitmap bitmap, string caption)
 		{
 			gotImage = true;
-			lock (backBuffer)
+			lock (bufferLock)
 			{
 				// For example, a 640x480 bitmap arriving while the buffer is 240x180 sets
 				// VideoSize to 640x480 and allocates a matching buffer.
 				if (backBuffer.Size != bitmap.Size)
 				{
 					VideoSize = bitmap.Size;
+					backBuffer.Dispose();
 					backBuffer = new Bitmap(bitmap.Width, bitmap.Height);
 				}
 
@@ -110,7 +113,7 @@ namespace VideoLib.Sinks
 				{
 					g.Clear(BackColor);
 					g.DrawImage(bitmap, 0, 0);
-					g.DrawString(caption, Font, new SolidBrush(Color.LightGreen), 0, 0);
+					g.DrawString(caption, Font, Brushes.LightGreen, 0, 0);
 				}
 			}
 
@@ -164,7 +167,7 @@ namespace VideoLib.Sinks
 			}
 			// The buffer is drawn after either branch above, so it is painted over the sketch or
 			// the notice.
-			if (backBuffer != null) lock (backBuffer) e.Graphics.DrawImageUnscaled(backBuffer, 0, 0);
+			if (backBuffer != null) lock (bufferLock) e.Graphics.DrawImageUnscaled(backBuffer, 0, 0);
 		}
 		protected override void Dispose(bool disposing) { if (disposing && (components != null)) components.Dispose(); base.Dispose(disposing); }
 		private void InitializeComponent()

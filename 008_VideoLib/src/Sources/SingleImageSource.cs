@@ -58,8 +58,9 @@ namespace VideoLib.Sources
 		{
 			this.Filename = filename;
 
-			Bitmap bitmap = new Bitmap(filename);
-			ImageFrame = new BitmapFrame(bitmap);
+			// The frame copies the pixels, so the bitmap (and its file) can be released at once.
+			using (Bitmap bitmap = new Bitmap(filename))
+				ImageFrame = new BitmapFrame(bitmap);
 		}
 
 
