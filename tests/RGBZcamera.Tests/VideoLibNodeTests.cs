@@ -79,6 +79,9 @@ namespace RGBZcamera.Tests
         {
             Topology.MainInstance.Clear();
             var crop = Pipe(new CropFilter { TopLeft = new Point(1, 1), Size = new Size(2, 1) }, MakeFrame(4, 3, PixelFormat.Grey8, 5));
+            // the same rectangle by its right and bottom coordinates, and by its margins
+            var cropTo = Pipe(new CropFilter { Left = 1, Top = 1, Right = 3, Bottom = 2 }, MakeFrame(4, 3, PixelFormat.Grey8, 5));
+            var cropRel = Pipe(new CropFilter { RelRect = new Rectangle(1, 1, 1, 1) }, MakeFrame(4, 3, PixelFormat.Grey8, 5));
             var resample = Pipe(new ResamplingFilter(4, 4) { Mode = ResamplingMode.NearestNeighbour }, MakeFrame(8, 8, PixelFormat.BGR24, 0));
             var floats = new BitmapFrame(2, 1, PixelFormat.Float);
             BitConverter.GetBytes(0.25f).CopyTo(floats.Data, 0);
@@ -89,6 +92,8 @@ namespace RGBZcamera.Tests
 
             Assert.Equal(new[] { 2, 1, 5 }, new[] { crop.Frames[0].Width, crop.Frames[0].Height, crop.Frames[0].SequenceNumber });
             Assert.Equal(new byte[] { 5, 6 }, crop.Frames[0].Data.Take(2));
+            foreach (var other in new[] { cropTo, cropRel })
+                Assert.Equal(new[] { 2, 1, 5, 6 }, new[] { other.Frames[0].Width, other.Frames[0].Height, other.Frames[0].Data[0], other.Frames[0].Data[1] });
             Assert.Equal(new[] { 4, 4 }, new[] { resample.Frames[0].Width, resample.Frames[0].Height });
             Assert.Equal(new byte[] { 25, 255 }, toGrey.Frames[0].Data.Take(2));
             Assert.Equal(new byte[] { 3, 7 }, alpha.Frames[0].Data.Take(2));
@@ -125,6 +130,10 @@ namespace RGBZcamera.Tests
             topology.Connect(new FrameSource(MakeFrame(4, 1, PixelFormat.Grey8, 0), MakeFrame(4, 1, PixelFormat.Grey8, 1)), sw["videoIn"]);
             var off = (FrameSink)topology.Connect(sw["videoOut0"], new FrameSink());
             var on = (FrameSink)topology.Connect(sw["videoOut1"], new FrameSink());
+            var both = new SwitchFilter(2, "video") { MultipleOutputs = true, SelectedOutput = 3 };
+            topology.Connect(new FrameSource(MakeFrame(4, 1, PixelFormat.Grey8, 0, 9)), both["videoIn"]);
+            var both0 = (FrameSink)topology.Connect(both["videoOut0"], new FrameSink());
+            var both1 = (FrameSink)topology.Connect(both["videoOut1"], new FrameSink());
 
             var sync = new SyncFilter(2);
             var anaglyph = new AnaglyphFilter(AnaglyphMethod.Colour);
@@ -141,6 +150,9 @@ namespace RGBZcamera.Tests
             Assert.Equal(new byte[] { 71, 71, 71, 71 }, diffOut.Frames[0].Data);
             Assert.Empty(off.Frames);
             Assert.Equal(new[] { 0, 1 }, on.Frames.Select(f => f.SequenceNumber));
+            // each output has a frame of its own
+            Assert.NotSame(both0.Frames.Single(), both1.Frames.Single());
+            Assert.Equal(both0.Frames[0].Data, both1.Frames[0].Data);
             Assert.Equal(new byte[] { 40, 50, 30, 255 }, red.Frames[0].Data);
         }
 
@@ -213,6 +225,16 @@ namespace RGBZcamera.Tests
                 }
                 Assert.Equal(3, stereo.Left.Single().SequenceNumber);
             }
+
+            // The form closes (disposing the panel) while the display takes its frame.
+            var closing = new VideoPanel();
+            var display = new VideoDisplay(closing, "closing");
+            var pin = display.InputPins["in"];
+            pin.BufferSize = 1;
+            pin.NewFrameListener(this, new NewFrameEventArgs(MakeFrame(4, 1, PixelFormat.Grey8, 0)));
+            pin.StatusChanged += (s, e) => closing.Dispose();
+            display.Process();
+            Assert.Equal(NodeStatus.Stopped, display.Status);
         }
 
         [Fact]
@@ -226,11 +248,46 @@ namespace RGBZcamera.Tests
                 Run();
                 Assert.Equal(2, sink.Frames.Count);
                 sink.Frames.ForEach(f => f.Dispose());
+                Assert.Throws<ArgumentException>(() => new BitmapFrame(4, 1, 1, PixelFormat.Grey8));   // stride too small
                 sink.Frames.Clear();
                 GC.Collect();
                 GC.WaitForPendingFinalizers();
             }
             BitmapFrame.Allocator = new BuiltinAllocator();
+        }
+
+        class TaggedFrame : BitmapFrame { public TaggedFrame() : base(2, 2, PixelFormat.Grey8) { } }
+
+        [Fact]
+        public void BitmapFrameCopiesKeepRowsAndCopySubclasses()
+        {
+            var source = MakeFrame(2, 2, PixelFormat.Grey8, 4);
+            Frame wide = new BitmapFrame(2, 8, 2, PixelFormat.Grey8);
+            source.copyTo(ref wide);
+            Assert.Equal(new byte[] { 0, 1, 4, 5 }, new[] { 0, 1, 8, 9 }.Select(i => ((BitmapFrame)wide).Data[i]));
+            Frame taller = new BitmapFrame(2, 3, PixelFormat.Grey8);
+            Assert.Throws<ArgumentException>(() => source.copyTo(ref taller));
+
+            var tagged = new TaggedFrame();
+            tagged.Data[3] = 7;
+            Assert.Equal(7, ((BitmapFrame)tagged.Clone()).Data[3]);
+        }
+
+        [Fact]
+        public void InputPinAnnouncesEachHeadFrameOnce()
+        {
+            Topology.MainInstance.Clear();
+            var pin = new FrameSink().InputPins["in"];
+            pin.BufferSize = 1;
+            var announced = new List<Frame>();
+            pin.NewFrame += (s, e) => announced.Add(e.Frame);
+            var first = MakeFrame(1, 1, PixelFormat.Grey8, 0);
+            var second = MakeFrame(1, 1, PixelFormat.Grey8, 1);
+            pin.NewFrameListener(this, new NewFrameEventArgs(first));
+            // the producer delivers the second frame just as the consumer has taken the first
+            pin.StatusChanged += (s, e) => { if (e.NewStatus == PinStatus.Ready) pin.NewFrameListener(this, new NewFrameEventArgs(second)); };
+            Assert.Same(first, pin.GetFrame());
+            Assert.Equal(new Frame[] { first, second }, announced);
         }
 
         [Fact]
