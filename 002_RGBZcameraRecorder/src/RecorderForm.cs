@@ -84,6 +84,7 @@ namespace RGBZcamera.Recorder
                     MessageBoxButtons.OK,
                     MessageBoxIcon.Error
                 );
+                RecorderProgram.started.Set(); // a Stop waiting for this run goes ahead
                 Application.Exit();
             }
         }
@@ -395,6 +396,11 @@ namespace RGBZcamera.Recorder
         private static RecorderForm dataDisplay;
         private static Scheduler scheduler;
         private static Topology topology;
+        /// <summary>
+        /// Set by Start once its workers run, or by StartVideo when Start fails; Stop waits for it,
+        /// so a Stop clicked right after Preview or Record stops that run and not the one before.
+        /// </summary>
+        internal static readonly AutoResetEvent started = new AutoResetEvent(false);
 
         /// <summary>
         /// The main entry point for the application.
@@ -670,6 +676,7 @@ namespace RGBZcamera.Recorder
             // Graph building must be finished before this point, since the displays and sinks are
             // all connected before the workers start.
             scheduler.StartWorkers(4);
+            started.Set();
             // Blocks this worker thread until Stop calls scheduler.Stop from another thread.
             scheduler.Join();
 
@@ -693,8 +700,9 @@ namespace RGBZcamera.Recorder
         /// <param name="form">Data display form (for updating user interface)</param>
         public static void Stop(RecorderForm form)
         {
-            // Returns without waiting for the source; disposal happens on the thread still inside
-            // Start.
+            // Waits until Start has built and started this run, then returns without waiting for the
+            // source; disposal happens on the thread still inside Start.
+            started.WaitOne();
             scheduler.Stop(); // Stop optimization scheduler
             // Start always takes the same Topology.MainInstance and adds to it, so clearing here
             // keeps one run's connections out of the next run.

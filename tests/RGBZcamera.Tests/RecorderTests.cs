@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using RGBZcamera.Recorder;
 using VideoLib;
 using VideoLib.Frames;
@@ -65,6 +66,14 @@ namespace RGBZcamera.Tests
                 var texture = (VideoLib.OpenGL.Texture)TestGraph.Field(control, "texture");
                 Assert.Equal(new[] { 320, 240 }, new[] { texture.Width, texture.Height });
             }
+
+            // A Stop that comes before the Preview's thread has begun the run still stops that run.
+            Type program = typeof(RecorderForm).Assembly.GetType("RGBZcamera.Recorder.RecorderProgram");
+            var stop = Task.Run(() => program.GetMethod("Stop").Invoke(null, new object[] { form }));
+            Thread.Sleep(200);
+            var start = Task.Run(() => program.GetMethod("Start").Invoke(null, new object[] { form, settings, false }));
+            Assert.True(start.Wait(5000), "Start did not return after Stop");
+            stop.Wait();
         }
 
         [Fact]
