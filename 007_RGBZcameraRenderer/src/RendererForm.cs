@@ -322,14 +322,23 @@ namespace RGBZcamera.Renderer {
         }
 
         /// <summary>
-        /// Can run twice, once from the Stop button and once after Start returns. The null checks
-        /// skip teardown the second time, while the UI reset runs again.
+        /// Held by StopVideo's teardown, which the Stop button's thread and the run's thread can
+        /// reach at the same time.
+        /// </summary>
+        private readonly object stopLock = new object();
+
+        /// <summary>
+        /// Can run twice, once from the Stop button and once after Start returns. The lock makes
+        /// the second wait for the first, whose teardown the null checks then skip, while the UI
+        /// reset runs again.
         /// </summary>
         private void StopVideo() {
-            if( RendererProgram.scheduler != null ) RendererProgram.scheduler.Stop();
-            if( RendererProgram.topology != null ) RendererProgram.topology.Clear();
-            RendererProgram.scheduler = null;
-            RendererProgram.topology = null;
+            lock( stopLock ) {
+                if( RendererProgram.scheduler != null ) RendererProgram.scheduler.Stop();
+                if( RendererProgram.topology != null ) RendererProgram.topology.Clear();
+                RendererProgram.scheduler = null;
+                RendererProgram.topology = null;
+            }
 
             // The teardown runs on a worker thread, so control changes are queued onto the UI
             // thread; this needs the form's handle to exist.
@@ -347,33 +356,34 @@ namespace RGBZcamera.Renderer {
                 mainTableLayoutPanel.ResumeLayout();
 
                 videoSourceComboBox.Enabled = true;
-                loopCheckBox.Enabled = !toCacheCheckBox.Checked || !saveRenderingsCheckBox.Checked;
+                loopCheckBox.Enabled = !toCacheCheckBox.Checked && !saveRenderingsCheckBox.Checked;
                 startVideoButton.Enabled = true;
                 // To-cache and from-cache exclude each other, and debug outputs stay off while
                 // reading from cache, matching the CheckedChanged handlers below.
-                toCacheCheckBox.Enabled = !fromCacheCheckBox.Checked;
                 fromCacheCheckBox.Enabled = !toCacheCheckBox.Checked;
+                toCacheCheckBox.Enabled = !( fromCacheCheckBox.Enabled && fromCacheCheckBox.Checked );
                 saveRenderingsCheckBox.Enabled = true;
                 displayRenderingsCheckBox.Enabled = true;
-                displayDebugOutputsCheckBox.Enabled = !fromCacheCheckBox.Checked;
+                displayDebugOutputsCheckBox.Enabled = !( fromCacheCheckBox.Enabled && fromCacheCheckBox.Checked );
             } ) );
         }
 
         /// <summary>
         /// Returns early for the placeholder string. From-cache depends on CacheFound; every other
-        /// option depends on DataFound.
+        /// option depends on DataFound. A checked option keeps the others that it excludes
+        /// disabled, as in the CheckedChanged handlers below.
         /// </summary>
         private void videoSourceComboBox_SelectedIndexChanged( object sender, EventArgs e ) {
             InputVideo video = videoSourceComboBox.SelectedItem as InputVideo;
             if( video == null ) return;
 
-            loopCheckBox.Enabled = video.DataFound;
+            loopCheckBox.Enabled = video.DataFound && !toCacheCheckBox.Checked && !saveRenderingsCheckBox.Checked;
             startVideoButton.Enabled = video.DataFound;
-            toCacheCheckBox.Enabled = video.DataFound;
-            fromCacheCheckBox.Enabled = video.CacheFound;
+            fromCacheCheckBox.Enabled = video.CacheFound && !toCacheCheckBox.Checked;
+            toCacheCheckBox.Enabled = video.DataFound && !( fromCacheCheckBox.Enabled && fromCacheCheckBox.Checked );
             saveRenderingsCheckBox.Enabled = video.DataFound;
             displayRenderingsCheckBox.Enabled = video.DataFound;
-            displayDebugOutputsCheckBox.Enabled = video.DataFound;
+            displayDebugOutputsCheckBox.Enabled = video.DataFound && !( fromCacheCheckBox.Enabled && fromCacheCheckBox.Checked );
         }
 
         /// <summary>

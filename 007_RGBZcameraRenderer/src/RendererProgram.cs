@@ -373,7 +373,7 @@ namespace RGBZcamera.Renderer
             // The switch always has nine numbered outputs. A flow channel exists only when flow
             // was computed live, and then the flow filter is connected to it.
             SwitchFilter sw = null;
-            if (settings.FromCache)
+            if (settings.FromCache && !settings.ToCache)
                 sw = new SwitchFilter(9, "colour", "points");
             else
             {

@@ -156,6 +156,9 @@ namespace RGBZcamera.Tests
             Assert.True(Control<CheckBox>("fromCacheCheckBox").Enabled);
             Run(new RendererSettings(new ConfigReader(Ini)) { FromCache = true, SaveRenderings = true, DisplayRenderings = false }, "hatchingRadioButton");
             AssertPictures(Path.Combine(dir, "data", "results", "sample", "strokes"), "strokes-{0:D4}.png");
+
+            // With both cache options the chain runs again, its flow going through the switch.
+            Run(new RendererSettings(new ConfigReader(Ini)) { ToCache = true, FromCache = true, DisplayRenderings = false }, "hatchingRadioButton");
         }
     }
 }
