@@ -1,5 +1,5 @@
 // STAND-IN: the managed data classes of FlyCapture2Managed (Point Grey's FlyCapture2 .NET wrapper) that are missing from
-// 005, with the fields that Translate.cs and 001 read and write. They are classes because Translate.ToMgd fills the
+// the FlyCapture2Managed folder, with the fields that Translate.cs and VideoLib.FlyCapture read and write. They are classes because Translate.ToMgd fills the
 // instance it is handed.
 namespace FlyCapture2Managed
 {

@@ -1,5 +1,5 @@
-// STAND-IN for the parts of FlyCapture2Managed (Point Grey's FlyCapture2 .NET wrapper) that 005 lacks: the other halves
-// of its partial classes, with the members that 001 and 005 call. They simulate one Flea, a colour IEEE-1394 camera on
+// STAND-IN for the parts of FlyCapture2Managed (Point Grey's FlyCapture2 .NET wrapper) that the FlyCapture2Managed folder lacks: the other halves
+// of its partial classes, with the members that VideoLib.FlyCapture and FlyCapture2Managed call. They simulate one Flea, a colour IEEE-1394 camera on
 // a bus of its own. It offers the IIDC video modes from 160x120 to 1600x1200 at the frame rates that fit the 1394a
 // isochronous bandwidth, delivers each frame at its frame rate in the mode's pixel format, and draws a pattern of
 // colour ramps that moves with every frame. Gain and Gamma set by hand change the pixel values.

@@ -1,5 +1,5 @@
 // STAND-IN for the OpenNI 1.x .NET wrapper (OpenNI.net.dll), which no package registry serves and whose device (a Kinect)
-// this machine lacks. It holds only the members 004 KinectSource calls and simulates one Kinect: the context paces the
+// this machine lacks. It holds only the members VideoLib.OpenNI's KinectSource calls and simulates one Kinect: the context paces the
 // generators at their modes' frame rates and gives each new frame a timestamp (µs) on one shared clock.
 using System.Collections.Generic;
 using System.Diagnostics;

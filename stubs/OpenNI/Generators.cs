@@ -1,4 +1,4 @@
-// STAND-IN for the OpenNI 1.x .NET wrapper's generators and map types (only the members 004 KinectSource calls),
+// STAND-IN for the OpenNI 1.x .NET wrapper's generators and map types (only the members VideoLib.OpenNI's KinectSource calls),
 // simulating one Kinect. Every frame is computed from its timestamp: a wall 2.5 m away behind a box 1.2 m away that
 // moves left and right, seen in colour (RGB, 3 bytes a pixel), as depth (16-bit millimetres) and as IR (16-bit).
 using System;

@@ -17,7 +17,7 @@ using PixelFormat = VideoLib.Frames.PixelFormat;
 
 namespace RGBZcamera.Tests
 {
-    /// <summary>Config reading and the Renderer's depth chain (003), run on tiny frames as RendererProgram runs them.</summary>
+    /// <summary>Config reading and the Renderer's depth chain (RGBZcamera.Library), run on tiny frames as RendererProgram runs them.</summary>
     public class LibraryChainTests
     {
         readonly string dir = Path.Combine(Path.GetTempPath(), "rgbz-lib-" + Guid.NewGuid().ToString("N"));
