@@ -726,7 +726,7 @@ namespace RGBZcamera.Recorder
         {
             // Shows the exception and then closes the form through BeginInvoke, so closing happens
             // on the UI thread.
-            Exception ex = (Exception) args.Exception;
+            Exception ex = args.Exception;
             MessageBox.Show
             (
                 String.Format("{0}: {1}\n\n{2}\n\n(Application.ThreadException)", ex.GetType().Name, ex.Message, ex),
