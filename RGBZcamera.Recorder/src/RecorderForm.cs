@@ -816,8 +816,8 @@ namespace RGBZcamera.Recorder
             if (!v.EndsWith(" fps")) return base.ConvertFrom(context, culture, value);
             // Reverses ConvertTo: "7.5 fps" drops its last four characters to "7.5", becomes
             // "7_5", gains an underscore to give "_7_5", and EnumConverter parses that name.
-            string latest = "_" + v.Substring(0, v.Length - 4).Replace('.', '_');
-            return base.ConvertFrom(context, culture, latest);
+            string name = "_" + v.Substring(0, v.Length - 4).Replace('.', '_');
+            return base.ConvertFrom(context, culture, name);
         }
 
         /// <summary>
@@ -832,14 +832,14 @@ namespace RGBZcamera.Recorder
         {
             // Only these five values appear in the drop-down; other Framerates members can still
             // be set in code.
-            Framerates[] types = new Framerates[]{
+            Framerates[] framerates = new Framerates[]{
                 Framerates.None,
                 Framerates._1_875,
                 Framerates._3_75,
                 Framerates._7_5,
                 Framerates._15
             };
-            return new StandardValuesCollection(types);
+            return new StandardValuesCollection(framerates);
         }
     }
 
