@@ -355,7 +355,7 @@ namespace RGBZcamera.Recorder
                     file.WriteLine("Microsoft Kinect");
                     file.WriteLine("----------------------------------------");
                     file.WriteLine("Streams          : " + Streams);
-                    // Flag test: with Streams = IMAGE | DEPTH, this and the DEPTH test pass and
+                    // Flag test: with Streams = Image | Depth, this and the Depth test pass and
                     // the IR test fails, so the IR mode is not written.
                     if ((Streams & Streams.Image) == Streams.Image)
                     {
@@ -710,7 +710,7 @@ namespace RGBZcamera.Recorder
         }
 
         /// <summary>
-        /// Register and print any unhanded application errors.
+        /// Register and print any unhandled application errors.
         /// </summary>
         [SecurityPermission(SecurityAction.Demand, Flags = SecurityPermissionFlag.ControlAppDomain)]
         public static void RegisterUnhandledExceptionEventHandler()
