@@ -857,7 +857,7 @@ namespace RGBZcamera.Renderer {
             this.Controls.Add(this.mainTableLayoutPanel);
             this.Name = "RendererForm";
             this.Text = "RGBZ Video Camera — Renderer";
-            this.Load += new System.EventHandler(this.ReprojectForm_Load);
+            this.Load += new System.EventHandler(this.RendererForm_Load);
             this.inputVideoAndDepthGroupBox.ResumeLayout(false);
             this.inputVideoAndDepthGroupBox.PerformLayout();
             this.inputVideoAndDepthTableLayoutPanel.ResumeLayout(false);

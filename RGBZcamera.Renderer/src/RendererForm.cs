@@ -51,7 +51,7 @@ namespace RGBZcamera.Renderer {
         /// process. Vector properties become editable in the property grid, and camera parameter
         /// objects expand into sub-properties.
         /// </summary>
-        private void ReprojectForm_Load( object sender, EventArgs eventArgs ) {
+        private void RendererForm_Load( object sender, EventArgs eventArgs ) {
             PopulateVideoSourceComboBox();
 
             // Registers type converters for OpenTK vector and camera parameter properties.
