@@ -445,10 +445,10 @@ namespace RGBZcamera.Renderer {
         /// Double-clicking a video control selects the VideoDisplay node bound to it; the loop does
         /// not stop at a match, so the last matching node wins.
         /// </summary>
-        private void SelectVideoDisplay( object videoDisplay ) {
+        private void SelectVideoDisplay( object videoControl ) {
             foreach( object node in nodeComboBox.Items ) {
                 VideoDisplay display = node as VideoDisplay;
-                if( display != null && display.VideoControl.Equals( videoDisplay ) ) {
+                if( display != null && display.VideoControl.Equals( videoControl ) ) {
                     nodeComboBox.SelectedItem = display;
                 }
             }
