@@ -90,7 +90,7 @@ namespace RGBZcamera.Renderer
             // read them afterwards. flowFilter stays null on the cache-reading path.
             OutputPin videoFrames = null;
             OutputPin depthFrames = null;
-            OutputPin undistortedVideoFrames = null;
+            OutputPin smoothedVideoFrames = null;
             OpticalFlowFilter flowFilter = null;
 
             // The full processing chain runs when writing a cache, or when not reading one. If
@@ -218,7 +218,7 @@ namespace RGBZcamera.Renderer
                 depthFrames = reprojection.OutputPins["pointsOut"];
 
                 // Regularise the projected colour frames
-                undistortedVideoFrames = topology.Connect(
+                smoothedVideoFrames = topology.Connect(
                     videoFrames,
                     new BilateralFilter
                     {
@@ -235,7 +235,7 @@ namespace RGBZcamera.Renderer
                 // The initializer sets only Enabled. Factor, Levels and the sigmas come from the
                 // FillIn section or stay at the node's defaults.
                 config.ReadSettings(fillIn, "FillIn", "Factor", "Levels", "RangeSigma", "SpatialSigma");
-                topology.Connect(undistortedVideoFrames, fillIn["colour"]);
+                topology.Connect(smoothedVideoFrames, fillIn["colour"]);
                 topology.Connect(depthFrames, fillIn["points"]);
                 // depthFrames now points at the filled-in points, so the spatio-temporal stage
                 // sees the filled-in depth.
@@ -271,8 +271,8 @@ namespace RGBZcamera.Renderer
                 // The filter takes the current smoothed colour, the same colour delayed by one
                 // frame, the flow and the filled-in depth. The previous-frame input uses its own
                 // DelayFilter, separate from the one that feeds the flow filter.
-                topology.Connect(undistortedVideoFrames, spatioTemporal["currentVideo"]);
-                topology.Connect(undistortedVideoFrames, new DelayFilter(1){DuplicateFirst=true}, spatioTemporal["previousVideo"]);
+                topology.Connect(smoothedVideoFrames, spatioTemporal["currentVideo"]);
+                topology.Connect(smoothedVideoFrames, new DelayFilter(1){DuplicateFirst=true}, spatioTemporal["previousVideo"]);
                 topology.Connect(flowFilter, spatioTemporal["flow"]);
                 topology.Connect(depthFrames, spatioTemporal["distance"]);
 
