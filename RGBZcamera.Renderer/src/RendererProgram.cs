@@ -397,7 +397,7 @@ namespace RGBZcamera.Renderer
             {
                 // MeshRenderer output
                 // Built only when it is connected: Topology.Join waits for every node that exists.
-                var videoControl = settings.DisplayRenderings ? new VideoDisplay(form.videoControl6) : null;
+                var videoDisplay = settings.DisplayRenderings ? new VideoDisplay(form.videoControl6) : null;
                 {
                     // The mesh renderer uses only the points from output 0, rendered at 640x480
                     // from a fixed eye and look-at point.
@@ -417,7 +417,7 @@ namespace RGBZcamera.Renderer
 
                     // Every branch below displays into this same control (videoControl6).
                     if (settings.DisplayRenderings)
-                        topology.Connect(meshOut, videoControl);
+                        topology.Connect(meshOut, videoDisplay);
 
                     // Unlike the other renderings, mesh frames are saved under OutputDir, not
                     // ResultsDir.
@@ -439,7 +439,7 @@ namespace RGBZcamera.Renderer
                         // Display and save each get their own texture output. The display copy is
                         // half-precision, while the saved copy uses the default format.
                         if (settings.DisplayRenderings)
-                            topology.Connect(toonRenderer, new TextureOutput(PixelFormat.RGBA | PixelFormat.Half | PixelFormat.Alpha), videoControl);
+                            topology.Connect(toonRenderer, new TextureOutput(PixelFormat.RGBA | PixelFormat.Half | PixelFormat.Alpha), videoDisplay);
 
                         if (settings.SaveRenderings)
                             topology.Connect(toonRenderer, new TextureOutput(), new ImageSequenceSink(Path.Combine(config.ResultsDir, "diffuse\\diffuse-{0:D4}.png")));
@@ -468,7 +468,7 @@ namespace RGBZcamera.Renderer
                         var abstractionOut = topology.Connect(abstraction, new TextureOutput());
 
                         if (settings.DisplayRenderings)
-                            topology.Connect(abstractionOut, videoControl);
+                            topology.Connect(abstractionOut, videoDisplay);
 
                         if (settings.SaveRenderings)
                             topology.Connect(abstractionOut, new ImageSequenceSink(Path.Combine(config.ResultsDir, "abstraction\\abstracted-{0:D4}.png")));
@@ -490,7 +490,7 @@ namespace RGBZcamera.Renderer
                         var relightingTexture = topology.Connect(relighter, new TextureOutput());
 
                         if (settings.DisplayRenderings)
-                            topology.Connect(relightingTexture, videoControl);
+                            topology.Connect(relightingTexture, videoDisplay);
 
                         // EnvironmentMap is read when the graph is built, after ReadSettings, so
                         // the saved file names begin with the configured map's value.
@@ -518,7 +518,7 @@ namespace RGBZcamera.Renderer
 
                         // Render image
                         if (settings.DisplayRenderings)
-                            topology.Connect(xtoonTexture, videoControl);
+                            topology.Connect(xtoonTexture, videoDisplay);
 
                         // Save image
                         if (settings.SaveRenderings)
@@ -580,7 +580,7 @@ namespace RGBZcamera.Renderer
                         // As with the other branches, display and save are each optional and share
                         // one texture.
                         if (settings.DisplayRenderings)
-                            topology.Connect(hatchingTexture, videoControl);
+                            topology.Connect(hatchingTexture, videoDisplay);
 
                         if (settings.SaveRenderings)
                             topology.Connect(hatchingTexture, new ImageSequenceSink(Path.Combine(config.ResultsDir, "strokes\\strokes-{0:D4}.png")));
@@ -600,7 +600,7 @@ namespace RGBZcamera.Renderer
 
                         //Render
                         if (settings.DisplayRenderings)
-                            topology.Connect(winnemoellerTexture, videoControl);
+                            topology.Connect(winnemoellerTexture, videoDisplay);
                         
                         //Save
                         if (settings.SaveRenderings)
@@ -628,7 +628,7 @@ namespace RGBZcamera.Renderer
 
                         // Show image
                         if (settings.DisplayRenderings)
-                            topology.Connect(mattedTexture, videoControl);
+                            topology.Connect(mattedTexture, videoDisplay);
 
                         // Save alpha
                         if (settings.SaveRenderings && !matte.ShowMatte)
@@ -680,7 +680,7 @@ namespace RGBZcamera.Renderer
                         topology.Connect(right, filter["inR"]);
 
                         if (settings.DisplayRenderings)
-                            topology.Connect(filter, videoControl);
+                            topology.Connect(filter, videoDisplay);
 
                         if (settings.SaveRenderings)
                         {
