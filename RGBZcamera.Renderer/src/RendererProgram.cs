@@ -763,8 +763,7 @@ namespace RGBZcamera.Renderer
         [System.Security.Permissions.SecurityPermissionAttribute(System.Security.Permissions.SecurityAction.Demand, Flags = System.Security.Permissions.SecurityPermissionFlag.ControlAppDomain)]
         public static void RegisterUnhandledExceptionEventHandler()
         {
-            AppDomain myAppDomain = AppDomain.CurrentDomain;
-            myAppDomain.UnhandledException += new UnhandledExceptionEventHandler(AppDomain_UnhandledException);
+            AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(AppDomain_UnhandledException);
 
         }
 
