@@ -65,7 +65,7 @@ namespace RGBZcamera.Renderer
 			// The graph is built on the shared main topology, so every Connect call below adds to
 			// the same global instance.
 			topology = Topology.MainInstance;
-            // Four work queues are handed to the scheduler, with a shared queue sized 4 to match
+            // Three work queues are handed to the scheduler, the shared one with 4 workers as in
             // StartWorkers(4). Profiling is switched on for every run.
             scheduler = new ModularScheduler(topology, new OpenGLWorkQueue(), new StatusWorkQueue(), new SharedWorkQueue(4))
             {
