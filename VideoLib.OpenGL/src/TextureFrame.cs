@@ -112,7 +112,7 @@ namespace VideoLib.OpenGL {
         {
             if (refCount > 0) {
                 if (needToFree)
-                    DeleteTextureHandler((int)Texture);
+                    DeleteTextureHandler(Texture);
             }
         }
 
@@ -125,7 +125,7 @@ namespace VideoLib.OpenGL {
         {
             if (System.Threading.Interlocked.Decrement(ref refCount) == 0) {
                 if (Texture != null && needToFree) {
-                    DeleteTextureHandler((int)Texture);
+                    DeleteTextureHandler(Texture);
                     Texture = null;
                 }
                 if (shared != null) {

@@ -44,7 +44,7 @@ namespace VideoLib.OpenGL
 			{
 				var tex = (Texture)value;
 				GL.Uniform1(Location, Attribute.Unit);
-				tex.Bind((TextureUnit.Texture0 + Attribute.Unit));
+				tex.Bind(TextureUnit.Texture0 + Attribute.Unit);
 				return;
 			}
 

@@ -145,7 +145,7 @@ namespace VideoLib.OpenGL.OpticalFlow
 			};
 
 			flowFrame.Texture.Alloc();
-			opticalFlow.Compute((int)textures["in0"].Texture, (int)textures["in1"].Texture, (int)flowFrame.Texture);
+			opticalFlow.Compute(textures["in0"].Texture, textures["in1"].Texture, flowFrame.Texture);
 			PushFrame(flowFrame);
 
 			textures["in0"].RefDec();
