@@ -58,9 +58,9 @@ namespace VideoLib.OpenGL
 		{
 			intermediateTexture.ReAlloc(texture.Height, texture.Width);
 
-			TextureFrame intermediateFrame = TextureFrame.CreateToMatch(texture);
-			intermediateFrame.Wrap = TextureWrapMode.ClampToEdge;
-			intermediateFrame.Alloc();
+			TextureFrame outputFrame = TextureFrame.CreateToMatch(texture);
+			outputFrame.Wrap = TextureWrapMode.ClampToEdge;
+			outputFrame.Alloc();
 			UpdateUniforms();
 
 			// Blur horizontal
@@ -69,11 +69,11 @@ namespace VideoLib.OpenGL
 
 			// Blur vertical
 			intermediateTexture.Bind(TextureUnit.Texture0);
-			DrawScreenQuad(intermediateFrame.Texture);
+			DrawScreenQuad(outputFrame.Texture);
 
 			intermediateTexture.Unbind();
 
-			return intermediateFrame;
+			return outputFrame;
 		}
 	}
 }
