@@ -512,13 +512,13 @@ using System.Diagnostics;
 
         protected void InitDerivativesShader()
         {
-            float[] sobelMask = { 0.0833f, -0.6667f, 0.0000f, 0.6667f, -0.0833f };
+            float[] derivativeMask = { 0.0833f, -0.6667f, 0.0000f, 0.6667f, -0.0833f };
             mDerivativeProgram[0] = CreateShaderProgram(new string[0], new string[2] { "Shaders.Derivatives1D5.frag", "Shaders.ImageProcessing.frag" });
             GL.UseProgram(mDerivativeProgram[0]);
             mDerivativeUniLocDxy[0] = GL.GetUniformLocation(mDerivativeProgram[0], "dxy");
             mDerivativeUniLocDyx[0] = GL.GetUniformLocation(mDerivativeProgram[0], "dyx");
             GL.Uniform1(GL.GetUniformLocation(mDerivativeProgram[0], "source"), 0);
-            GL.Uniform1(GL.GetUniformLocation(mDerivativeProgram[0], "mask"), 5, sobelMask);
+            GL.Uniform1(GL.GetUniformLocation(mDerivativeProgram[0], "mask"), 5, derivativeMask);
 
             mDerivativeProgram[1] = CreateShaderProgram(new string[0], new string[2] { "Shaders.SecondDerivatives1D5.frag", "Shaders.ImageProcessing.frag" });
             GL.UseProgram(mDerivativeProgram[1]);
@@ -526,7 +526,7 @@ using System.Diagnostics;
             mDerivativeUniLocDyx[1] = GL.GetUniformLocation(mDerivativeProgram[1], "dyx");
             GL.Uniform1(GL.GetUniformLocation(mDerivativeProgram[1], "sourcex"), 0);
             GL.Uniform1(GL.GetUniformLocation(mDerivativeProgram[1], "sourcey"), 1);
-            GL.Uniform1(GL.GetUniformLocation(mDerivativeProgram[1], "mask"), 5, sobelMask);
+            GL.Uniform1(GL.GetUniformLocation(mDerivativeProgram[1], "mask"), 5, derivativeMask);
         }
 
         protected void InitTensorShader()
