@@ -188,20 +188,20 @@ namespace VideoLib.OpenGL {
             if (InDesignMode) {
                 // draw text because the OpenGL may not work at design mode
                 e.Graphics.Clear(BackColor);
-                int borderWidth = 4, profileX = 6, profileY = 10;
+                int borderWidth = 4, margin = 6, cell = 10;
 
                 // draw border
                 e.Graphics.FillRectangle(new SolidBrush(Color.Black), ClientRectangle);
 
                 // draw profile of reels
-                for (int y = borderWidth; y < Height; y += 2 * profileY) {
+                for (int y = borderWidth; y < Height; y += 2 * cell) {
                     // reel left
                     e.Graphics.FillRectangle(new SolidBrush(Color.LightGray),
-                        profileX, y, profileY, profileY);
+                        margin, y, cell, cell);
 
                     // reel right
                     e.Graphics.FillRectangle(new SolidBrush(Color.LightGray),
-                        Width - profileX - profileY, y, profileY, profileY);
+                        Width - margin - cell, y, cell, cell);
                 }
 
                 // draw tape
@@ -209,13 +209,13 @@ namespace VideoLib.OpenGL {
                 int tapeBottom = (int)(0.9 * Height + 0.5);
 
                 e.Graphics.FillRectangle(new SolidBrush(Color.LightGray),
-                    2 * profileX + profileY, 0, Width - 4 * profileX - 2 * profileY, tapeTop - borderWidth / 2);
+                    2 * margin + cell, 0, Width - 4 * margin - 2 * cell, tapeTop - borderWidth / 2);
 
                 e.Graphics.FillRectangle(new SolidBrush(Color.LightGray),
-                    2 * profileX + profileY, tapeTop + borderWidth / 2, Width - 4 * profileX - 2 * profileY, tapeBottom - tapeTop - borderWidth);
+                    2 * margin + cell, tapeTop + borderWidth / 2, Width - 4 * margin - 2 * cell, tapeBottom - tapeTop - borderWidth);
 
                 e.Graphics.FillRectangle(new SolidBrush(Color.LightGray),
-                    2 * profileX + profileY, tapeBottom + borderWidth / 2, Width - 4 * profileX - 2 * profileY, Height - (tapeBottom + borderWidth / 2));
+                    2 * margin + cell, tapeBottom + borderWidth / 2, Width - 4 * margin - 2 * cell, Height - (tapeBottom + borderWidth / 2));
 
                 // draw caption
                 var fontBold = new Font(Font.FontFamily, 16, FontStyle.Bold);
