@@ -25,7 +25,7 @@ namespace VideoLib.OpenGL
     public partial class StereoVideoControl: GLControl, IStereoVideoControl
     {
         // To get rid of "can be accessed only in design mode" warning
-        new protected bool InDesignMode
+        protected bool InDesignMode
         {
             get {
                 return base.DesignMode || (ParentForm != null && ParentForm.Site != null);
