@@ -114,8 +114,7 @@ namespace LibAvWrap
             }
             if (needToFree)
             {
-                AVFrame* ptr = pointer;
-                if (ptr != null)
+                if (pointer != null)
                 {
                     Module1.av_free(pointer);
                     pointer = null;
@@ -141,9 +140,7 @@ namespace LibAvWrap
             }
             if (needToFree)
             {
-                // The object pointer
-                AVFrame* ptr = pointer;
-                if (ptr != null)
+                if (pointer != null)
                 {
                     Module1.av_free(pointer);
                     pointer = null;
@@ -245,9 +242,7 @@ namespace LibAvWrap
         /// </summary>
         public unsafe void FillPicStruct(IntPtr bufPtr, PixelFormat fmt, int w, int h)
         {
-            // ptr: &struct_AVFrame
-            byte* buf = (byte*)bufPtr;
-            Module1.avpicture_fill((AVPicture*)pointer, buf, (global::PixelFormat)fmt, w, h);
+            Module1.avpicture_fill((AVPicture*)pointer, (byte*)bufPtr, (global::PixelFormat)fmt, w, h);
             needToFreeData = false;
         }
 
@@ -257,9 +252,7 @@ namespace LibAvWrap
         /// </summary>
         public void ConvertTo(LibAvFrame dst)
         {
-            int h = this.height;
-            int w = (this. width);
-            LibAvFrame.Scale(this, this.pixelFormat, w, h, dst, dst.pixelFormat, w, h, SwsFlags.Point);
+            LibAvFrame.Scale(this, pixelFormat, width, height, dst, dst.pixelFormat, width, height, SwsFlags.Point);
         }
 
         /// <summary>
@@ -283,21 +276,13 @@ namespace LibAvWrap
         /// </summary>
         public static unsafe void Scale(LibAvFrame src, LibAvFrame dst, SwsFlags flags)
         {
-            PixelFormat src_fmt = (src.pixelFormat);
-            PixelFormat dst_fmt = (dst.pixelFormat);
-
-            int src_height = src.height;
-            int src_width = src.width;
-            int dst_height = dst.height;
-            int dst_width = dst.width;
-
             SwsContext* ctx = Module1.sws_getContext(
-                src_width,
-                src_height,
-                (global::PixelFormat)src_fmt,
-                dst_width,
-                dst_height,
-                (global::PixelFormat)dst_fmt,
+                src.width,
+                src.height,
+                (global::PixelFormat)src.pixelFormat,
+                dst.width,
+                dst.height,
+                (global::PixelFormat)dst.pixelFormat,
                 (int)flags,
                 0,
                 0,
@@ -313,18 +298,15 @@ namespace LibAvWrap
 
             try
             {
-                AVFrame* pFrameRGB = dst.pointer;
-                AVFrame* pFrame = src.pointer;
-
                 // Passing the addresses of data0 and linesize0 hands sws_scale the consecutive
                 // plane fields as its arrays. The slice starts at row 0 and covers the full source
                 // height, so the whole picture is converted in one call.
-                Module1.sws_scale(ctx, (&((AVFrame*)(pFrame))->data0),
-                                       (&((AVFrame*)(pFrame))->linesize0),
+                Module1.sws_scale(ctx, &src.pointer->data0,
+                                       &src.pointer->linesize0,
                                        0,
-                                       +src_height,
-                                       (&((AVFrame*)(pFrameRGB))->data0),
-                                       (&((AVFrame*)(pFrameRGB))->linesize0));
+                                       src.height,
+                                       &dst.pointer->data0,
+                                       &dst.pointer->linesize0);
                 Module1.sws_freeContext(ctx);
             }
             catch (Exception Ex)
@@ -372,15 +354,12 @@ namespace LibAvWrap
 
             try
             {
-                AVFrame* pFrameRGB = dst.pointer;
-                AVFrame* pFrame = src.pointer;
-
-                Module1.sws_scale(ctx, (&((AVFrame*)(pFrame))->data0),
-                                       (&((AVFrame*)(pFrame))->linesize0),
+                Module1.sws_scale(ctx, &src.pointer->data0,
+                                       &src.pointer->linesize0,
                                        0,
                                        srcHeight,
-                                       (&((AVFrame*)(pFrameRGB))->data0),
-                                       (&((AVFrame*)(pFrameRGB))->linesize0));
+                                       &dst.pointer->data0,
+                                       &dst.pointer->linesize0);
                 Module1.sws_freeContext(ctx);
             }
             catch (Exception Ex)
