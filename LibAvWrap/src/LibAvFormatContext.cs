@@ -17,7 +17,6 @@ namespace LibAvWrap
         /// so wrapping an existing pointer leaves freeing to its owner.
         /// </summary>
         bool need_to_free;
-        
 
         public LibAvFormatContext(IntPtr ptr) : base(ptr)
         {
@@ -26,16 +25,14 @@ namespace LibAvWrap
 
         unsafe void DisposeManaged()
         {
-            if (need_to_free) { 
+            if (need_to_free)
             {
-                AVFormatContext* ptr = pointer;
-                if (ptr != null)
+                if (pointer != null)
                 {
                     FreeCodecContexts();
                     Module1.av_free(pointer);
                     pointer = null;
                 }
-            }
             }
         }
 
@@ -112,9 +109,7 @@ namespace LibAvWrap
             {
                 if (GetCodecTypeForStream(i) == MediaType.Video)
                 {
-                    {
-                        return i;
-                    }
+                    return i;
                 }
             }
             return -1;
@@ -126,7 +121,7 @@ namespace LibAvWrap
         /// </summary>
         public unsafe int FindStreamInfo()
         {
-            return Module1.av_find_stream_info((AVFormatContext*)pointer);
+            return Module1.av_find_stream_info(pointer);
         }
 
         /// <summary>
@@ -135,14 +130,12 @@ namespace LibAvWrap
         /// </summary>
         public unsafe int ReadFrame(LibAvPacket p)
         {
-            return Module1.av_read_frame((AVFormatContext*)pointer, (global::AVPacket*)p.Pointer);
+            return Module1.av_read_frame(pointer, p.Pointer);
         }
 
         public unsafe int SetParameters(IntPtr ptr)
         {
-            AVFormatParameters *p = (AVFormatParameters*)ptr;
-
-            return Module1.av_set_parameters((AVFormatContext*)pointer, p);
+            return Module1.av_set_parameters(pointer, (AVFormatParameters*)ptr);
         }
 
         /// <summary>
@@ -150,16 +143,12 @@ namespace LibAvWrap
         /// </summary>
         public unsafe LibAvByteIOContext GetPb()
         {
-            AVFormatContext* formatCtx = (AVFormatContext*)pointer;
-            IntPtr p = new IntPtr(&formatCtx->pb);
-            return new LibAvByteIOContext(p);
+            return new LibAvByteIOContext(new IntPtr(&pointer->pb));
         }
 
         public unsafe int WriteFrame(LibAvPacket p)
         {
-            int result = (Module1.av_write_frame(pointer, p.Pointer));
-
-            return result;
+            return Module1.av_write_frame(pointer, p.Pointer);
         }
 
         /// <summary>
@@ -184,11 +173,7 @@ namespace LibAvWrap
         {
             get
             {
-                AVFormatContext* formatCtx = (AVFormatContext*)pointer;
-
-                IntPtr p = new IntPtr(formatCtx->filename);
-                string result = Marshal.PtrToStringAnsi(p);
-                return result;
+                return Marshal.PtrToStringAnsi(new IntPtr(pointer->filename));
             }
             set
             {

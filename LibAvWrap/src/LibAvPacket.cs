@@ -16,29 +16,21 @@ namespace LibAvWrap
         /// </summary>
         unsafe void DisposeManaged()
         {
+            if (pointer != null)
             {
-                AVPacket* ptr = pointer;
-                if (ptr != null)
-                {
-                    Module1.av_free_packet(pointer);
-                    Module1.delete(pointer);
-                    pointer = null;
-                }
+                Module1.av_free_packet(pointer);
+                Module1.delete(pointer);
+                pointer = null;
             }
         }
 
         unsafe void DisposeUnmanaged()
         {
+            if (pointer != null)
             {
-                // The object pointer
-
-                AVPacket* ptr = pointer;
-                if (ptr != null)
-                {
-                    Module1.av_free_packet(pointer);
-                    Module1.delete(pointer);
-                    pointer = null;
-                }
+                Module1.av_free_packet(pointer);
+                Module1.delete(pointer);
+                pointer = null;
             }
         }
 
