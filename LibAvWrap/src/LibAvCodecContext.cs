@@ -62,12 +62,7 @@ namespace LibAvWrap
         /// </summary>
         public unsafe int EncodeAudio(IntPtr buf_ptr, int size, IntPtr samples)
         {
-            // ptr = &byte = &uint8_t
-            byte* buf = (byte*)buf_ptr;
-            // ptr = &int16_t &signed __int16
-            short* p_samples = (short*)samples;
-
-            return Module1.avcodec_encode_audio(pointer, buf, size, p_samples);
+            return Module1.avcodec_encode_audio(pointer, (byte*)buf_ptr, size, (short*)samples);
         }
 
         /// <summary>
@@ -128,7 +123,7 @@ namespace LibAvWrap
         /// </summary>
         public unsafe int OpenDecoder()
         {
-            AVCodec* c = Module1.avcodec_find_decoder((global::CodecID)pointer->codec_id);
+            AVCodec* c = Module1.avcodec_find_decoder(pointer->codec_id);
             return Module1.avcodec_open(pointer, c);
         }
 
@@ -139,7 +134,7 @@ namespace LibAvWrap
         /// </summary>
         public unsafe int OpenEncoder()
         {
-            AVCodec* c = Module1.avcodec_find_encoder((global::CodecID)pointer->codec_id);
+            AVCodec* c = Module1.avcodec_find_encoder(pointer->codec_id);
 
             if (c == null)
             {
@@ -239,7 +234,7 @@ namespace LibAvWrap
         {
             get
             {
-                return (this.pointer->mb_decision);
+                return this.pointer->mb_decision;
             }
             set
             {

@@ -46,8 +46,7 @@ namespace LibAvWrap
             {
                 unsafe
                 {
-                    AVOutputFormat* f = (AVOutputFormat*)pointer;
-                    return f->flags;
+                    return pointer->flags;
                 }
             }
         }
@@ -62,9 +61,7 @@ namespace LibAvWrap
             {
                 unsafe
                 {
-                    IntPtr p = new IntPtr(pointer->long_name);
-                    string result = Marshal.PtrToStringAnsi(p);
-                    return result;
+                    return Marshal.PtrToStringAnsi(new IntPtr(pointer->long_name));
                 }
             }
         }
@@ -75,9 +72,7 @@ namespace LibAvWrap
             {
                 unsafe
                 {
-                    IntPtr p = new IntPtr(pointer->mime_type);
-                    string result = Marshal.PtrToStringAnsi(p);
-                    return result;
+                    return Marshal.PtrToStringAnsi(new IntPtr(pointer->mime_type));
                 }
             }
         }
@@ -88,10 +83,7 @@ namespace LibAvWrap
             {
                 unsafe
                 {
-                    AVOutputFormat* format = (AVOutputFormat*)pointer;
-                    IntPtr p = new IntPtr(format->name);
-                    string s = Marshal.PtrToStringAnsi(p);
-                    return s;
+                    return Marshal.PtrToStringAnsi(new IntPtr(pointer->name));
                 }
             }
         }
