@@ -142,9 +142,9 @@ namespace VideoLib.LibAv {
 
             if (PreserveAspectRatio) {
                 if (bitmapFrame.Width * targetHeight >= targetWidth * bitmapFrame.Height ) {
-                    targetHeight = (int)(0.5 + ((float)bitmapFrame.Height / (float)bitmapFrame.Width) * (float)targetWidth);
+                    targetHeight = (int)(0.5 + ((float)bitmapFrame.Height / bitmapFrame.Width) * targetWidth);
                 } else {
-                    targetWidth = (int)(0.5 + ((float)bitmapFrame.Width / (float)bitmapFrame.Height) * (float)targetHeight);
+                    targetWidth = (int)(0.5 + ((float)bitmapFrame.Width / bitmapFrame.Height) * targetHeight);
                 }
             }
         }
