@@ -64,12 +64,12 @@ namespace LibAvWrap
         }
 
         /// <summary>
-        /// nb becomes the new stream's id. The context owns the stream, so the returned wrapper
+        /// The new stream gets id as its id. The context owns the stream, so the returned wrapper
         /// must not be used after the context is gone.
         /// </summary>
-        public unsafe LibAvStream CreateNewStream(int nb)
+        public unsafe LibAvStream CreateNewStream(int id)
         {
-            AVStream* str = Module1.av_new_stream(pointer, nb);
+            AVStream* str = Module1.av_new_stream(pointer, id);
             if (str == null)
             {
                 throw new Exception("Could not allocate stream.");
