@@ -86,7 +86,7 @@ namespace LibAvWrap
 
         public LibAvPacketBase()
         {
-            pointer = Module1.av_packet_alloc();
+            pointer = NativeMethods.av_packet_alloc();
         }
 
         internal AVPacket* Pointer { get { return pointer; } }

@@ -49,10 +49,10 @@ namespace LibAvWrap
         /// </summary>
         public unsafe void Close()
         {
-            Module1.avcodec_close(pointer);
+            NativeMethods.avcodec_close(pointer);
             if (pointer->opaque != null)
             {
-                Module1.av_packet_free(&pointer->opaque);
+                NativeMethods.av_packet_free(&pointer->opaque);
             }
         }
 
@@ -62,7 +62,7 @@ namespace LibAvWrap
         /// </summary>
         public unsafe int EncodeAudio(IntPtr buf_ptr, int size, IntPtr samples)
         {
-            return Module1.avcodec_encode_audio(pointer, (byte*)buf_ptr, size, (short*)samples);
+            return NativeMethods.avcodec_encode_audio(pointer, (byte*)buf_ptr, size, (short*)samples);
         }
 
         /// <summary>
@@ -72,7 +72,7 @@ namespace LibAvWrap
         /// </summary>
         public unsafe int EncodeVideo(IntPtr buf_ptr, int size, LibAvFrame f)
         {
-            return Module1.avcodec_encode_video(pointer, (byte*)buf_ptr, size, f == null ? null : f.Pointer);
+            return NativeMethods.avcodec_encode_video(pointer, (byte*)buf_ptr, size, f == null ? null : f.Pointer);
         }
 
         /// <summary>
@@ -87,7 +87,7 @@ namespace LibAvWrap
             }
             p.Pointer->pts = coded->pts;
             p.Pointer->dts = coded->dts;
-            Module1.av_packet_rescale_ts(p.Pointer, pointer->time_base, st.pointer->time_base);
+            NativeMethods.av_packet_rescale_ts(p.Pointer, pointer->time_base, st.pointer->time_base);
         }
 
         /// <summary>
@@ -98,7 +98,7 @@ namespace LibAvWrap
             AVPacket* coded = pointer->opaque;
             if (coded != null)
             {
-                p.Pointer->flags |= coded->flags & Module1.AV_PKT_FLAG_KEY;
+                p.Pointer->flags |= coded->flags & NativeMethods.AV_PKT_FLAG_KEY;
             }
         }
 
@@ -111,7 +111,7 @@ namespace LibAvWrap
         {
             picture = new LibAvFrame();
             int got;
-            int res = Module1.avcodec_decode_video(pointer, picture.Pointer, &got, p.Pointer);
+            int res = NativeMethods.avcodec_decode_video(pointer, picture.Pointer, &got, p.Pointer);
             gotPicture = got;
             picture.ReadSizeAndFormat();
             return res;
@@ -123,8 +123,8 @@ namespace LibAvWrap
         /// </summary>
         public unsafe int OpenDecoder()
         {
-            AVCodec* c = Module1.avcodec_find_decoder(pointer->codec_id);
-            return Module1.avcodec_open(pointer, c);
+            AVCodec* c = NativeMethods.avcodec_find_decoder(pointer->codec_id);
+            return NativeMethods.avcodec_open(pointer, c);
         }
 
         /// <summary>
@@ -134,7 +134,7 @@ namespace LibAvWrap
         /// </summary>
         public unsafe int OpenEncoder()
         {
-            AVCodec* c = Module1.avcodec_find_encoder(pointer->codec_id);
+            AVCodec* c = NativeMethods.avcodec_find_encoder(pointer->codec_id);
 
             if (c == null)
             {
@@ -143,7 +143,7 @@ namespace LibAvWrap
             }
 
             /* open it */
-            int res = Module1.avcodec_open(pointer, c);
+            int res = NativeMethods.avcodec_open(pointer, c);
 
             LibAvUtils.ThrowIfError(res);
 

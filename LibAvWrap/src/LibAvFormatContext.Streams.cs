@@ -18,7 +18,7 @@ namespace LibAvWrap
         /// Allocates an empty context to write to: set Filename and OutputFormat, then add streams.
         /// Disposal frees it.
         /// </summary>
-        public unsafe LibAvFormatContext() : base((IntPtr)Module1.avformat_alloc_context())
+        public unsafe LibAvFormatContext() : base((IntPtr)NativeMethods.avformat_alloc_context())
         {
             this.need_to_free = true;
         }
@@ -30,7 +30,7 @@ namespace LibAvWrap
         public unsafe LibAvFormatContext(string filename) : base(IntPtr.Zero)
         {
             AVFormatContext* s = null;
-            if (Module1.avformat_open_input(&s, filename, IntPtr.Zero, IntPtr.Zero) >= 0)
+            if (NativeMethods.avformat_open_input(&s, filename, IntPtr.Zero, IntPtr.Zero) >= 0)
             {
                 pointer = s;
             }
@@ -49,7 +49,7 @@ namespace LibAvWrap
         public unsafe LibAvCodecContext GetCodecContextForStream(int i)
         {
             AVCodecContext* c = NewCodecContext();
-            LibAvUtils.ThrowIfError(Module1.avcodec_parameters_to_context(c, pointer->streams[i]->codecpar));
+            LibAvUtils.ThrowIfError(NativeMethods.avcodec_parameters_to_context(c, pointer->streams[i]->codecpar));
             return new LibAvCodecContext((IntPtr)c);
         }
 
@@ -61,7 +61,7 @@ namespace LibAvWrap
 
         unsafe AVCodecContext* NewCodecContext()
         {
-            AVCodecContext* c = Module1.avcodec_alloc_context3(null);
+            AVCodecContext* c = NativeMethods.avcodec_alloc_context3(null);
             codecContexts.Add((IntPtr)c);
             return c;
         }
@@ -73,7 +73,7 @@ namespace LibAvWrap
         {
             foreach (LibAvStream stream in newStreams)
             {
-                LibAvUtils.ThrowIfError(Module1.avcodec_parameters_from_context(stream.pointer->codecpar, stream.codec));
+                LibAvUtils.ThrowIfError(NativeMethods.avcodec_parameters_from_context(stream.pointer->codecpar, stream.codec));
                 stream.pointer->time_base = stream.codec->time_base;
             }
         }
@@ -85,9 +85,9 @@ namespace LibAvWrap
                 AVCodecContext* c = (AVCodecContext*)p;
                 if (c->opaque != null)
                 {
-                    Module1.av_packet_free(&c->opaque);
+                    NativeMethods.av_packet_free(&c->opaque);
                 }
-                Module1.avcodec_free_context(&c);
+                NativeMethods.avcodec_free_context(&c);
             }
             codecContexts.Clear();
             newStreams.Clear();

@@ -30,7 +30,7 @@ namespace LibAvWrap
                 if (pointer != null)
                 {
                     FreeCodecContexts();
-                    Module1.av_free(pointer);
+                    NativeMethods.av_free(pointer);
                     pointer = null;
                 }
             }
@@ -59,7 +59,7 @@ namespace LibAvWrap
         public unsafe void CloseInputFile()
         {
             FreeCodecContexts();
-            Module1.av_close_input_file(pointer);
+            NativeMethods.av_close_input_file(pointer);
             pointer = null;
         }
 
@@ -69,7 +69,7 @@ namespace LibAvWrap
         /// </summary>
         public unsafe LibAvStream CreateNewStream(int id)
         {
-            AVStream* str = Module1.av_new_stream(pointer, id);
+            AVStream* str = NativeMethods.av_new_stream(pointer, id);
             if (str == null)
             {
                 throw new Exception("Could not allocate stream.");
@@ -92,7 +92,7 @@ namespace LibAvWrap
 
             // Perform the desired operation
 
-            Module1.dump_format(pointer, index, file, isOutput ? 1 : 0);
+            NativeMethods.dump_format(pointer, index, file, isOutput ? 1 : 0);
 
             // Release the memory
 
@@ -121,7 +121,7 @@ namespace LibAvWrap
         /// </summary>
         public unsafe int FindStreamInfo()
         {
-            return Module1.av_find_stream_info(pointer);
+            return NativeMethods.av_find_stream_info(pointer);
         }
 
         /// <summary>
@@ -130,12 +130,12 @@ namespace LibAvWrap
         /// </summary>
         public unsafe int ReadFrame(LibAvPacket p)
         {
-            return Module1.av_read_frame(pointer, p.Pointer);
+            return NativeMethods.av_read_frame(pointer, p.Pointer);
         }
 
         public unsafe int SetParameters(IntPtr ptr)
         {
-            return Module1.av_set_parameters(pointer, (AVFormatParameters*)ptr);
+            return NativeMethods.av_set_parameters(pointer, (AVFormatParameters*)ptr);
         }
 
         /// <summary>
@@ -148,7 +148,7 @@ namespace LibAvWrap
 
         public unsafe int WriteFrame(LibAvPacket p)
         {
-            return Module1.av_write_frame(pointer, p.Pointer);
+            return NativeMethods.av_write_frame(pointer, p.Pointer);
         }
 
         /// <summary>
@@ -158,12 +158,12 @@ namespace LibAvWrap
         public unsafe int WriteHeader()
         {
             CopyCodecParameters();
-            return Module1.av_write_header(pointer);
+            return NativeMethods.av_write_header(pointer);
         }
 
         public unsafe void WriteTrailer()
         {
-            Module1.av_write_trailer(pointer);
+            NativeMethods.av_write_trailer(pointer);
         }
 
         /// <summary>
@@ -177,8 +177,8 @@ namespace LibAvWrap
             }
             set
             {
-                Module1.av_free(pointer->filename);
-                pointer->filename = Module1.av_strdup(value);
+                NativeMethods.av_free(pointer->filename);
+                pointer->filename = NativeMethods.av_strdup(value);
             }
         }
 

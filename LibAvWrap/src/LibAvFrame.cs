@@ -36,7 +36,7 @@ namespace LibAvWrap
         /// </summary>
         public unsafe LibAvFrame()
         {
-            pointer = Module1.avcodec_alloc_frame();
+            pointer = NativeMethods.avcodec_alloc_frame();
             needToFree = true;
             GlobalVariables.Implementation.IncreaseLibAvFrame();
         }
@@ -47,14 +47,14 @@ namespace LibAvWrap
         /// </summary>
         public unsafe LibAvFrame(PixelFormat fmt, int w, int h) : this()
         {
-            int size = Module1.av_image_get_buffer_size((global::PixelFormat)fmt, w, h, 4);
+            int size = NativeMethods.av_image_get_buffer_size((global::PixelFormat)fmt, w, h, 4);
             LibAvUtils.ThrowIfError(size);
-            byte* buf = (byte*)Module1.av_malloc((UIntPtr)size);
+            byte* buf = (byte*)NativeMethods.av_malloc((UIntPtr)size);
             if (buf == null)
             {
                 throw new OutOfMemoryException("Could not allocate the picture.");
             }
-            Module1.av_image_fill_arrays(&pointer->data0, &pointer->linesize0, buf, (global::PixelFormat)fmt, w, h, 4);
+            NativeMethods.av_image_fill_arrays(&pointer->data0, &pointer->linesize0, buf, (global::PixelFormat)fmt, w, h, 4);
             needToFreeData = true;
             SetSizeAndFormat(fmt, w, h);
         }
@@ -109,14 +109,14 @@ namespace LibAvWrap
             {
                 if (pointer->data0 != null)
                 {
-                    Module1.av_free(pointer->data0);
+                    NativeMethods.av_free(pointer->data0);
                 }
             }
             if (needToFree)
             {
                 if (pointer != null)
                 {
-                    Module1.av_free(pointer);
+                    NativeMethods.av_free(pointer);
                     pointer = null;
                 }
             }
@@ -135,14 +135,14 @@ namespace LibAvWrap
             {
                 if (pointer->data0 != null)
                 {
-                    Module1.av_free(pointer->data0);
+                    NativeMethods.av_free(pointer->data0);
                 }
             }
             if (needToFree)
             {
                 if (pointer != null)
                 {
-                    Module1.av_free(pointer);
+                    NativeMethods.av_free(pointer);
                     pointer = null;
                 }
             }
@@ -242,7 +242,7 @@ namespace LibAvWrap
         /// </summary>
         public unsafe void FillPicStruct(IntPtr bufPtr, PixelFormat fmt, int w, int h)
         {
-            Module1.avpicture_fill((AVPicture*)pointer, (byte*)bufPtr, (global::PixelFormat)fmt, w, h);
+            NativeMethods.avpicture_fill((AVPicture*)pointer, (byte*)bufPtr, (global::PixelFormat)fmt, w, h);
             needToFreeData = false;
         }
 
@@ -276,7 +276,7 @@ namespace LibAvWrap
         /// </summary>
         public static unsafe void Scale(LibAvFrame src, LibAvFrame dst, SwsFlags flags)
         {
-            SwsContext* ctx = Module1.sws_getContext(
+            SwsContext* ctx = NativeMethods.sws_getContext(
                 src.width,
                 src.height,
                 (global::PixelFormat)src.pixelFormat,
@@ -301,13 +301,13 @@ namespace LibAvWrap
                 // Passing the addresses of data0 and linesize0 hands sws_scale the consecutive
                 // plane fields as its arrays. The slice starts at row 0 and covers the full source
                 // height, so the whole picture is converted in one call.
-                Module1.sws_scale(ctx, &src.pointer->data0,
+                NativeMethods.sws_scale(ctx, &src.pointer->data0,
                                        &src.pointer->linesize0,
                                        0,
                                        src.height,
                                        &dst.pointer->data0,
                                        &dst.pointer->linesize0);
-                Module1.sws_freeContext(ctx);
+                NativeMethods.sws_freeContext(ctx);
             }
             catch (Exception Ex)
             {
@@ -334,7 +334,7 @@ namespace LibAvWrap
             // The caller gives both sizes and formats instead of the cached fields, so frames set
             // up through FillPicStruct can be scaled. For example, 1280x720 to 640x360 halves each
             // side, and flags picks the filter.
-            SwsContext* ctx = Module1.sws_getContext(
+            SwsContext* ctx = NativeMethods.sws_getContext(
                 srcWidth,
                 srcHeight,
                 (global::PixelFormat)srcFormat,
@@ -354,13 +354,13 @@ namespace LibAvWrap
 
             try
             {
-                Module1.sws_scale(ctx, &src.pointer->data0,
+                NativeMethods.sws_scale(ctx, &src.pointer->data0,
                                        &src.pointer->linesize0,
                                        0,
                                        srcHeight,
                                        &dst.pointer->data0,
                                        &dst.pointer->linesize0);
-                Module1.sws_freeContext(ctx);
+                NativeMethods.sws_freeContext(ctx);
             }
             catch (Exception Ex)
             {

@@ -18,8 +18,8 @@ namespace LibAvWrap
         {
             if (pointer != null)
             {
-                Module1.av_free_packet(pointer);
-                Module1.delete(pointer);
+                NativeMethods.av_free_packet(pointer);
+                NativeMethods.delete(pointer);
                 pointer = null;
             }
         }
@@ -28,8 +28,8 @@ namespace LibAvWrap
         {
             if (pointer != null)
             {
-                Module1.av_free_packet(pointer);
-                Module1.delete(pointer);
+                NativeMethods.av_free_packet(pointer);
+                NativeMethods.delete(pointer);
                 pointer = null;
             }
         }
@@ -81,7 +81,7 @@ namespace LibAvWrap
         /// </summary>
         public unsafe void Free()
         {
-            Module1.av_free_packet(pointer);
+            NativeMethods.av_free_packet(pointer);
         }
 
         public unsafe int Size

@@ -20,7 +20,7 @@ namespace LibAvWrap
                 return;
             }
             byte* buf = stackalloc byte[256];
-            Module1.av_strerror(result, buf, (UIntPtr)256);
+            NativeMethods.av_strerror(result, buf, (UIntPtr)256);
             throw new Exception(string.Format("libav error {0}: {1}", result, new string((sbyte*)buf)));
         }
 
@@ -45,8 +45,8 @@ namespace LibAvWrap
         /// </summary>
         public static int LogLevel
         {
-            get { return Module1.av_log_get_level(); }
-            set { Module1.av_log_set_level(value); }
+            get { return NativeMethods.av_log_get_level(); }
+            set { NativeMethods.av_log_set_level(value); }
         }
 
         /// <summary>
@@ -55,7 +55,7 @@ namespace LibAvWrap
         /// </summary>
         public static unsafe LibAvOutputFormat GuessType(string shortName, string filename, string mime)
         {
-            AVOutputFormat* f = Module1.av_guess_format(
+            AVOutputFormat* f = NativeMethods.av_guess_format(
                 string.IsNullOrEmpty(shortName) ? null : shortName,
                 string.IsNullOrEmpty(filename) ? null : filename,
                 string.IsNullOrEmpty(mime) ? null : mime);
@@ -67,7 +67,7 @@ namespace LibAvWrap
         /// </summary>
         public static unsafe int UrlFOpen(LibAvFormatContext ctx, string filename, int flags)
         {
-            return Module1.avio_open(&ctx.pointer->pb, filename, flags);
+            return NativeMethods.avio_open(&ctx.pointer->pb, filename, flags);
         }
 
         /// <summary>
@@ -76,7 +76,7 @@ namespace LibAvWrap
         /// </summary>
         public static unsafe int UrlFClose(LibAvByteIOContext pb)
         {
-            return Module1.avio_closep((ByteIOContext**)pb.pointer);
+            return NativeMethods.avio_closep((ByteIOContext**)pb.pointer);
         }
     }
 

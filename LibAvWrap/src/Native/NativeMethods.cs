@@ -7,7 +7,7 @@
 using System;
 using System.Runtime.InteropServices;
 
-internal static unsafe class Module1
+internal static unsafe class NativeMethods
 {
     const string AvCodec = "libavcodec.so.59";
     const string AvFormat = "libavformat.so.59";
