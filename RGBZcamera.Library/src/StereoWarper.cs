@@ -216,20 +216,20 @@ namespace RGBZcamera.Library
 			var screenCoords = translated.Select(x => new Vector2(x.X / x.Z, x.Y / x.Z));
 			// The innermost edges are taken (largest of the left corners, smallest of the right
 			// corners) so the crop stays inside the projected source view at both depths.
-			var maxX = (int) Math.Floor(new int[] { 0, 1, 4, 5 }.Select(i => screenCoords.ElementAt(i).X).Max());
-			var minX = (int) Math.Ceiling(new int[] { 2, 3, 6, 7 }.Select(i => screenCoords.ElementAt(i).X).Min());
-			var maxY = (int) Math.Floor(new int[] { 0, 2, 4, 6 }.Select(i => screenCoords.ElementAt(i).Y).Max());
-			var minY = (int) Math.Ceiling(new int[] { 1, 3, 5, 7 }.Select(i => screenCoords.ElementAt(i).Y).Min());
-			// Flips the rows so they count from the bottom, then swaps, so maxY ends up as the top
-			// row and minY as the bottom.
-			maxY = VideoSize.Height - maxY - 1;
+			var minX = (int) Math.Floor(new int[] { 0, 1, 4, 5 }.Select(i => screenCoords.ElementAt(i).X).Max());
+			var maxX = (int) Math.Ceiling(new int[] { 2, 3, 6, 7 }.Select(i => screenCoords.ElementAt(i).X).Min());
+			var minY = (int) Math.Floor(new int[] { 0, 2, 4, 6 }.Select(i => screenCoords.ElementAt(i).Y).Max());
+			var maxY = (int) Math.Ceiling(new int[] { 1, 3, 5, 7 }.Select(i => screenCoords.ElementAt(i).Y).Min());
+			// Flips the rows so they count from the bottom, then swaps, so minY ends up as the top
+			// row and maxY as the bottom.
 			minY = VideoSize.Height - minY - 1;
-			var t = maxY;
-			maxY = minY;
-			minY = t;
+			maxY = VideoSize.Height - maxY - 1;
+			var t = minY;
+			minY = maxY;
+			maxY = t;
 			CropSize = new Size(pointCloud.Width, pointCloud.Height);
 			if (CropView)
-				Crop = new Rectangle(maxX, maxY, minX - maxX + 1, minY - maxY + 1);
+				Crop = new Rectangle(minX, minY, maxX - minX + 1, maxY - minY + 1);
 			else
 				Crop = new Rectangle(0, 0, VideoSize.Width, VideoSize.Height);
 		}
