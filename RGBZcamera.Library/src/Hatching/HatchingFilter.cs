@@ -367,15 +367,15 @@ namespace RGBZcamera.Library.Hatching {
         private TextureFrame DrawSpriteCoverage(int width, int height) {
             // Returned even when there are no sprites, so the caller always gets a frame to read
             // and release.
-            var sprites = new TextureFrame(width, height);
-            sprites.Alloc();
+            var coverage = new TextureFrame(width, height);
+            coverage.Alloc();
 
             if (this.sprites.Count == 0)
-                return sprites;
+                return coverage;
 
             GL.BindFramebuffer(FramebufferTarget.Framebuffer, coverageFBO);
             GL.FramebufferTexture2D(FramebufferTarget.Framebuffer, FramebufferAttachment.ColorAttachment0,
-                TextureTarget.Texture2D, sprites.Texture, 0);
+                TextureTarget.Texture2D, coverage.Texture, 0);
             GL.DrawBuffer(DrawBufferMode.ColorAttachment0);
 
             GL.Disable(EnableCap.DepthTest);
@@ -387,11 +387,11 @@ namespace RGBZcamera.Library.Hatching {
             GL.MatrixMode(MatrixMode.Projection);
             // Orthographic projection in pixel units, so sprite X/Y map directly to pixels; the -2
             // depth on vertices falls inside the near/far range of 1..10.
-            var proj = Matrix4.CreateOrthographicOffCenter(0, sprites.Width, 0, sprites.Height, 1, 10);
+            var proj = Matrix4.CreateOrthographicOffCenter(0, coverage.Width, 0, coverage.Height, 1, 10);
             GL.LoadMatrix(ref proj);
             GL.MatrixMode(MatrixMode.Modelview);
             GL.LoadIdentity();
-            GL.Viewport(0, 0, sprites.Width, sprites.Height);
+            GL.Viewport(0, 0, coverage.Width, coverage.Height);
             GL.ClearColor(Color.Black);
             GL.Clear(ClearBufferMask.ColorBufferBit);
 
@@ -422,7 +422,7 @@ namespace RGBZcamera.Library.Hatching {
             GL.Enable(EnableCap.DepthTest);
             GL.BindFramebuffer(FramebufferTarget.Framebuffer, 0);
 
-            return sprites;
+            return coverage;
         }
 
         /// <summary>
@@ -472,8 +472,8 @@ namespace RGBZcamera.Library.Hatching {
         private TextureFrame DrawSpriteQuads(Dictionary<string, TextureFrame> inputs) {
             // The orientation source is either the colour image or the depth points; it gets its
             // own reference because it may be replaced by a blurred copy.
-            var colour = inputs[OrientByColour ? "colour" : "points"];
-            colour.RefInc();
+            var orientation = inputs[OrientByColour ? "colour" : "points"];
+            orientation.RefInc();
             {
                 if (SmoothOrientation) {
                     // Blur radius scales with sprite size so orientations vary smoothly over about
@@ -482,14 +482,14 @@ namespace RGBZcamera.Library.Hatching {
                     depthBilateral.SpatialSigma = SpriteSize / 4;
                     TextureFrame blurred = null;
                     if (!Bilateral) {
-                        blurred = depthBlur.Draw(new Dictionary<string, TextureFrame> { { "in", colour } });
+                        blurred = depthBlur.Draw(new Dictionary<string, TextureFrame> { { "in", orientation } });
                     } else {
-                        blurred = depthBilateral.Draw(new Dictionary<string, TextureFrame>() { { "in", colour } });
+                        blurred = depthBilateral.Draw(new Dictionary<string, TextureFrame>() { { "in", orientation } });
                     }
                     // The unblurred reference is released once the blurred frame replaces it; the
                     // final RefDec then releases whichever is held.
-                    colour.RefDec();
-                    colour = blurred;
+                    orientation.RefDec();
+                    orientation = blurred;
                 }
 
                 var result = new TextureFrame(inputs["colour"].Width, inputs["colour"].Height) {
@@ -530,7 +530,7 @@ namespace RGBZcamera.Library.Hatching {
                 GL.Uniform1(GL.GetUniformLocation(renderQuadsProgram, "jitterRotation"), JitterRotation);
                 GL.Uniform1(GL.GetUniformLocation(renderQuadsProgram, "inputMode"), OrientByColour ? 4 : SmoothOrientation ? 3 : 2);
 
-                colour.Bind(TextureUnit.Texture1);
+                orientation.Bind(TextureUnit.Texture1);
                 inputs["colour"].Bind(TextureUnit.Texture0);
                 GL.MatrixMode(MatrixMode.Projection);
                 // Near and far are given as 10 and -10, so points at z = 0 fall within the clip
@@ -549,7 +549,7 @@ namespace RGBZcamera.Library.Hatching {
                 GL.End();
                 GL.UseProgram(0);
 
-                colour.Unbind();
+                orientation.Unbind();
                 inputs["colour"].Unbind();
 
                 GL.Enable(EnableCap.DepthTest);
@@ -558,7 +558,7 @@ namespace RGBZcamera.Library.Hatching {
                 GL.Disable(EnableCap.Blend);
                 GL.BindFramebuffer(FramebufferTarget.Framebuffer, 0);
 
-                colour.RefDec();
+                orientation.RefDec();
 
                 return result;
             }
