@@ -64,7 +64,7 @@ namespace RGBZcamera.Library
 			dest.Alloc ();
 			// Unit 1 is the unmapped "previous" binding, so the average is bound here by hand.
 			if(previousAverage != null)
-				previousAverage.Bind((TextureUnit)((int)TextureUnit.Texture1));
+				previousAverage.Bind(TextureUnit.Texture1);
 			
 			float oldW=0;
 			// With no earlier average the first frame gets weight 1, and Weight is restored after

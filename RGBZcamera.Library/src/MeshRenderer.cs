@@ -58,7 +58,7 @@ namespace RGBZcamera.Library
 				Utils.CreateShaderFromResource("Shaders.MeshRenderer.frag")
 			);
 			GL.UseProgram(MeshProgramID);
-			GL.Uniform1(GL.GetUniformLocation(MeshProgramID, "points"), (int) 0);
+			GL.Uniform1(GL.GetUniformLocation(MeshProgramID, "points"), 0);
 			GL.UseProgram(0);
 		}
 

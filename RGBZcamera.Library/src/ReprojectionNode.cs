@@ -172,13 +172,13 @@ namespace RGBZcamera.Library
 		{
 			float reciprocalFx = 1.0f / K.Fx, reciprocalFy = 1.0f / K.Fy;
 			float hx = -K.Cx / K.Fx, hy = -K.Cy / K.Fy;
-			float nx = (float)(reciprocalFx * p.X + hx);
-			float ny = (float)(reciprocalFy * p.Y + hy);
+			float nx = reciprocalFx * p.X + hx;
+			float ny = reciprocalFy * p.Y + hy;
 			// The input is a distance along the viewing ray, so dividing by the ray length turns
 			// it into Z depth. At the principal point nx = ny = 0 and depth equals the distance;
 			// at nx = 1, ny = 0 a distance of 2 gives depth 1.414.
 			float depth = p.Z / (float)Math.Sqrt(nx*nx + ny*ny + 1);
-			return new Vector4((float)(nx * depth), (float)(ny * depth), (float)(depth), 1);
+			return new Vector4(nx * depth, ny * depth, depth, 1);
 		}
 		
 		private void SetupFramebufferObject()

@@ -113,8 +113,8 @@ namespace RGBZcamera.Library
 			);
 			GL.UseProgram(MeshProgramID);
 			// The point cloud is read from texture unit 0 and the colour video from unit 1.
-			GL.Uniform1(GL.GetUniformLocation(MeshProgramID, "coordinates"), (int) 0);
-			GL.Uniform1(GL.GetUniformLocation(MeshProgramID, "video"), (int) 1);
+			GL.Uniform1(GL.GetUniformLocation(MeshProgramID, "coordinates"), 0);
+			GL.Uniform1(GL.GetUniformLocation(MeshProgramID, "video"), 1);
 			GL.UseProgram(0);
 		}
 

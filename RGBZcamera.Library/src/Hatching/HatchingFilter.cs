@@ -520,7 +520,7 @@ namespace RGBZcamera.Library.Hatching {
                 // Compensates stroke intensity for the drawn sprite area relative to the coverage
                 // footprint; e.g. sizes 10 and 4 give 100 / 16 = 6.25.
                 GL.Uniform1(GL.GetUniformLocation(renderQuadsProgram, "intensityAdjust"),
-                    (float)(SpriteSize * SpriteSize) / (CoverageSize * CoverageSize));
+                    SpriteSize * SpriteSize / (CoverageSize * CoverageSize));
                 GL.Uniform4(GL.GetUniformLocation(renderQuadsProgram, "backgroundPlane"), BackgroundPlane);
                 GL.Uniform1(GL.GetUniformLocation(renderQuadsProgram, "planeThreshold"), PlaneThreshold);
                 GL.Uniform1(GL.GetUniformLocation(renderQuadsProgram, "blackOrWhite"), BlackOrWhite ? 1 : 0);

@@ -38,7 +38,7 @@ namespace RGBZcamera.Library.WinnemoellerAbstraction
         {
             TextureFrame outFrame = TextureFrame.CreateToMatch(inputs["inSmooth"]);
             outFrame.Alloc();
-            Draw(inputs, (Texture)outFrame);
+            Draw(inputs, outFrame);
             return outFrame;
         }
     }
