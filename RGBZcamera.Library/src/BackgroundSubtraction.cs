@@ -66,11 +66,10 @@ namespace RGBZcamera.Library
         {
             // The first shader comes from a .vert resource but is compiled with the
             // fragment-shader type.
-            int[] ids = {
+            programID = Utils.LinkShaders(
                 Utils.CreateShaderFromResource("Shaders.Mesh.vert", ShaderType.FragmentShader),
                 Utils.CreateShaderFromResource("Shaders.BackgroundSubtraction.frag")
-            };
-            programID = Utils.LinkShaders(ids);
+            );
             // These bindings give Name and no Pin, unlike the other filters' pin-to-uniform
             // bindings.
             textureMap = new List<TextureBinding>

@@ -84,11 +84,10 @@ namespace RGBZcamera.Library
 
 		public override void Init()
 		{
-			int[] ids = {
+			programID = Utils.LinkShaders(
 				Utils.CreateShaderFromResource("Shaders.Mesh.vert", ShaderType.FragmentShader),
 				Utils.CreateShaderFromResource("Shaders.Relighter.frag")
-			};
-			programID = Utils.LinkShaders(ids);
+			);
 			textureMap = new List<TextureBinding>
 				{new TextureBinding {Name = "colour", Unit = 0}, new TextureBinding {Name = "points", Unit = 1}};
 

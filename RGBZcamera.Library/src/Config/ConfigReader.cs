@@ -169,8 +169,7 @@ namespace RGBZcamera.Library.Config
 			if (Enum.IsDefined(defaultValue.GetType(), value))
 			{
 				var converter = System.ComponentModel.TypeDescriptor.GetConverter(defaultValue.GetType());
-				object result = converter.ConvertFromString(value);
-				return (int)result;
+				return (int)converter.ConvertFromString(value);
 			}
 
 			// else, assume it's an integer

@@ -159,8 +159,7 @@ namespace RGBZcamera.Library.FillIn
             processedLowRes.RefDec();
 
             // Return the new frame
-            TextureFrame processedFrame = FillIn(colour, upsampled, points);
-            return processedFrame;
+            return FillIn(colour, upsampled, points);
         }
 
         private TextureFrame FillIn(TextureFrame colour, TextureFrame points, TextureFrame originalPoints)

@@ -168,11 +168,10 @@ namespace RGBZcamera.Library.XToon
         {
             // The first shader comes from a .vert resource but is compiled with the
             // fragment-shader type.
-            int[] ids = {
+            programID = Utils.LinkShaders(
                 Utils.CreateShaderFromResource("Shaders.Mesh.vert", ShaderType.FragmentShader),
                 Utils.CreateShaderFromResource("XToon.XToon.frag")
-            };
-            programID = Utils.LinkShaders(ids);
+            );
             // Only unit 0 is bound from a pin; unit 1 is filled from the ToonTex property,
             // matching its UniformAttribute unit.
             textureMap = new List<TextureBinding>
