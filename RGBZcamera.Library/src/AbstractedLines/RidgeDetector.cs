@@ -25,9 +25,7 @@ namespace RGBZcamera.Library.AbstractedLines
 		public float ValleysLower {get; set;}
 		[Description ("Upper threshold on curvature for dark valleys."), DisplayName("Valleys upper threshold"), Category ("Ridge detection"), Uniform]
 		public float ValleysUpper {get; set;}
-		[DisplayName
-
-("Valleys alpha"), Category ("Ridge detection"), Uniform]
+		[DisplayName ("Valleys alpha"), Category ("Ridge detection"), Uniform]
 		public float ValleysAlpha {get; set;}
 		[Description ("Lower threshold on curvature for light ridges in the diffuse tone image."), DisplayName("Ridges (diffuse) lower threshold"), Category ("Ridge detection"), Uniform]
 		public float RidgesDLower {get; set;}
