@@ -269,8 +269,7 @@ namespace RGBZcamera.Library.AbstractedLines
 
             // Run the nodes
             TextureFrame firstFrame = toneRenderer.Draw(new Dictionary<string, TextureFrame>{{"colour", inFrames["colour"]}, {"depth", inFrames["points"]}});
-            // The cast picks the FboNode overload of Draw.
-            TextureFrame blurredFrame = ((FboNode)toneBlur).Draw(new Dictionary<string, TextureFrame>{{"in", firstFrame}});
+            TextureFrame blurredFrame = toneBlur.Draw(new Dictionary<string, TextureFrame>{{"in", firstFrame}});
             // The input colour is used twice, as tone source and as the video to blend with, so it
             // is released only after this stage.
             TextureFrame outFrame = ridgeDetector.Draw(new Dictionary<string, TextureFrame>{{"in", blurredFrame}, {"video", inFrames["colour"]}});
