@@ -25,10 +25,10 @@ namespace RGBZcamera.Library
 		#region VideoNode implementation
 		public override void Process()
 		{
-			var x = GetInputFrame("in");
-			if (PassOnEndOfStreamFrame(x))
+			var input = GetInputFrame("in");
+			if (PassOnEndOfStreamFrame(input))
 				return;
-			var inframe = CastFrameTo<TextureFrame>(x);
+			var inframe = CastFrameTo<TextureFrame>(input);
 			inframe.Bind();
 			var bitmap = new BitmapFrame(inframe.Width, inframe.Height, Format) { SequenceNumber = inframe.SequenceNumber };
 			// Rows of the returned data are padded to four-byte boundaries.
