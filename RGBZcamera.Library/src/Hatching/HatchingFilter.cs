@@ -400,10 +400,10 @@ namespace RGBZcamera.Library.Hatching {
 
             var verts = GL.MapBuffer(BufferTarget.ArrayBuffer, BufferAccess.WriteOnly);
             unsafe {
-                var floats = (Vector3*)verts.ToPointer();
+                var positions = (Vector3*)verts.ToPointer();
                 int i = 0;
                 foreach (Sprite sprite in this.sprites)
-                    floats[i++] = new Vector3(sprite.X, sprite.Y, -2.0f);
+                    positions[i++] = new Vector3(sprite.X, sprite.Y, -2.0f);
             }
             GL.UnmapBuffer(BufferTarget.ArrayBuffer);
 
