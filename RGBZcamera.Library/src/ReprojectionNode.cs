@@ -410,13 +410,13 @@ namespace RGBZcamera.Library
 							// Together these walk k = 0..8 over a 3x3 neighbourhood centred on the
 							// rounded projected pixel, and the loop bounds do not check these
 							// indices against the frame.
-							int deltax = (int)(s.X + 0.5)-(k / 3) + 1;
-							int deltay = (int)(s.Y + 0.5)-(k % 3) + 1;
+							int x = (int)(s.X + 0.5)-(k / 3) + 1;
+							int y = (int)(s.Y + 0.5)-(k % 3) + 1;
 							// distaFrame is read as four floats per pixel in row-major order,
 							// using only the first three.
-							float u = distaData[deltay * distaFrame.Width * 4 + deltax * 4 + 0];
-							float v = distaData[deltay * distaFrame.Width * 4 + deltax * 4 + 1];
-							float w = distaData[deltay * distaFrame.Width * 4 + deltax * 4 + 2];
+							float u = distaData[y * distaFrame.Width * 4 + x * 4 + 0];
+							float v = distaData[y * distaFrame.Width * 4 + x * 4 + 1];
+							float w = distaData[y * distaFrame.Width * 4 + x * 4 + 2];
 							GL.Color3(i / 7.0f, 1.0f, j / 5.0f);
 							GL.Vertex3(-u, -v, w);
 						}
