@@ -19,7 +19,7 @@ namespace RGBZcamera.Library.WinnemoellerAbstraction
         public WinnemoellerDogEdges()
             : base()
         {
-            // Tau and PhiE are passed to the shader as uniforms; the defaults are 1 and 0.98.
+            // PhiE and Tau are passed to the shader as uniforms; the defaults are 1 and 0.98.
             this.PhiE = 1f;
             this.Tau = 0.98f;
 
