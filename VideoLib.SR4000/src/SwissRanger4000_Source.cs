@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using System.Threading;
 
 using VideoLib;
@@ -7,7 +6,6 @@ using VideoLib.Frames;
 
 namespace VideoLib.SR4000
 {
-    [DefaultMember("Item")]
     public class SwissRanger4000Source : Node
     {
         #region Fields
