@@ -206,7 +206,7 @@ namespace VideoLib.SR4000
                 if (_srcam == null)
                     throw new Exception("Camera not initialised.");
 
-                Module1.SR_SetMode(*_srcam, unchecked((int)_acquireMode));
+                Module1.SR_SetMode(*_srcam, (int)_acquireMode);
 
                 if (AutoExposure)
                 {
@@ -277,7 +277,7 @@ namespace VideoLib.SR4000
         /// <returns></returns>
         public byte TimeFromMs(float milliseconds)
         {
-            var rawFit = (float)(10.0 * ((double)milliseconds - (double)0.3f));
+            var rawFit = (float)(10.0 * (milliseconds - (double)0.3f));
             var clamped = Math.Max(0.0f, Math.Min(255.0f, rawFit));
             return (byte)Math.Round(clamped);
         }
@@ -289,9 +289,7 @@ namespace VideoLib.SR4000
         /// <returns></returns>
         public float TimeToMs(byte time)
         {
-            var result = (float)((double)0.3f + ((double)0.1f * (float)time));
-
-            return result;
+            return (float)((double)0.3f + (double)0.1f * time);
         }
 
         #endregion Public Methods
@@ -302,12 +300,9 @@ namespace VideoLib.SR4000
         {
             get
             {
-                int result;
                 if (_srcam != null)
-                    result = (int)Module1.SR_GetCols(*_srcam);
-                else
-                    result = -1;
-                return result;
+                    return (int)Module1.SR_GetCols(*_srcam);
+                return -1;
             }
         }
 
@@ -315,12 +310,9 @@ namespace VideoLib.SR4000
         {
             get
             {
-                int result;
                 if (_srcam != null)
-                    result = (int)Module1.SR_GetRows(*_srcam);
-                else
-                    result = -1;
-                return result;
+                    return (int)Module1.SR_GetRows(*_srcam);
+                return -1;
             }
         }
 
@@ -328,8 +320,7 @@ namespace VideoLib.SR4000
         {
             get
             {
-                int result = _sequenceNumber;
-                return result;
+                return _sequenceNumber;
             }
             protected set { _sequenceNumber = value; }
         }
@@ -338,8 +329,7 @@ namespace VideoLib.SR4000
         {
             get
             {
-                AcquireMode result = _acquireMode;
-                return result;
+                return _acquireMode;
             }
             set
             {
@@ -352,8 +342,7 @@ namespace VideoLib.SR4000
         {
             get
             {
-                float result = _integrationTime;
-                return result;
+                return _integrationTime;
             }
             set
             {
@@ -366,8 +355,7 @@ namespace VideoLib.SR4000
         {
             get
             {
-                int result = _timeout;
-                return result;
+                return _timeout;
             }
             set
             {
@@ -380,8 +368,7 @@ namespace VideoLib.SR4000
         {
             get
             {
-                bool result = _autoExposure;
-                return result;
+                return _autoExposure;
             }
             set
             {
@@ -434,9 +421,7 @@ namespace VideoLib.SR4000
         {
             get
             {
-                bool result =
-                    0 < (int)(AcquireMode & AcquireMode.ConfMap);
-                return result;
+                return 0 < (int)(AcquireMode & AcquireMode.ConfMap);
             }
             set
             {
@@ -453,9 +438,7 @@ namespace VideoLib.SR4000
         {
             get
             {
-                bool result =
-                    0 < (int)(AcquireMode & AcquireMode.Triggered);
-                return result;
+                return 0 < (int)(AcquireMode & AcquireMode.Triggered);
             }
             set
             {
