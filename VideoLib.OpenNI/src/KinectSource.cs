@@ -110,8 +110,7 @@ namespace VideoLib.OpenNI
                     // pushed twice; the loop waits for a newer update.
                     if (image.Timestamp <= lastFrameTimestamp) continue;
                     timestamp = image.Timestamp;
-                    MapOutputMode mode = image.MapOutputMode;
-                    fps = mode.FPS;
+                    fps = image.MapOutputMode.FPS;
                 }
                 // When both image and IR are captured, IR overwrites timestamp and fps, so only IR
                 // is compared against depth.
