@@ -141,8 +141,6 @@ namespace VideoLib.FlyCapture
 		{
 			if (this.Status == NodeStatus.Finished)
 				return;
-			else if (this.Status == NodeStatus.Finished)
-				return;
 			else if (this.Status == NodeStatus.Stopped)
 				return;
 			else if (this.Status == NodeStatus.Ready)
