@@ -272,7 +272,7 @@ namespace FlyCapture2Managed
 		public float frameRate;
 	}
 
-	public class ManagedMELREMEXGuid
+	public class ManagedPGRGuid
 	{
 		public uint value0;
 		public uint value1;

@@ -168,12 +168,12 @@ namespace FlyCapture2Managed
 			return 1;
 		}
 
-		public unsafe ManagedMELREMEXGuid GetCameraFromIndex(uint index)
+		public unsafe ManagedPGRGuid GetCameraFromIndex(uint index)
 		{
 			if (index >= GetNumOfCameras())
 				throw new ArgumentOutOfRangeException("index", "No camera with this index is on the bus.");
-			var guid = new MELREMEXGuid { value0 = VendorId, value1 = SerialNumber };
-			var result = new ManagedMELREMEXGuid();
+			var guid = new PGRGuid { value0 = VendorId, value1 = SerialNumber };
+			var result = new ManagedPGRGuid();
 			convertToManagedGuid(&guid, result);
 			return result;
 		}
@@ -200,9 +200,9 @@ namespace FlyCapture2Managed
 			m_pNativeCam = (Camera*)Module1.@new((uint)sizeof(Camera));
 		}
 
-		public unsafe void Connect(ManagedMELREMEXGuid guid)
+		public unsafe void Connect(ManagedPGRGuid guid)
 		{
-			MELREMEXGuid native;
+			PGRGuid native;
 			ManagedBusManager.convertToNativeGuid(guid, &native);
 			if (native.value0 != ManagedBusManager.VendorId || native.value1 != ManagedBusManager.SerialNumber)
 				throw new ArgumentException("No camera with this GUID is on the bus.", "guid");

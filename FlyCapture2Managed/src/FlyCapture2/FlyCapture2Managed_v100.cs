@@ -107,20 +107,20 @@ namespace FlyCapture2Managed
 
 		private EnumCallback m_hCallbackDelegate;
 
-		internal unsafe static void convertToNativeGuid(ManagedMELREMEXGuid mgdMELREMEXGuid, MELREMEXGuid* melremexGuid)
+		internal unsafe static void convertToNativeGuid(ManagedPGRGuid mgdPGRGuid, PGRGuid* pgrGuid)
 		{
-			melremexGuid->value0 = (uint)mgdMELREMEXGuid.value0;
-			melremexGuid->value1 = (uint)mgdMELREMEXGuid.value1;
-			melremexGuid->value2 = (uint)mgdMELREMEXGuid.value2;
-			melremexGuid->value3 = (uint)mgdMELREMEXGuid.value3;
+			pgrGuid->value0 = (uint)mgdPGRGuid.value0;
+			pgrGuid->value1 = (uint)mgdPGRGuid.value1;
+			pgrGuid->value2 = (uint)mgdPGRGuid.value2;
+			pgrGuid->value3 = (uint)mgdPGRGuid.value3;
 		}
 
-		internal unsafe static void convertToManagedGuid(MELREMEXGuid* melremexGuid, ManagedMELREMEXGuid mgdMELREMEXGuid)
+		internal unsafe static void convertToManagedGuid(PGRGuid* pgrGuid, ManagedPGRGuid mgdPGRGuid)
 		{
-			mgdMELREMEXGuid.value0 = melremexGuid->value0;
-			mgdMELREMEXGuid.value1 = melremexGuid->value1;
-			mgdMELREMEXGuid.value2 = melremexGuid->value2;
-			mgdMELREMEXGuid.value3 = melremexGuid->value3;
+			mgdPGRGuid.value0 = pgrGuid->value0;
+			mgdPGRGuid.value1 = pgrGuid->value1;
+			mgdPGRGuid.value2 = pgrGuid->value2;
+			mgdPGRGuid.value3 = pgrGuid->value3;
 		}
 
 		public void Dispose()
@@ -133,7 +133,7 @@ namespace FlyCapture2Managed
 namespace FlyCapture2
 {
 	[StructLayout(LayoutKind.Sequential, Size = 16)]
-	internal struct MELREMEXGuid
+	internal struct PGRGuid
 	{
 		public uint value0;
 
@@ -143,7 +143,7 @@ namespace FlyCapture2
 
 		public uint value3;
 
-		public unsafe static void Assign(MELREMEXGuid* t, MELREMEXGuid* __that)
+		public unsafe static void Assign(PGRGuid* t, PGRGuid* __that)
 		{
 			t->value0 = __that->value0;
 			t->value1 = __that->value1;
@@ -284,9 +284,9 @@ namespace FlyCapture2Managed.Gui
 			}
 		}
 
-		public ManagedMELREMEXGuid[] GetSelectedCameraGuids()
+		public ManagedPGRGuid[] GetSelectedCameraGuids()
 		{
-			return (ManagedMELREMEXGuid[])m_selectedGuids.ToArray(typeof(ManagedMELREMEXGuid));
+			return (ManagedPGRGuid[])m_selectedGuids.ToArray(typeof(ManagedPGRGuid));
 		}
 
 		protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
