@@ -109,10 +109,10 @@ namespace FlyCapture2Managed
 
 		internal unsafe static void convertToNativeGuid(ManagedPGRGuid mgdPGRGuid, PGRGuid* pgrGuid)
 		{
-			pgrGuid->value0 = (uint)mgdPGRGuid.value0;
-			pgrGuid->value1 = (uint)mgdPGRGuid.value1;
-			pgrGuid->value2 = (uint)mgdPGRGuid.value2;
-			pgrGuid->value3 = (uint)mgdPGRGuid.value3;
+			pgrGuid->value0 = mgdPGRGuid.value0;
+			pgrGuid->value1 = mgdPGRGuid.value1;
+			pgrGuid->value2 = mgdPGRGuid.value2;
+			pgrGuid->value3 = mgdPGRGuid.value3;
 		}
 
 		internal unsafe static void convertToManagedGuid(PGRGuid* pgrGuid, ManagedPGRGuid mgdPGRGuid)
