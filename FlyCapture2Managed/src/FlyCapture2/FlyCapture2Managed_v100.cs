@@ -16,9 +16,9 @@ namespace FlyCapture2
 	[StructLayout(LayoutKind.Sequential, Size = 12)]
 	internal struct Error
 	{
-		public unsafe static void Assign(Error* t, Error* __that)
+		public unsafe static void Assign(Error* t, Error* that)
 		{
-			Module1._AsgError(t, __that);
+			Module1._AsgError(t, that);
 		}
 
 		public unsafe static void Destroy(Error* t)
@@ -143,12 +143,12 @@ namespace FlyCapture2
 
 		public uint value3;
 
-		public unsafe static void Assign(PGRGuid* t, PGRGuid* __that)
+		public unsafe static void Assign(PGRGuid* t, PGRGuid* that)
 		{
-			t->value0 = __that->value0;
-			t->value1 = __that->value1;
-			t->value2 = __that->value2;
-			t->value3 = __that->value3;
+			t->value0 = that->value0;
+			t->value1 = that->value1;
+			t->value2 = that->value2;
+			t->value3 = that->value3;
 		}
 	}
 }
