@@ -186,8 +186,7 @@ namespace FlyCapture2Managed
 
 		private unsafe void OnNativeCallback(Image* pImage, void* pCallbackData)
 		{
-			ManagedImage obj = new ManagedImage(pImage);
-			m_externalDelegate(obj);
+			m_externalDelegate(new ManagedImage(pImage));
 		}
 
 		public void Dispose()

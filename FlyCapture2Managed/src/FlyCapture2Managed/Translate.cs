@@ -563,7 +563,7 @@ namespace FlyCapture2Managed
 
 		unsafe internal static void ToNative( TimeStamp mgd, FC2.TimeStamp* pNative )
 		{
-			*(System.Int64*)((byte*)pNative + 0) = mgd.seconds;
+			*(long*)((byte*)pNative + 0) = mgd.seconds;
 			*(int*)((byte*)pNative + 8) = (int)(mgd.microSeconds);
 			*(int*)((byte*)pNative + 12) = (int)(mgd.cycleSeconds);
 			*(int*)((byte*)pNative + 16) = (int)(mgd.cycleCount);
@@ -671,15 +671,12 @@ namespace FlyCapture2Managed
 			*(int*)((byte*)pNative + 16) = (int)(mgd.max);
 			*(float*)((byte*)pNative + 20) = mgd.absMin;
 			*(float*)((byte*)pNative + 24) = mgd.absMax;
-			IntPtr ptr;
 			sbyte* units = (sbyte*)(Marshal.StringToHGlobalAnsi(mgd.units).ToPointer());
 			sbyte* unit = (sbyte*)(Marshal.StringToHGlobalAnsi(mgd.unitAbbr).ToPointer());
 			CopyString((sbyte*)((byte*)pNative + 28), UnitsLength, units);
 			CopyString((sbyte*)((byte*)pNative + 540), UnitsLength, unit);
-			ptr = new IntPtr(units);
-			Marshal.FreeHGlobal(ptr);
-			ptr = new IntPtr(unit);
-			Marshal.FreeHGlobal(ptr);
+			Marshal.FreeHGlobal(new IntPtr(units));
+			Marshal.FreeHGlobal(new IntPtr(unit));
 		}
 
 		unsafe internal static void ToNative( FC2Config mgd, FC2.FC2Config* pNative )
