@@ -672,11 +672,11 @@ namespace FlyCapture2Managed
 			*(float*)((byte*)pNative + 20) = mgd.absMin;
 			*(float*)((byte*)pNative + 24) = mgd.absMax;
 			sbyte* units = (sbyte*)(Marshal.StringToHGlobalAnsi(mgd.units).ToPointer());
-			sbyte* unit = (sbyte*)(Marshal.StringToHGlobalAnsi(mgd.unitAbbr).ToPointer());
+			sbyte* unitAbbr = (sbyte*)(Marshal.StringToHGlobalAnsi(mgd.unitAbbr).ToPointer());
 			CopyString((sbyte*)((byte*)pNative + 28), UnitsLength, units);
-			CopyString((sbyte*)((byte*)pNative + 540), UnitsLength, unit);
+			CopyString((sbyte*)((byte*)pNative + 540), UnitsLength, unitAbbr);
 			Marshal.FreeHGlobal(new IntPtr(units));
-			Marshal.FreeHGlobal(new IntPtr(unit));
+			Marshal.FreeHGlobal(new IntPtr(unitAbbr));
 		}
 
 		unsafe internal static void ToNative( FC2Config mgd, FC2.FC2Config* pNative )
