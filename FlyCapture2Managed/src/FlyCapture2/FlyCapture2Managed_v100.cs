@@ -205,11 +205,10 @@ namespace FlyCapture2Managed.Gui
 		private unsafe void DestroyDialog()
 		{
 			Debug.Assert(m_pCamControlGui != null);
-			CameraControlDlg* pCamControlGui = m_pCamControlGui;
-			if (pCamControlGui != null)
+			if (m_pCamControlGui != null)
 			{
-				Module1._DtorCameraControlDlg(pCamControlGui);
-				Module1.delete(pCamControlGui);
+				Module1._DtorCameraControlDlg(m_pCamControlGui);
+				Module1.delete(m_pCamControlGui);
 			}
 		}
 
@@ -249,11 +248,10 @@ namespace FlyCapture2Managed.Gui
 			if (disposing)
 			{
 				Debug.Assert(m_pCamControlGui != null);
-				CameraControlDlg* pCamControlGui = m_pCamControlGui;
-				if (pCamControlGui != null)
+				if (m_pCamControlGui != null)
 				{
-					Module1._DtorCameraControlDlg(pCamControlGui);
-					Module1.delete(pCamControlGui);
+					Module1._DtorCameraControlDlg(m_pCamControlGui);
+					Module1.delete(m_pCamControlGui);
 					m_pCamControlGui = null;
 				}
 			}
@@ -275,11 +273,10 @@ namespace FlyCapture2Managed.Gui
 		private unsafe void DestroyDialog()
 		{
 			Debug.Assert(m_pCamSelectionGui != null);
-			CameraSelectionDlg* pCamSelectionGui = m_pCamSelectionGui;
-			if (pCamSelectionGui != null)
+			if (m_pCamSelectionGui != null)
 			{
-				Module1._DtorCameraSelectionDlg(pCamSelectionGui);
-				Module1.delete(pCamSelectionGui);
+				Module1._DtorCameraSelectionDlg(m_pCamSelectionGui);
+				Module1.delete(m_pCamSelectionGui);
 			}
 		}
 
@@ -293,11 +290,10 @@ namespace FlyCapture2Managed.Gui
 			if (disposing)
 			{
 				Debug.Assert(m_pCamSelectionGui != null);
-				CameraSelectionDlg* pCamSelectionGui = m_pCamSelectionGui;
-				if (pCamSelectionGui != null)
+				if (m_pCamSelectionGui != null)
 				{
-					Module1._DtorCameraSelectionDlg(pCamSelectionGui);
-					Module1.delete(pCamSelectionGui);
+					Module1._DtorCameraSelectionDlg(m_pCamSelectionGui);
+					Module1.delete(m_pCamSelectionGui);
 					m_pCamSelectionGui = null;
 				}
 			}
