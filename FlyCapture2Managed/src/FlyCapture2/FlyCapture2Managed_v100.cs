@@ -72,7 +72,6 @@ namespace FlyCapture2Managed
 			return m_pImage;
 		}
 
-		[return: MarshalAs(UnmanagedType.U1)]
 		internal unsafe bool IsNativeImageValid()
 		{
 			return m_pImage != null;
@@ -236,14 +235,13 @@ namespace FlyCapture2Managed.Gui
 			Module1._CameraControlDlgHide(m_pCamControlGui);
 		}
 
-		[return: MarshalAs(UnmanagedType.U1)]
 		public unsafe bool IsVisible()
 		{
 			Debug.Assert(m_pCamControlGui != null);
 			return Module1._CameraControlDlgIsVisible(m_pCamControlGui);
 		}
 
-		protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		protected virtual unsafe void Dispose(bool disposing)
 		{
 			if (disposing)
 			{
@@ -285,7 +283,7 @@ namespace FlyCapture2Managed.Gui
 			return (ManagedPGRGuid[])m_selectedGuids.ToArray(typeof(ManagedPGRGuid));
 		}
 
-		protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		protected virtual unsafe void Dispose(bool disposing)
 		{
 			if (disposing)
 			{
@@ -318,7 +316,7 @@ namespace FlyCapture2Managed
 		{
 		}
 
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		protected virtual void Dispose(bool disposing)
 		{
 		}
 
