@@ -2,13 +2,8 @@
 
 using System;
 using System.Collections;
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Diagnostics;
-using System.Security;
-using System.Security.Permissions;
-using Microsoft.VisualC;
-using Microsoft.Win32.SafeHandles;
 using FlyCapture2;
 
 namespace FlyCapture2
