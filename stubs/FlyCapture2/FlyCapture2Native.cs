@@ -1,5 +1,5 @@
 // STAND-IN for the native FlyCapture2 C++ library (Point Grey's camera SDK) underneath FlyCapture2Managed's
-// wrapper, which cannot be had here. It holds only the native types and the Module1 functions that FlyCapture2Managed's files use:
+// wrapper, which cannot be had here. It holds only the native types and the NativeMethods functions that FlyCapture2Managed's files use:
 // structs with the sizes that Translate.cs reads and writes at raw offsets, enums that are cast 1:1 to and from the
 // managed enums of the same name (so they need no members of their own), and the image, statistics and dialog objects
 // of the simulated camera in stubs/FlyCapture2/SimulatedCamera.cs.
@@ -91,7 +91,7 @@ namespace FlyCapture2
 		public IntPtr form;
 	}
 
-	internal static unsafe class Module1
+	internal static unsafe class NativeMethods
 	{
 		public static void* @new(uint size)
 		{

@@ -44,7 +44,7 @@ namespace FlyCapture2Managed
 		protected virtual unsafe void Dispose(bool disposing)
 		{
 			if (m_pImageStats != null)
-				Module1.delete(m_pImageStats);
+				NativeMethods.delete(m_pImageStats);
 			m_pImageStats = null;
 		}
 	}
@@ -53,7 +53,7 @@ namespace FlyCapture2Managed
 	{
 		public unsafe ManagedImage()
 		{
-			m_pImage = (Image*)Module1.@new((uint)sizeof(Image));
+			m_pImage = (Image*)NativeMethods.@new((uint)sizeof(Image));
 		}
 
 		internal unsafe ManagedImage(Image* pImage)
@@ -84,8 +84,8 @@ namespace FlyCapture2Managed
 			if (rows * stride > m_pImage->dataSize)
 			{
 				if (m_pImage->pData != null)
-					Module1.delete(m_pImage->pData);
-				m_pImage->pData = (byte*)Module1.@new(rows * stride);
+					NativeMethods.delete(m_pImage->pData);
+				m_pImage->pData = (byte*)NativeMethods.@new(rows * stride);
 				m_pImage->dataSize = rows * stride;
 			}
 			m_pImage->rows = rows;
@@ -140,8 +140,8 @@ namespace FlyCapture2Managed
 			if (!IsNativeImageValid())
 				return;
 			if (m_pImage->pData != null)
-				Module1.delete(m_pImage->pData);
-			Module1.delete(m_pImage);
+				NativeMethods.delete(m_pImage->pData);
+			NativeMethods.delete(m_pImage);
 			m_pImage = null;
 		}
 	}
@@ -160,7 +160,7 @@ namespace FlyCapture2Managed
 
 		public unsafe ManagedBusManager()
 		{
-			m_pBusMgr = (BusManager*)Module1.@new(1);
+			m_pBusMgr = (BusManager*)NativeMethods.@new(1);
 		}
 
 		public uint GetNumOfCameras()
@@ -181,7 +181,7 @@ namespace FlyCapture2Managed
 		protected virtual unsafe void Dispose(bool disposing)
 		{
 			if (m_pBusMgr != null)
-				Module1.delete(m_pBusMgr);
+				NativeMethods.delete(m_pBusMgr);
 			m_pBusMgr = null;
 		}
 	}
@@ -197,7 +197,7 @@ namespace FlyCapture2Managed
 
 		public unsafe ManagedCamera()
 		{
-			m_pNativeCam = (Camera*)Module1.@new((uint)sizeof(Camera));
+			m_pNativeCam = (Camera*)NativeMethods.@new((uint)sizeof(Camera));
 		}
 
 		public unsafe void Connect(ManagedPGRGuid guid)
@@ -357,7 +357,7 @@ namespace FlyCapture2Managed
 		protected virtual unsafe void Dispose(bool disposing)
 		{
 			if (m_pNativeCam != null)
-				Module1.delete(m_pNativeCam);
+				NativeMethods.delete(m_pNativeCam);
 			m_pNativeCam = null;
 		}
 	}

@@ -13,12 +13,12 @@ namespace FlyCapture2
 	{
 		public unsafe static void Assign(Error* t, Error* that)
 		{
-			Module1._AsgError(t, that);
+			NativeMethods._AsgError(t, that);
 		}
 
 		public unsafe static void Destroy(Error* t)
 		{
-			Module1._DtorError(t);
+			NativeMethods._DtorError(t);
 		}
 	}
 }
@@ -55,12 +55,12 @@ namespace FlyCapture2Managed
 
 		public static uint DetermineBitsPerPixel(PixelFormat format)
 		{
-			return Module1._utilDetermineBitsPerPixel((FlyCapture2.PixelFormat)format);
+			return NativeMethods._utilDetermineBitsPerPixel((FlyCapture2.PixelFormat)format);
 		}
 
-		public static ColorProcessingAlgorithm defaultColorProcessingAlgorithm => (ColorProcessingAlgorithm)Module1._libGetDefaultColorProcessing();
+		public static ColorProcessingAlgorithm defaultColorProcessingAlgorithm => (ColorProcessingAlgorithm)NativeMethods._libGetDefaultColorProcessing();
 
-		public static PixelFormat defaultOutputPixelFormat => (PixelFormat)Module1._libGetDefaultOutputPixelFormat();
+		public static PixelFormat defaultOutputPixelFormat => (PixelFormat)NativeMethods._libGetDefaultOutputPixelFormat();
 
 		public unsafe void* GetRawNativeImagePointer()
 		{
@@ -201,39 +201,39 @@ namespace FlyCapture2Managed.Gui
 			Debug.Assert(m_pCamControlGui != null);
 			if (m_pCamControlGui != null)
 			{
-				Module1._DtorCameraControlDlg(m_pCamControlGui);
-				Module1.delete(m_pCamControlGui);
+				NativeMethods._DtorCameraControlDlg(m_pCamControlGui);
+				NativeMethods.delete(m_pCamControlGui);
 			}
 		}
 
 		public unsafe void Connect(ManagedCamera camera)
 		{
 			Debug.Assert(m_pCamControlGui != null);
-			Module1._CameraControlDlgConnect(m_pCamControlGui, camera.GetNativeCamera());
+			NativeMethods._CameraControlDlgConnect(m_pCamControlGui, camera.GetNativeCamera());
 		}
 
 		public unsafe void Disconnect()
 		{
 			Debug.Assert(m_pCamControlGui != null);
-			Module1._CameraControlDlgDisconnect(m_pCamControlGui);
+			NativeMethods._CameraControlDlgDisconnect(m_pCamControlGui);
 		}
 
 		public unsafe void Show()
 		{
 			Debug.Assert(m_pCamControlGui != null);
-			Module1._CameraControlDlgShow(m_pCamControlGui);
+			NativeMethods._CameraControlDlgShow(m_pCamControlGui);
 		}
 
 		public unsafe void Hide()
 		{
 			Debug.Assert(m_pCamControlGui != null);
-			Module1._CameraControlDlgHide(m_pCamControlGui);
+			NativeMethods._CameraControlDlgHide(m_pCamControlGui);
 		}
 
 		public unsafe bool IsVisible()
 		{
 			Debug.Assert(m_pCamControlGui != null);
-			return Module1._CameraControlDlgIsVisible(m_pCamControlGui);
+			return NativeMethods._CameraControlDlgIsVisible(m_pCamControlGui);
 		}
 
 		protected virtual unsafe void Dispose(bool disposing)
@@ -243,8 +243,8 @@ namespace FlyCapture2Managed.Gui
 				Debug.Assert(m_pCamControlGui != null);
 				if (m_pCamControlGui != null)
 				{
-					Module1._DtorCameraControlDlg(m_pCamControlGui);
-					Module1.delete(m_pCamControlGui);
+					NativeMethods._DtorCameraControlDlg(m_pCamControlGui);
+					NativeMethods.delete(m_pCamControlGui);
 					m_pCamControlGui = null;
 				}
 			}
@@ -268,8 +268,8 @@ namespace FlyCapture2Managed.Gui
 			Debug.Assert(m_pCamSelectionGui != null);
 			if (m_pCamSelectionGui != null)
 			{
-				Module1._DtorCameraSelectionDlg(m_pCamSelectionGui);
-				Module1.delete(m_pCamSelectionGui);
+				NativeMethods._DtorCameraSelectionDlg(m_pCamSelectionGui);
+				NativeMethods.delete(m_pCamSelectionGui);
 			}
 		}
 
@@ -285,8 +285,8 @@ namespace FlyCapture2Managed.Gui
 				Debug.Assert(m_pCamSelectionGui != null);
 				if (m_pCamSelectionGui != null)
 				{
-					Module1._DtorCameraSelectionDlg(m_pCamSelectionGui);
-					Module1.delete(m_pCamSelectionGui);
+					NativeMethods._DtorCameraSelectionDlg(m_pCamSelectionGui);
+					NativeMethods.delete(m_pCamSelectionGui);
 					m_pCamSelectionGui = null;
 				}
 			}
