@@ -102,7 +102,7 @@ namespace VideoLib.SR4000
             Acquire();
 
             ImgEntry* images;
-            int count = Module1.SR_GetImageList(*_srcam, &images);
+            int count = NativeMethods.SR_GetImageList(*_srcam, &images);
             for (int i = 0; i < count; i++)
             {
                 string pin = images[i].imgType == ImageType.Distance ? "depth"
@@ -122,7 +122,7 @@ namespace VideoLib.SR4000
                 fixed (byte* data = coords.Data)
                 {
                     var x = (float*)data;
-                    Module1.SR_CoordTrfFlt(*_srcam, x, x + 1, x + 2, 12, 12, 12);
+                    NativeMethods.SR_CoordTrfFlt(*_srcam, x, x + 1, x + 2, 12, 12, 12);
                 }
                 PushFrame("coords", coords);
             }
@@ -135,15 +135,15 @@ namespace VideoLib.SR4000
             if (_srcam == null)
                 throw new Exception("Cannot acquire images without an open camera.");
 
-            Module1.SR_Acquire(*_srcam);
+            NativeMethods.SR_Acquire(*_srcam);
         }
 
         protected unsafe void Close()
         {
             if (_srcam != null)
             {
-                var result = Module1.SR_Close(*_srcam);
-                Module1.delete((void*)_srcam);
+                var result = NativeMethods.SR_Close(*_srcam);
+                NativeMethods.delete((void*)_srcam);
                 _srcam = null;
                 switch (result)
                 {
@@ -164,11 +164,11 @@ namespace VideoLib.SR4000
         protected unsafe void OpenDialog(int mode, HWND__* parent)
         {
             Close();
-            _srcam = (CMesaDevice**)Module1.@new((uint)IntPtr.Size);
+            _srcam = (CMesaDevice**)NativeMethods.@new((uint)IntPtr.Size);
 
-            if (0 == Module1.SR_OpenDlg(_srcam, mode, parent))
+            if (0 == NativeMethods.SR_OpenDlg(_srcam, mode, parent))
             {
-                Module1.delete((void*)_srcam);
+                NativeMethods.delete((void*)_srcam);
                 _srcam = null;
                 throw new Exception(
                     "Could not connect to any SwissRanger SR4000 camera using the dialog.");
@@ -183,11 +183,11 @@ namespace VideoLib.SR4000
         protected unsafe void OpenUSB(uint serialNumber)
         {
             Close();
-            _srcam = (CMesaDevice**)Module1.@new((uint)IntPtr.Size);
+            _srcam = (CMesaDevice**)NativeMethods.@new((uint)IntPtr.Size);
 
-            if (0 == Module1.SR_OpenUSB(_srcam, serialNumber))
+            if (0 == NativeMethods.SR_OpenUSB(_srcam, serialNumber))
             {
-                Module1.delete((void*)_srcam);
+                NativeMethods.delete((void*)_srcam);
                 _srcam = null;
                 throw new Exception(
                     "Could not connect to any SwissRanger SR4000 camera via USB.");
@@ -206,11 +206,11 @@ namespace VideoLib.SR4000
                 if (_srcam == null)
                     throw new Exception("Camera not initialised.");
 
-                Module1.SR_SetMode(*_srcam, (int)_acquireMode);
+                NativeMethods.SR_SetMode(*_srcam, (int)_acquireMode);
 
                 if (AutoExposure)
                 {
-                    Module1.SR_SetAutoExposure(*_srcam,
+                    NativeMethods.SR_SetAutoExposure(*_srcam,
                                        TimeFromMs(AEMinIntegrationTime),
                                        TimeFromMs(AEMaxIntegrationTime),
                                        AEPercentOverPos,
@@ -218,13 +218,13 @@ namespace VideoLib.SR4000
                 }
                 else
                 {
-                    Module1.SR_SetAutoExposure(*_srcam,
+                    NativeMethods.SR_SetAutoExposure(*_srcam,
                                        0xFF, 0, 0, 0);
-                    Module1.SR_SetIntegrationTime(*_srcam,
+                    NativeMethods.SR_SetIntegrationTime(*_srcam,
                                           TimeFromMs(_integrationTime));
                 }
 
-                Module1.SR_SetTimeout(*_srcam, _timeout);
+                NativeMethods.SR_SetTimeout(*_srcam, _timeout);
 
                 _dirty = false;
             }
@@ -301,7 +301,7 @@ namespace VideoLib.SR4000
             get
             {
                 if (_srcam != null)
-                    return (int)Module1.SR_GetCols(*_srcam);
+                    return (int)NativeMethods.SR_GetCols(*_srcam);
                 return -1;
             }
         }
@@ -311,7 +311,7 @@ namespace VideoLib.SR4000
             get
             {
                 if (_srcam != null)
-                    return (int)Module1.SR_GetRows(*_srcam);
+                    return (int)NativeMethods.SR_GetRows(*_srcam);
                 return -1;
             }
         }

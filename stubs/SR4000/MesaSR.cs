@@ -28,7 +28,7 @@ internal unsafe struct ImgEntry
 	public ushort height;
 }
 
-internal static unsafe class Module1
+internal static unsafe class NativeMethods
 {
 	private const uint SerialNumber = 4000001;
 

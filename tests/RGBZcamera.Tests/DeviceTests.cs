@@ -75,7 +75,7 @@ namespace RGBZcamera.Tests
 			// what the simulated camera was last told through the SR_* calls
 			Func<string, object> camera = name =>
 			{
-				var device = typeof(SwissRanger4000Source).Assembly.GetType("Module1").GetField("opened", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+				var device = typeof(SwissRanger4000Source).Assembly.GetType("NativeMethods").GetField("opened", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 				return device.GetType().GetField(name).GetValue(device);
 			};
 			Topology.MainInstance.Clear();
