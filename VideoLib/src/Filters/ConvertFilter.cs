@@ -66,7 +66,7 @@ namespace VideoLib.Filters
             }
 
             // If pixel format is only different in datatype, we can have a more efficient conversion.
-            if ((inputFormat & ~PixelFormat.TypeMask & ~(PixelFormat)0x100000) == (outputFormat & ~PixelFormat.TypeMask & ~(PixelFormat)0x100000))
+            if ((inputFormat & ~PixelFormat.TypeMask & ~PixelFormat.Alpha) == (outputFormat & ~PixelFormat.TypeMask & ~PixelFormat.Alpha))
                 return ConvertDatatype(inputFrame, outputFormat, scaleFactor, offset, clamp);
 
             // Grey expands to colour: grey to B, G and R, alpha to full.
