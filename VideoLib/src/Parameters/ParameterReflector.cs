@@ -54,7 +54,7 @@ namespace VideoLib.Parameters
                 var attribs = prop.GetCustomAttributes(typeof(ParameterAttribute), true);
                 if (attribs != null && attribs.Length > 0)
                 {
-                    var attrib = (ParameterAttribute)((ParameterAttribute)attribs[0]);
+                    var attrib = (ParameterAttribute)attribs[0];
 
                     infos.Add(new ParameterInfo(
                         prop,
@@ -81,7 +81,7 @@ namespace VideoLib.Parameters
             if (attribs == null || attribs.Length <= 0)
                 throw new ParameterNotFoundException(t, name);
             
-            var attrib = (ParameterAttribute)((ParameterAttribute)attribs[0]);
+            var attrib = (ParameterAttribute)attribs[0];
 
             return new ParameterInfo(
                 prop,
@@ -106,7 +106,7 @@ namespace VideoLib.Parameters
             if ((attribs == null) || (attribs.Length <= 0))
                 return false;
 
-            var attrib = (ParameterAttribute)((ParameterAttribute)(attribs[0]));
+            var attrib = (ParameterAttribute)attribs[0];
 
             paramInfo = new ParameterInfo(prop, GetName(attrib.FriendlyName,prop.Name),
                                     attrib.Description, attrib.GroupName, attrib.Minimum, attrib.Maximum, attrib.Default);
