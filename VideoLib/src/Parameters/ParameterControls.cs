@@ -138,7 +138,6 @@ namespace VideoLib.Parameters
 		public static AbstractParameterControl CreateParamControl(ParameterInfo pi, object obj)
 		{
 			AbstractParameterControl ctrl;
-			ValueSetter intSetter = null, boolSetter = null;
             if(pi.ParamType.Equals(typeof(bool)))
             {
                 ctrl = new BooleanParameterControl(
@@ -159,7 +158,7 @@ namespace VideoLib.Parameters
                         (int)pi.GetValue(obj),
                         (int)pi.Minimum,
                         (int)pi.Maximum,
-                        intSetter = delegate(object x)
+                        delegate(object x)
                         {
                             pi.SetValue(obj, x);
                             return true;
@@ -170,7 +169,7 @@ namespace VideoLib.Parameters
                     ctrl = new IntParameterControl(
                         pi.Name,
                         (int)pi.GetValue(obj),
-                        boolSetter = delegate(object x) 
+                        delegate(object x) 
                         {
                             pi.SetValue(obj, x);
                             return true; 
