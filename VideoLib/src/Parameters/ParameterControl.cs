@@ -33,15 +33,15 @@ namespace VideoLib.Parameters
 			//destroy previous controls if LinkWithVariable is called another time with another class
 			if (ParamControls.Count > 0)
 			{
-				foreach (AbstractParameterControl aclPC in ParamControls) 
+				foreach (AbstractParameterControl paramControl in ParamControls) 
 				{
-					aclPC.DisposeControl();
+					paramControl.DisposeControl();
 				}
 				ParamControls.Clear();
 			}
 
 			AbstractParameterControl abstractParamControl;
-			int noControlAllocated = 0;
+			int totalHeight = 0;
 			foreach (ParameterInfo paramInfo in paramInfos)
 			{
 				abstractParamControl = ParameterControlFactory.CreateParamControl(paramInfo, var);
@@ -51,11 +51,11 @@ namespace VideoLib.Parameters
 				ParamControls.Add(abstractParamControl);
 				// The running total is both the y position of the next control and the final
 				// height; for heights 25 and 30 they sit at y 0 and y 25, and the total is 55.
-				noControlAllocated += abstractParamControl.CreateControl(this, 0, noControlAllocated).Height;
+				totalHeight += abstractParamControl.CreateControl(this, 0, totalHeight).Height;
 			}
 
 			//reset size of parent to cover all allocated controls
-			Size = new Size(Width, noControlAllocated);
+			Size = new Size(Width, totalHeight);
 
 		}
 
