@@ -61,17 +61,17 @@ namespace VideoLib.Filters
 			
 			if (frame != null) this.queuedFrames.Enqueue(frame);
             Frame frameOut = null;
-            bool idesh = false;
+            bool dequeued = false;
 
 			if(this.queuedFrames.Count > this.Delay || this.flushing)
             {
 	    		frameOut = this.queuedFrames.Dequeue();
-                idesh = true;
+                dequeued = true;
 			}
             else if(DuplicateFirst)
             {
                 frameOut = queuedFrames.Peek();
-                idesh = false;
+                dequeued = false;
             }
 
             if(frameOut != null)
@@ -84,7 +84,7 @@ namespace VideoLib.Filters
                 // With Renumber the frames left at the end have no input frame's number to take: they are dropped.
                 if (!Renumber || !this.flushing)
                     PushFrame(frameOut);
-                if (idesh)
+                if (dequeued)
                 {
                     var refCounted = frameOut as VideoLib.Frames.IRefCountedFrame;
                     if (refCounted != null)
