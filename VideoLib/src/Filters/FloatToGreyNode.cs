@@ -34,13 +34,13 @@ namespace VideoLib.Filters
 
             unsafe
             {
-                fixed(byte *floatData_ = floatFrame.Data, grayData_ = grayFrame.Data){
-                    float* floatData = (float*)floatData_;
+                fixed(byte *floatBytes = floatFrame.Data, grayData = grayFrame.Data){
+                    float* floatData = (float*)floatBytes;
                     for (int y = 0; y < floatFrame.Height; y++)
                     {
                         for (int x = 0; x < floatFrame.Width; x++)
                         {
-                            grayData_[y * grayFrame.Stride + x] =
+                            grayData[y * grayFrame.Stride + x] =
                                                     (byte)
                                                     Math.Max(0.0f,
                                                      Math.Min(255.0f,
