@@ -88,9 +88,9 @@ namespace VideoLib.Filters
 
         }
 
-        private ColourMixing GetColourMixing(AnaglyphMethod Method)
+        private ColourMixing GetColourMixing(AnaglyphMethod method)
         {
-            switch (Method)
+            switch (method)
             {
                 case AnaglyphMethod.True:
                     return new ColourMixing()
