@@ -155,7 +155,7 @@ namespace VideoLib.Scheduling
         /// </summary>
         public double AllowedErrorRange { get; set; }
 
-        private double[] Test1 = new double[100];
+        private double[] BestPartitionWeights = new double[100];
 
         public CompleteGreedyAlgorithmPartitionSolver()
         {
@@ -212,7 +212,7 @@ namespace VideoLib.Scheduling
             this.Costs = costArr;
             this.IsFixed = fixedArr;
             this.SumAllNumbers = sumOfAllNumbers;
-            this.Test1 = new double[NumPartitions];
+            this.BestPartitionWeights = new double[NumPartitions];
 
             // Start searching...
 
@@ -357,7 +357,7 @@ namespace VideoLib.Scheduling
 
                     for (int i = 0; i < NumPartitions; i++)
                     {
-                        Test1[i] = CurrentPartitionWeights[i];
+                        BestPartitionWeights[i] = CurrentPartitionWeights[i];
                     }
 
                     return (max-min);
