@@ -26,10 +26,10 @@ namespace VideoLib.Scheduling
         // to collect the profiling results automatically and pipe them to the Optimal Service Placement algorithm.
 
         // Note that the node-to-worker affinities and the node-to-core affinities are different things. Each worker is thread
-        // bound to a core. Each node is assigned to a worker. This gleaves us with three distinct types of affinity. In your
+        // bound to a core. Each node is assigned to a worker. This leaves us with three distinct types of affinity. In your
         // code you have to use the entry from the NodeAffinity dictionary to find out the bound core of a CPU node, so beware
         // not to mix them up.
-        private Thread Daeamon;
+        private Thread Daemon;
         
         public StaticScheduler(Topology topology)
             : base(topology)
@@ -117,9 +117,9 @@ namespace VideoLib.Scheduling
                 this.workers.Add(newWorker);
             }
 
-            this.Daeamon = new Thread(AffinitySchedulingDaemon);
+            this.Daemon = new Thread(AffinitySchedulingDaemon);
 
-            this.Daeamon.Start();
+            this.Daemon.Start();
         }
 
         public void ChangeAffinity(Node node, int Affinity)
@@ -250,9 +250,9 @@ namespace VideoLib.Scheduling
 
         public override void Stop()
         {
-            if (this.Daeamon != null)
+            if (this.Daemon != null)
             {
-                this.Daeamon.Interrupt();
+                this.Daemon.Interrupt();
             }
             base.Stop();
         }

@@ -14,7 +14,7 @@ namespace VideoLib.Scheduling
         private Dictionary<Node, int> NodeAffinity = new Dictionary<Node, int>();
         private HashSet<Node>[] ReadyQueues;
         private Semaphore[] ReadyQueueSemaphores;
-        private Thread Daeamon;
+        private Thread Daemon;
 
         #endregion
 
@@ -110,8 +110,8 @@ namespace VideoLib.Scheduling
             }
 
             // Run Daemon
-            Daeamon = new Thread(AffinitySchedulingDaemon);
-            Daeamon.Start();
+            Daemon = new Thread(AffinitySchedulingDaemon);
+            Daemon.Start();
         }
 
         public void ChangeAffinity(Node node, int Affinity)
@@ -267,9 +267,9 @@ namespace VideoLib.Scheduling
 
         public override void Stop()
         {
-            if (Daeamon != null)
+            if (Daemon != null)
             {
-                Daeamon.Interrupt();
+                Daemon.Interrupt();
             }
 
             base.Stop();
