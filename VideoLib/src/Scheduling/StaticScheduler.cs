@@ -49,7 +49,7 @@ namespace VideoLib.Scheduling
 
                 foreach (var edge in this.Topology.OutgoingEdges)
                 {
-                    OutputPin outPin = (OutputPin)edge.Key;
+                    OutputPin outPin = edge.Key;
                     outPin.NewFrame += new NewFrameEventHandler(NewFrameEventListener);
                 }
 
