@@ -35,9 +35,9 @@ namespace VideoLib.Scheduling
                 Status = SchedulerStatus.Starting;
 
                 // Attach handlers
-                foreach (KeyValuePair<OutputPin, List<InputPin>> incomingEdge in Topology.OutgoingEdges)
+                foreach (KeyValuePair<OutputPin, List<InputPin>> outgoingEdge in Topology.OutgoingEdges)
                 {
-                    OutputPin outputPin = incomingEdge.Key;
+                    OutputPin outputPin = outgoingEdge.Key;
                     outputPin.NewFrame += this.NewFrameEventListener;
                 }
                 foreach (INode node in this.Topology.Nodes)
