@@ -22,25 +22,19 @@ namespace VideoLib.Scheduling
 
         public override void Run()
         {
-            var lob = Node;
-            Monitor.Enter(lob);
-            try
+            lock (Node)
             {
                 if (Profiler != null)
                 {
-                    Profiler.MarkStarting(lob);
+                    Profiler.MarkStarting(Node);
                 }
                 Node.PreProcess();
                 Node.Process();
                 Node.PostProcess();
                 if (Profiler != null)
                 {
-                    Profiler.MarkEnding(lob);
+                    Profiler.MarkEnding(Node);
                 }
-            }
-            finally
-            {
-                Monitor.Exit(lob);
             }
         }
 
