@@ -11,7 +11,7 @@ namespace VideoLib
     {
         public override PinStatus Status
         {
-            get { return this.Node.Topology.UpdateStatus(this); }
+            get { return this.Node.Topology.GetOutputPinStatus(this); }
             protected set { base.Status = value; }
         }
 

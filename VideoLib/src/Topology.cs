@@ -221,7 +221,7 @@ namespace VideoLib
             Console.WriteLine();
         }
 
-        internal PinStatus UpdateStatus(OutputPin outputPin)
+        internal PinStatus GetOutputPinStatus(OutputPin outputPin)
         {
 
 
