@@ -329,12 +329,12 @@ namespace VideoLib
             builder.AppendLine("// edges");
             foreach (var kvpEdgeList in OutgoingEdges)
             {
-                foreach (var source in kvpEdgeList.Value)
+                foreach (var target in kvpEdgeList.Value)
                 {
                     builder.AppendLine(string.Format(
                         "{0}:{1} -> {2}:{3};",
                         kvpEdgeList.Key.Node.GetHashCode(), kvpEdgeList.Key.Name,
-                        source.Node.GetHashCode(), source.Name));
+                        target.Node.GetHashCode(), target.Name));
                 }
             }
 
