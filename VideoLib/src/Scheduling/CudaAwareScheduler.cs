@@ -166,7 +166,7 @@ namespace VideoLib.Scheduling
             if (sender is InputPin)
             {
                 InputPin self = (InputPin)sender;
-                Action self_Action = null; // Used below for closure.
+                Action notifyUpstream = null; // Used below for closure.
 
                 // Unlike the new frame event handler, the handler here doesn't use the event arguments
                 // directly - e is needed only to determine the Pin type.
@@ -179,13 +179,13 @@ namespace VideoLib.Scheduling
                 foreach (var outPin in Topology.IncomingEdges[self])
                     lock (ReadyStat)
                     {
-                        if (self_Action == null)
-                            self_Action = delegate
+                        if (notifyUpstream == null)
+                            notifyUpstream = delegate
                             {
                                 outPin.DownStreamStatusChangedListener(self, e);
                             };
 
-                        ReadyStat.Enqueue(new ActionWorkItem(self_Action));
+                        ReadyStat.Enqueue(new ActionWorkItem(notifyUpstream));
                         Monitor.Pulse(ReadyStat);
                     }
             }
@@ -193,7 +193,6 @@ namespace VideoLib.Scheduling
             else if (sender is OutputPin)
             {
                 OutputPin outputPin = (OutputPin)sender;
-                Action outputPin_Action = null; // used below for closure.
 
                 // If the notification is from an upstream output pin, queue a status update for
                 // the pin's node.
@@ -202,13 +201,10 @@ namespace VideoLib.Scheduling
                 // will call UpdateStatus themselves.
                 lock (ReadyStat)
                 {
-                    if (outputPin_Action == null)
-                        outputPin_Action = delegate
-                        {
-                            outputPin.Node.UpdateStatus();
-                        };
-
-                    ReadyStat.Enqueue(new ActionWorkItem(outputPin_Action));
+                    ReadyStat.Enqueue(new ActionWorkItem(delegate
+                    {
+                        outputPin.Node.UpdateStatus();
+                    }));
                     Monitor.Pulse(ReadyStat);
                 }
             }
