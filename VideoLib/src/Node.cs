@@ -683,16 +683,8 @@ namespace VideoLib
 			/* during the loop one of the items is chosen to be the first and the other one to be the second test */
 			for (int i = choseItemA, j = choseItemB; i < choseItemB && j < bitmapFrames.Count; i++, j++)
 			{
-				// For a class-constrained TFrame both defaults are null, so the two null tests
-				// below always take the ElementAt branch.
-				TFrame frameA = default(TFrame);
-				TFrame frameB = default(TFrame);
-
-				if (frameA == null)
-					frameA = bitmapFrames.Values.ElementAt(i);
-
-				if (frameB == null)
-					frameB = bitmapFrames.Values.ElementAt(j);
+				TFrame frameA = bitmapFrames.Values.ElementAt(i);
+				TFrame frameB = bitmapFrames.Values.ElementAt(j);
 
 				// Each property is tested only if all of its flag bits are set in frameProps. The
 				// error message recovers each frame's pin name by a reference-equality lookup in
