@@ -22,8 +22,7 @@ namespace VideoLib.Scheduling
             StreamWriter writer = File.CreateText(prefix + Target.ToString() + ".txt");
             foreach (long next in rawdata)
             {
-                string nextLine = string.Format("{0}", next);
-                writer.WriteLine(nextLine);
+                writer.WriteLine(string.Format("{0}", next));
                  
             }
             writer.Close();
