@@ -5,7 +5,7 @@ namespace VideoLib.Utils
 {
     public class BuiltinAllocator : MemoryAllocator
     {
-        #region IMemoryAllocator Members
+        #region MemoryAllocator Members
 
         public byte[] AllocArray(int size)
         {
