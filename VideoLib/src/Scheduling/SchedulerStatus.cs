@@ -3,8 +3,6 @@ using VideoLib.Filters;
 
 namespace VideoLib.Scheduling
 {
-    // enum Helpers definitions
-
     /// <summary>
     /// Identifies the current status of the scheduler.
     /// </summary>
