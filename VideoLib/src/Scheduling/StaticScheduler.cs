@@ -264,7 +264,7 @@ namespace VideoLib.Scheduling
             {
                 Thread.Sleep(7000);
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return;
             }
